@@ -1,0 +1,8 @@
+using System.Windows; // MainWindow : Window
+
+namespace DataViewer
+{
+	public partial class MainWindow : Window
+	{
+	}
+}
