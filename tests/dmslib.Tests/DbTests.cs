@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using dmslib;
+using Xunit;
+
+namespace dmslib.Tests
+{
+    public class DbTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "dbtests_" + Guid.NewGuid().ToString("N"));
+        readonly MainData mainData;
+        readonly string closed;
+
+        public DbTests()
+        {
+            Directory.CreateDirectory(dir);
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            // No server answers on this port; "host\instance,port" skips the instance lookup.
+            mainData = new MainData { mainDirectoryPath = dir, SQLServerName = "DMSSERVER," + port, SQLDatabaseName = "DMS", SQLAdminName = "sa", SQLAdminPassword = "x;Connect Timeout=1" };
+            closed = DB.GetConnectionString("127.0.0.1", mainData);
+        }
+
+        public void Dispose() { try { Directory.Delete(dir, true); } catch { } }
+
+        static string ShippedUnits => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "uf", "UnitConverter.txt");
+
+        [Fact]
+        public void UnitConverter_ShippedFileConvertsBothWaysAndRoundTrips()
+        {
+            Assert.True(UnitConverter.CheckUnitConverterFile(ShippedUnits));
+            var uc = new UnitConverter(ShippedUnits);
+            foreach (var f in typeof(BottomHoleSettings.Units).GetFields())
+                Assert.NotNull(uc.GetUnitParameters((string)f.GetValue(null)));
+            double v;
+            Assert.True(uc.TryCalculateValue(10, "ft", "m", out v)); Assert.Equal(3.048, v, 9);
+            Assert.True(uc.TryCalculateValue(3.048, "m", "ft", out v)); Assert.Equal(10, v, 9);
+            Assert.True(uc.TryCalculateValue(212, "°F", "°C", out v)); Assert.Equal(100, v, 9);
+            Assert.True(uc.TryCalculateValue(100, "°C", "°F", out v)); Assert.Equal(212, v, 9);
+            Assert.False(uc.TryCalculateValue(1, "ft", "nounit", out v));
+
+            Assert.Equal("m", uc.GetDefaultUnit("length"));
+            uc.SetDefaultUnits(UnitConverter.UnitSystem.oil);
+            Assert.Equal("ft", uc.GetDefaultUnit("length"));
+            uc.SetAsDefaultUnit("mm");
+            Assert.Equal("mm", uc.GetDefaultUnit("length"));
+
+            string copy = Path.Combine(dir, "UnitConverter.txt");
+            uc.WriteUnitListToFile(uc.unitList, copy);
+            var back = uc.GetUnitListFromFile(copy);
+            Assert.False(uc.CheckIfDifferent(uc.unitList, back));
+            Assert.Equal(uc.GetPhysicalSizes().Count, new UnitConverter(copy).GetPhysicalSizes().Count);
+
+            File.AppendAllText(copy, "broken\tline\n");
+            Assert.False(UnitConverter.CheckUnitConverterFile(copy));
+            Assert.False(UnitConverter.CheckUnitConverterFile(Path.Combine(dir, "missing.txt")));
+        }
+
+        [Fact]
+        public void UnitList_FilesAndParameters()
+        {
+            var ul = new UnitList();
+            string path = Path.Combine(dir, "UnitList.txt");
+            ul.WriteToFile(path, new List<UnitListType> { new UnitListType { id = "DMH1", name = "Pump", nameUser = "de-DE=Pumpe", channelListFilename = "dmh1.txt", ethIP = "127.0.0.1" } });
+            var units = new List<UnitListType> { new UnitListType() };
+            ul.ReadFromFile(path, units, null);
+            Assert.Equal("DMH1|Pump|de-DE=Pumpe|dmh1.txt|127.0.0.1", string.Join("|", units.Select(u => u.id + "|" + u.name + "|" + u.nameUser + "|" + u.channelListFilename + "|" + u.ethIP)));
+
+            ul.WriteChannelListToFile(path, new List<ChannelListType> { new ChannelListType { name = "P", nameUser = "", unit = "bar" } });
+            Assert.Equal("bar", ul.ReadChannelList(path).Single().unit);
+
+            object o;
+            Assert.True(UnitList.GetFromParameters("Total=1; Color=#FF00FF00", "color", UnitList.OutputValueTypes.Normal, out o));
+            Assert.Equal("#FF00FF00", o);
+            Assert.False(UnitList.GetFromParameters(null, "Virtual", UnitList.OutputValueTypes.Normal, out o));
+        }
+
+        static DataTable Table(string columns, params object[][] rows)
+        {
+            var dt = new DataTable();
+            foreach (string c in columns.Split(',')) dt.Columns.Add(c.Trim());
+            foreach (var r in rows) dt.Rows.Add(r.Select(x => x ?? DBNull.Value).ToArray());
+            return dt;
+        }
+
+        [Fact]
+        public void Results_MappedFromDataTables()
+        {
+            var start = new DateTime(2026, 1, 2, 3, 4, 5);
+            var jobs = DB.ToJobList(Table("Id,Identifier,Name,StartJob,StopJob,JobType,DataSize",
+                new object[] { 7, "20260102_030405", "Frac", start, null, 0, null }));
+            Assert.Equal(7, jobs[0].id);
+            Assert.Equal(start, jobs[0].startJob);
+            Assert.Equal(default(DateTime), jobs[0].stopJob);
+            Assert.Empty(jobs[0].unitList);
+
+            var units = DB.ToUnitList(Table("Connection,Name,NameUser", new object[] { "IMP", "Import", null }));
+            Assert.Equal("IMP", units[0].connection);
+            Assert.Empty(units[0].channelList);
+            var channels = DB.ToChannelList(Table("Name,NameUser,Translations,Unit,Parameters", new object[] { "P1", null, "de-DE=Druck", "bar", "Total=1" }), null, false);
+            Assert.Equal("P1", channels[0].nameUser);
+
+            var points = DB.ToDataPoints(Table("Id,DateTime,P1", new object[] { 5, start, "1.5" }, new object[] { 6, start, null }));
+            Assert.Equal(5, points.Single().recordId);
+            Assert.Equal(1.5, points[0].value);
+            Assert.Equal("5|2026-01-02 03:04:05.000|1.5", string.Join("|", DB.ToRows(Table("Id,DateTime,P1", new object[] { 5, start.ToString("yyyy-MM-dd HH:mm:ss.fff"), "1.5" }))[0]));
+
+            var props = JobProperties.ToProperties(Table("ID,PropertyName,PropertyValue,PropertyKey", new object[] { 3, "Well", "A-1", null }));
+            Assert.Equal("3 Well A-1 ", props[0].ID + " " + props[0].PropertyName + " " + props[0].PropertyValue + " " + props[0].PropertyKey);
+
+            var events = EventLogger.ToEvents(Table("Id,Datetime,ModificationDateTimeUTC,Text,SenderName,TypeOfEvent,EventState,Deleted,IsReadOnly",
+                new object[] { 1, start, start, "high", "P1", 3, 1, false, false },
+                new object[] { 2, start, start, "back", "P1", 3, 0, false, false },
+                new object[] { 3, start, start, "alert", "P2", 4, 1, false, true }));
+            Assert.Equal(EventLogger.EventType.Types.Alarm, events[0].TypeOfEvent);
+            EventLogger.AssignEventIDs(events);
+            Assert.Equal("3", events[2].eventID);
+            Assert.Equal(new[] { 3 }, EventLogger.GetActiveEvents(events).Select(e => e.databaseID));
+        }
+
+        [Fact]
+        public void Names_TextsAndChecksWithoutServer()
+        {
+            Assert.Equal("20260102_030405", DB.GetIdentifier(new DateTime(2026, 1, 2, 3, 4, 5)));
+            Assert.Equal("20260102_030405_IMP", DB.GetDataTableName("20260102_030405", "IMP"));
+            Assert.Equal("1.5", DB.ConvertValue("1,5"));
+            Assert.Equal("null", DB.ConvertValue("abc"));
+            Assert.Equal("[a],[b]]c]", DB.PrepareChannelNamesString(new List<ChannelListType> { new ChannelListType { name = "a" }, new ChannelListType { name = "b]c" } }));
+            var db = new DB(closed, mainData);
+            Assert.Equal("INSERT INTO [DMS].dbo.[t] (DateTime,[a]) VALUES ('x',1)", db.PrepareSQLInsertQuery("t", "[a]", "'x',1"));
+            Assert.EndsWith(",1.5,null", db.PrepareDataString(new DateTime(2026, 1, 2), new[] { "1.5", "" }));
+            Assert.Equal(new[] { "pc", "pc2" }, DB.GetServerList("pc", "", "pc", new List<string> { "pc2" }, "DMSSERVER").Select(s => s.ip));
+            var job = new JobType { unitList = { new UnitType { connection = "IMP", channelList = { new ChannelType { name = "P1" } } } } };
+            Assert.True(DB.CheckIfChannelExistInChoosenJob(new ChannelViewType { unitConnection = "IMP", channelName = "P1" }, job));
+            Assert.False(DB.CheckIfChannelExistInChoosenJob(new ChannelViewType { unitConnection = "DC", channelName = "P1" }, job));
+        }
+
+        [Fact]
+        public void DbMethods_NoServerAnswers_GiveTheirErrorResults()
+        {
+            var sw = Stopwatch.StartNew();
+            var db = new DB(closed, mainData);
+            bool b = false; int r, u; string s = "", msg = "";
+            var ch = new List<ChannelViewType> { new ChannelViewType { serverIp = "127.0.0.1", identifier = "20260102_030405", unitConnection = "IMP", channelName = "P1" } };
+            Assert.False(DB.GetDatabaseSizeinMB(closed, out r, out u));
+            Assert.False(DB.CheckIfSQLExpressVersion(closed, ref s));
+            Assert.False(DB.CheckIfIdentifierExists("x", closed, "DMS", out b));
+            Assert.False(DB.CheckIfChannelExists(ch[0], mainData));
+            Assert.Throws<System.Data.SqlClient.SqlException>(() => DB.UpdateInTable(closed, "DMS", "t", "P1_1", "1.5", 1));
+            Assert.False(db.CheckIfTableExists("JobList", ref b));
+            Assert.False(db.CreateTableJobList());
+            Assert.False(db.UpdateJobListTable(ref b));
+            Assert.False(db.UpdateJobListTable("x", "name"));
+            Assert.Empty(db.ReadJobList());
+            Assert.Equal(0, db.ReadLastJob().id);
+            Assert.Empty(db.UpdateStopTimes(new[] { Constants.JOBTYPE_JOB }));
+            Assert.Null(db.ReadUnitList("x", null));
+            Assert.Null(db.ReadChannelList("x", "IMP", null));
+            Assert.False(db.CreateAllTablesImport("x", new UnitListType { id = "IMP" }, new List<ChannelListType>(), dir, "job", RoleInSystem.PrimaryServer, null, ref msg));
+            Assert.NotEqual("", msg);
+            Assert.Equal(0, db.ExecuteQueries(new List<string> { "SELECT 1" }, 0, 1));
+            Assert.Equal(-1, db.ReadTablesInfo(new JobType { identifier = "x", unitList = { new UnitType { connection = "IMP" } } }, null).Single().startID);
+            List<int> ids;
+            Assert.False(db.TryReadTopIdsAllChannels(ch, out ids));
+            bool rows; List<List<DB.DataPoint>> data;
+            Assert.False(db.ReadDataAllChannelsIndependent(new List<int> { 0 }, ch, true, 10, out rows, out data));
+            Assert.Empty(db.ReadFilteredIds("t", DateTime.MinValue, DateTime.MaxValue, 10));
+            List<List<string>> table;
+            db.ReadDataInclId("t", new List<string> { "Id" }, 1, 2, 0, 3, out table);
+            Assert.Null(table);
+            int dbIndex = 5, jobIndex = 5;
+            Assert.Single(DB.ReadDatabases(ch, mainData, null, null, ref dbIndex, ref jobIndex));
+            Assert.Equal(-1, jobIndex);
+
+            List<EventLogger.EventType> events;
+            Assert.False(new EventLogger("x", mainData, "127.0.0.1").TryGetSavedEvents(out events, default(DateTime), false));
+            List<JobProperties.PropertyType> props;
+            var jp = new JobProperties("x", mainData, "127.0.0.1");
+            Assert.False(jp.TryReadJobProperties(out props));
+            Assert.False(jp.WriteJobProperties(new List<JobProperties.PropertyType> { new JobProperties.PropertyType { PropertyName = "a" } }));
+            Assert.Empty(new UnitConverter(closed, "DMS", "UnitConverter").unitList);
+            string error = "";
+            Assert.False(new DBArchive(db).RetrieveJob(Path.Combine(dir, "SampleFracJob.txt"), ref error, CancellationToken.None));
+            Assert.NotEqual("", error);
+            Assert.True(sw.Elapsed < TimeSpan.FromSeconds(60), sw.Elapsed.ToString());
+        }
+    }
+}
