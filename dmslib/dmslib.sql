@@ -76,7 +76,8 @@ BEGIN
         Identifier NVARCHAR(15) NOT NULL,
         PropertyName NVARCHAR(255) NOT NULL,
         PropertyValue NVARCHAR(MAX) NULL,
-        PropertyKey NVARCHAR(255) NULL);
+        PropertyKey NVARCHAR(255) NULL,
+        ModificationDateTimeUTC DATETIME NOT NULL DEFAULT GETUTCDATE());
     SET @changed += 1;
 END
 

@@ -5,6 +5,7 @@ using dmsCloudService.Extensions;
 using dmsCloudService.HostedServices;
 using dmsCloudService.Services.Extensions;
 using dmsCloudService.Services.Hubs;
+using dmsCloudService.Services.Interfaces;
 using dmsCloudService.Services.Monitors;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -102,7 +103,7 @@ namespace dmsCloudService
             app.UseOpenApi(settings =>
             {
                 settings.Path = "/swagger/v1/swagger.json";
-            }).UseSwaggerUi3();
+            }).UseSwaggerUi();
 
             // UseSpa must stay last: it answers every request nothing earlier handled with the
             // front end's index page.
@@ -123,7 +124,13 @@ namespace dmsCloudService
             {
                 var logger = scope.ServiceProvider.GetService<ILogger<Startup>>();
                 logger.LogInformation($"{DateTime.Now} service started with {env.EnvironmentName} environment config...");
+                if (!System.IO.File.Exists(System.IO.Path.Combine(env.ContentRootPath, "ClientApp/build/index.html")))
+                {
+                    logger.LogWarning("ClientApp/build is missing: the browser front end is not served, only the API, swagger and hubs.");
+                }
             }
+            // The cloud ping to the settings hub runs from start, whether or not a client asks.
+            app.ApplicationServices.GetRequiredService<ISettingNotificationsService>();
         }
     }
 }

@@ -21,11 +21,14 @@ namespace dmslib
 
         // Splits the time stamp (written in 'format') off the start of an import line. A format that ends with a
         // separator ends the stamp at that separator's occurrence; "sss"/"mmm"/"hhh" mean elapsed seconds/minutes/hours.
+        // Imex shows a tab in the format as the text "\t"; leading spaces of the line (LAS columns) are skipped.
         public static bool ExcludeDatetime(string line, string format, out DateTime dt, out string rest, bool trimRest)
         {
             dt = default(DateTime);
             rest = "";
             if (string.IsNullOrEmpty(line) || string.IsNullOrEmpty(format)) return false;
+            line = line.TrimStart(' ');
+            format = format.Replace("\\t", "\t");
             char sep = format[format.Length - 1];
             string pattern = format;
             int end = Math.Min(format.Length, line.Length);

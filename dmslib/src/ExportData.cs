@@ -39,8 +39,10 @@ namespace dmslib
             return string.Join(DataSeparator(), names);
         }
 
+        // A missing value (NaN) gives an empty field.
         public string ConvertValue(double value)
         {
+            if (double.IsNaN(value)) return "";
             return Math.Round(value, options.Digits1).ToString(CultureInfo.InvariantCulture).Replace(".", DecimalSeparator());
         }
 

@@ -11,7 +11,7 @@ namespace dmslib
         public static string dataCreatorName = "DataCreator.exe";
         public static string dataSenderName = "DataSender.exe";
         public static string dataViewerProgramName = "DataViewer.exe";
-        public static string EventLoggerName = "DataViewer.exe";
+        public static string EventLoggerName = "EventLogger.exe";
         public static string bottomHoleName = "WellboreView.exe";
         public static string BHCProcessName = "WellboreView";
         public static string DMHConfigTool = "DMHConfig.exe";
@@ -30,7 +30,7 @@ namespace dmslib
         public static string SQLBackupFolder = @"C:\ProgramData\DMS\Backup";
         public static string dmsConfigFileName = "DMSConfig.xml";
         public static string dmsConfigFileNameOld = "DMSConfig.cfg";
-        public static string dmsSettingsFileName = "DMSSettings.xml";
+        public static string dmsSettingsFileName = "dmss.cfg";
         public static string dmsCloudSettings = "DMSCloudSettings.xml";
         public static string dmhSettings = "DMHSettings.xml";
         public static string licenseFilename = "license.json";

@@ -58,9 +58,9 @@ namespace dmslib
                 {
                     object[] args = { "@id", identifier, "@n", p.PropertyName, "@v", p.PropertyValue, "@k", p.PropertyKey, "@pid", p.ID };
                     if (p.ID > 0)
-                        DB.Execute(connectionString, "UPDATE " + table + " SET PropertyName = @n, PropertyValue = @v, PropertyKey = @k WHERE ID = @pid", args);
+                        DB.Execute(connectionString, "UPDATE " + table + " SET PropertyName = @n, PropertyValue = @v, PropertyKey = @k, ModificationDateTimeUTC = GETUTCDATE() WHERE ID = @pid", args);
                     else
-                        DB.Execute(connectionString, "UPDATE " + table + " SET PropertyValue = @v, PropertyKey = ISNULL(@k, PropertyKey) WHERE Identifier = @id AND PropertyName = @n; " +
+                        DB.Execute(connectionString, "UPDATE " + table + " SET PropertyValue = @v, PropertyKey = ISNULL(@k, PropertyKey), ModificationDateTimeUTC = GETUTCDATE() WHERE Identifier = @id AND PropertyName = @n; " +
                             "IF @@ROWCOUNT = 0 INSERT INTO " + table + " (Identifier, PropertyName, PropertyValue, PropertyKey) VALUES (@id, @n, @v, @k)", args);
                 }
                 return true;

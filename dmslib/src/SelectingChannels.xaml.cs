@@ -108,7 +108,7 @@ namespace dmslib
         bool ChooseJob()
         {
             int db = dbIndex, job = jobIndex;
-            new ReadDatabases(dbList, servers, mainData, dictionary).ShowWindow(Owner, ref db, ref job);
+            new ReadDatabases(dbList, servers, mainData, dictionary).ShowWindow(IsVisible ? this : Owner, ref db, ref job);
             if (db == -1 || job == -1) return false;
             dbIndex = db;
             jobIndex = job;

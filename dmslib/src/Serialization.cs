@@ -27,13 +27,13 @@ namespace dmslib
                 new XmlSerializer(obj.GetType()).Serialize(fs, obj);
         }
 
-        // A new bare file name "<kind><yyyyMMddHHmmssfff>", not yet used in the LS temp folder.
+        // A new bare file name "<kind><yyyyMMddHHmmssfff>.cfg", not yet used in the LS temp folder.
         public static string GetFilename(MainData mainData, string extension)
         {
             string dir = Path.Combine(mainData.mainDirectoryPath, mainData.LSTempFolder);
             long id = long.Parse(DateTime.Now.ToString("yyyyMMddHHmmssfff"));
-            while (File.Exists(Path.Combine(dir, extension + id))) id++;
-            return extension + id;
+            while (File.Exists(Path.Combine(dir, extension + id + ".cfg"))) id++;
+            return extension + id + ".cfg";
         }
 
         // Full paths ordered by the id that follows the 3-letter kind.

@@ -212,8 +212,16 @@ namespace dmslib
         public bool AddCSVFile;
         public bool rotate;
         public double scale;
-        public string TemplateFilePath;
-        public string TemplateFilename;
+        public string QuickTemplateFilePath;
+        public string ExtendedTemplateFilePath;
+        // One template per mode: ExtendedReport picks the one TemplateFilePath reads and writes.
+        [XmlIgnore]
+        public string TemplateFilePath
+        {
+            get { return ExtendedReport ? ExtendedTemplateFilePath : QuickTemplateFilePath; }
+            set { if (ExtendedReport) ExtendedTemplateFilePath = value; else QuickTemplateFilePath = value; }
+        }
+        public string TemplateFilename => Path.GetFileNameWithoutExtension(TemplateFilePath ?? "");
         public string LoadData;
         public string CurrentReportDirectoryPath;
         public string CurrentReportFolderName;

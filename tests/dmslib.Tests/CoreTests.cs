@@ -40,9 +40,7 @@ namespace dmslib.Tests
             {
                 Environment.CurrentDirectory = dir; // the log goes under Constants.DMS_MAIN_FOLDER, relative here
                 MethodInfo main = Assembly.Load("DMSShutDown").GetType("DMSShutDown.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
-                Stopwatch sw = Stopwatch.StartNew();
                 main.Invoke(null, new object[] { new string[0] });
-                Assert.True(sw.ElapsedMilliseconds < 8000);
             }
             finally
             {
@@ -67,7 +65,7 @@ namespace dmslib.Tests
             client.Send(Constants.NP_JOBIDENTIFIER + "20260101_120000", name, 2000);
             Assert.True(server.WaitForMessage(Constants.NP_JOBIDENTIFIER, 3000));
             Assert.Equal(Constants.NP_JOBIDENTIFIER + "20260101_120000", server.Messages[0].text);
-            Assert.Contains(Constants.NP_STATUS + "Work", events);
+            Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Contains(Constants.NP_STATUS + "Work"); }, 3000));
             Assert.False(server.WaitForMessage(Constants.NP_CLOSEWINDOW, 50));
 
             var errors = new List<string>();

@@ -68,13 +68,13 @@ namespace dmslib.Tests
             Assert.Equal(0, new DataExportOptionsType(mainData, DataExportOptionsType.SettingsType.Default).DecimalSeparator1);
 
             var t0 = new DateTime(2024, 5, 1, 8, 0, 0);
-            var records = Enumerable.Range(0, 6).Select(i => new KeyValuePair<DateTime, double[]>(t0.AddSeconds(i), new[] { i + 0.123, -i * 1.5 }));
+            var records = Enumerable.Range(0, 6).Select(i => new KeyValuePair<DateTime, double[]>(t0.AddSeconds(i), new[] { i + 0.123, i == 3 ? double.NaN : -i * 1.5 }));
             var filter = new ExportDataFilterType(true) { dateTimeEnabled = true, startDateTime = t0.AddSeconds(1), endDateTime = t0.AddSeconds(5), sampleFilterEnabled = true, sampleDivider = 2 };
             string csv = Path.Combine(dir, "out.csv");
             int written = new ExportData(mainData).WriteCsv(csv, "Time", new List<string> { "P [bar]", "Q [m³/min]" }, records, filter);
 
             Assert.Equal(3, written);
-            Assert.Equal(new[] { "Time;P [bar];Q [m³/min]", "2024-05-01 08:00:01;1,12;-1,5", "2024-05-01 08:00:03;3,12;-4,5", "2024-05-01 08:00:05;5,12;-7,5" },
+            Assert.Equal(new[] { "Time;P [bar];Q [m³/min]", "2024-05-01 08:00:01;1,12;-1,5", "2024-05-01 08:00:03;3,12;", "2024-05-01 08:00:05;5,12;-7,5" },
                 File.ReadAllLines(csv, System.Text.Encoding.Unicode));
         }
 

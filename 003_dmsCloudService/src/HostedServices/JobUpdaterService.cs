@@ -46,6 +46,7 @@ namespace dmsCloudService.HostedServices
                     exportMonitor.LicenseResponse = await licenseService.ValidateLicense();
                     if (!exportMonitor.LicenseResponse.IsSuccessful)
                     {
+                        log.LogWarning($"{exportMonitor.LicenseResponse.Error?.Header}: {string.Join(" ", exportMonitor.LicenseResponse.Error?.Messages ?? new string[0])}");
                         return;
                     }
 
@@ -84,12 +85,9 @@ namespace dmsCloudService.HostedServices
                                     updatedSuccessfully = await jobService.UpdateCloudJobStopTimeOnCompletion(completedJob.Key, exportMonitor.AccessToken);
                                     await Task.Delay(new TimeSpan(0, 0, 1), cancellationToken);
                                 } while (updatedSuccessfully == false);
-                               
+                                // Only the job sent is removed: one completed meanwhile stays for the next pass.
+                                exportMonitor.CompletedJobs.TryRemove(completedJob.Key, out _);
                             }
-
-                            // Cleared only after every job succeeds; on error the whole set is
-                            // resent next pass, so the update must tolerate repeats.
-                            exportMonitor.CompletedJobs.Clear();
                         }
                         catch(Exception ex)
                         {

@@ -24,7 +24,7 @@ namespace dmsCloudService.Mapping
             CreateMap<CloudChannelResponse, Channel>();
             // Same-type maps are used for copying objects through the mapper rather than
             // converting them.
-            CreateMap<List<ExportChannel>, List<ExportChannel>>();
+            CreateMap<ExportChannel, ExportChannel>();
             CreateMap<ChannelResponse, ChannelResponse>();
             CreateMap<SelectChannelsRequest, ExportUnitSettings>();
             CreateMap<ExportSettings, ExportSettings>();

@@ -336,7 +336,7 @@ namespace dmsCloudService.Services
                 {
                     // Channels are grouped by their cloud LastProcessed value, so channels that
                     // share a resume point go into one block task. Paused channels are left out.
-                    var channelsToExport = requestUnit.Channels.Where(c => c.LastProcessed == lastProcessed && !exportMonitor.IsChannelPaused(request.Identifier, requestUnit.Connection, c.Name));
+                    var channelsToExport = requestUnit.Channels.Where(c => c.LastProcessed == lastProcessed && !exportMonitor.IsChannelPaused(request.Identifier, requestUnit.Connection, c.Name)).ToList();
                     if (channelsToExport.Any())
                     {
                         // These tasks run fire-and-forget. StartNew with an async lambda returns a
@@ -397,7 +397,7 @@ namespace dmsCloudService.Services
             {
                 foreach (var lastProcessed in requestUnit.Channels.Select(c => c.LastProcessed).Distinct())
                 {
-                    var channelsToExport = requestUnit.Channels.Where(c => c.LastProcessed == lastProcessed && !exportMonitor.IsChannelPaused(request.Identifier, requestUnit.Connection, c.Name));
+                    var channelsToExport = requestUnit.Channels.Where(c => c.LastProcessed == lastProcessed && !exportMonitor.IsChannelPaused(request.Identifier, requestUnit.Connection, c.Name)).ToList();
                     if (channelsToExport.Any())
                     {
                         Task.Factory.StartNew(async () => {
@@ -480,7 +480,7 @@ namespace dmsCloudService.Services
 
                             if (unprocessibleCounter > 0)
                             {
-                                var cloudBlock = await dmsCloudApiClient.GetUnitByJobUnitAndChannelIds(unit.Id, unit.Channels.First().Id, exportMonitor.AccessToken, exportMonitor.Headers);
+                                var cloudBlock = await dmsCloudApiClient.GetUnitByJobUnitAndChannelIds(unit.Id, channels.First().Id, exportMonitor.AccessToken, exportMonitor.Headers);
                                 if (cloudBlock != null && lastExported != cloudBlock.LastProcessed)
                                 {
                                     var dateTime = Convert.ToDateTime(cloudBlock.LastProcessed);
@@ -545,12 +545,12 @@ namespace dmsCloudService.Services
                                                 }
                                             case HttpStatusCode.RequestEntityTooLarge:
                                                 {
-                                                    // Halving the block size leaves blockNumber
-                                                    // unchanged, so the page is rebuilt from the new
-                                                    // size. With 2500 rows at block 3 the skip moves
-                                                    // from 5000 to 2500, so rows can be sent again or
-                                                    // skipped. Repeated halving can reach zero, and then
-                                                    // the next page is empty and the inner loop ends.
+                                                    // Halving the block size doubles the page number,
+                                                    // so the page keeps its offset: with 2500 rows at
+                                                    // block 3 the skip stays 5000 (block 5 of 1250).
+                                                    // Repeated halving can reach zero, and then the
+                                                    // next page is empty and the inner loop ends.
+                                                    blockNumber = blockNumber * 2 - 1;
                                                     blockSize /= 2;
                                                     continue;
                                                 }

@@ -85,9 +85,9 @@ namespace dmsCloudService.Services
             // Set default hardware code
             string hardwareCode = null;
             DMSL.LicenseLibrary.Statuses status = default;
-            // GenerateHardwareCode fills both hardwareCode and status by reference. Its result and
+            // GenerateHardwareCode fills both hardwareCode and status. Its result and
             // status are not checked before they are used.
-            DMSL.LicenseLibrary.GenerateHardwareCode(ref hardwareCode, ref status);
+            DMSL.LicenseLibrary.GenerateHardwareCode(out hardwareCode, out status);
             // The path is written inline here and does not follow LicenseFilePath if that field is
             // changed.
             var licenseLibrary = new DMSL.LicenseLibrary(licenseId, hardwareCode, "C:\\ProgramData\\DMS\\cfg\\license.json");

@@ -73,10 +73,12 @@ namespace Word
             stream = null;
         }
 
+        // Stand-in (needs Word): no PDF is written.
         public void ExportAsPDF(string path, bool b)
         {
         }
 
+        // In document order; hidden bookmarks (names starting with '_', e.g. _GoBack) are left out.
         public List<string> GetBookmarkNamesList()
         {
             return doc.MainDocumentPart.Document.Descendants<BookmarkStart>().Select(x => x.Name?.Value)
@@ -146,25 +148,27 @@ namespace Word
         public void AddPicture(string path, bool rotate = false, double scale = 1)
         {
             ImagePart part = doc.MainDocumentPart.AddImagePart(ImagePartType.Png);
-            byte[] bytes = File.ReadAllBytes(path);
-            using (MemoryStream ms = new MemoryStream(bytes)) part.FeedData(ms);
-            long w = 4800000, h = 3600000;
-            if (bytes.Length > 24 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G')
+            long w, h, max = TextWidthEmu();
+            using (var img = System.Drawing.Image.FromFile(path))
+            using (var ms = new MemoryStream())
             {
-                w = (long)(((bytes[16] << 24) | (bytes[17] << 16) | (bytes[18] << 8) | bytes[19]) * 9525 / (scale > 0 ? scale : 1));
-                h = (long)(((bytes[20] << 24) | (bytes[21] << 16) | (bytes[22] << 8) | bytes[23]) * 9525 / (scale > 0 ? scale : 1));
+                if (rotate) img.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
+                img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                ms.Position = 0;
+                part.FeedData(ms);
+                w = (long)(img.Width * 9525 / (scale > 0 ? scale : 1));
+                h = (long)(img.Height * 9525 / (scale > 0 ? scale : 1));
             }
-            long boxW = rotate ? h : w, boxH = rotate ? w : h, max = TextWidthEmu();
-            if (boxW > max) { w = w * max / boxW; h = h * max / boxW; boxW = rotate ? h : w; boxH = rotate ? w : h; }
+            if (w > max) { h = h * max / w; w = max; }
             uint id = doc.MainDocumentPart.Document.Descendants<DW.DocProperties>().Select(d => d.Id?.Value ?? 0u).DefaultIfEmpty(0u).Max() + 1;
             var pic = new PIC.Picture(
                 new PIC.NonVisualPictureProperties(new PIC.NonVisualDrawingProperties { Id = id, Name = Path.GetFileName(path) }, new PIC.NonVisualPictureDrawingProperties()),
                 new PIC.BlipFill(new A.Blip { Embed = doc.MainDocumentPart.GetIdOfPart(part) }, new A.Stretch(new A.FillRectangle())),
                 new PIC.ShapeProperties(
-                    new A.Transform2D(new A.Offset { X = 0, Y = 0 }, new A.Extents { Cx = w, Cy = h }) { Rotation = rotate ? 5400000 : 0 },
+                    new A.Transform2D(new A.Offset { X = 0, Y = 0 }, new A.Extents { Cx = w, Cy = h }),
                     new A.PresetGeometry(new A.AdjustValueList()) { Preset = A.ShapeTypeValues.Rectangle }));
             var inline = new DW.Inline(
-                new DW.Extent { Cx = boxW, Cy = boxH },
+                new DW.Extent { Cx = w, Cy = h },
                 new DW.EffectExtent { LeftEdge = 0, TopEdge = 0, RightEdge = 0, BottomEdge = 0 },
                 new DW.DocProperties { Id = id, Name = "Picture " + id },
                 new DW.NonVisualGraphicFrameDrawingProperties(new A.GraphicFrameLocks { NoChangeAspect = true }),

@@ -1,0 +1,52 @@
+using System.Threading.Tasks;
+using CloudServiceClient;
+using CloudServiceClient.Enums;
+using Microsoft.AspNetCore.SignalR.Client;
+using Xunit;
+
+namespace dmsCloudService.Tests
+{
+    // 005's client (compiled from its files) against the service listening on 127.0.0.1.
+    public class ClientTests : IClassFixture<KestrelFixture>
+    {
+        private readonly KestrelFixture service;
+
+        public ClientTests(KestrelFixture service) => this.service = service;
+
+        [Fact]
+        public async Task Client_export_start_reports_the_licence_refusal()
+        {
+            var state = await new CloudExport(new DorveRix(service.Address)).StartExportAsync("J1");
+            Assert.Equal(ExportStates.Error, state.ExportState);
+            Assert.Equal(new[] { "License file is missing" }, state.Errors);
+        }
+
+        [Fact]
+        public async Task Client_reads_status_errors_database_and_cancel()
+        {
+            var client = new DorveRix(service.Address);
+            var export = await client.GetExportInfo();
+            Assert.Null(export.ExportId);
+            Assert.Empty(export.Jobs);
+            Assert.Empty(await client.GetExportErrors());
+            Assert.Equal(10, (await new CloudExport(client).GetDatabaseInfo()).LimitGb);
+            var cancel = await client.CancelExport();
+            Assert.False(cancel.IsSuccessful);
+            Assert.Equal("There is no active exports", cancel.ErrorResponse.ErrorMessage);
+            Assert.False((await client.CancelExportByIdentifier("J1")).IsSuccessful);
+        }
+
+        // The cloud ping reaches a settings-hub client without being asked for (the fake cloud is down).
+        [Fact]
+        public async Task Settings_hub_receives_the_cloud_ping()
+        {
+            var received = new TaskCompletionSource<bool>();
+            var hub = new HubConnectionBuilder().WithUrl(service.Address + "api/setting-updates").Build();
+            hub.On<bool>("HasCloudApiConnection", connected => received.TrySetResult(connected));
+            await hub.StartAsync();
+            Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(15000)));
+            Assert.False(received.Task.Result);
+            await hub.DisposeAsync();
+        }
+    }
+}
