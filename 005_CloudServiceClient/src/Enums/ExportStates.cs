@@ -16,6 +16,8 @@ namespace CloudServiceClient.Enums
         /// <summary>
         /// Exporting error, for example: server cannot be reached.
         /// </summary>
-        Error
+        Error,
+        Running = Exporting,
+        Done = Completed
     }
 }
