@@ -116,8 +116,11 @@ namespace Imex
             {
                 if (dmslib.DateTimeFunction.IsFuLLFormat(datetimeFormat) == false)
                 {
-                    datetime = new DateTime(startJobDateTime.Year, startJobDateTime.Month, startJobDateTime.Day,
-                                            datetime.Hour, datetime.Minute, datetime.Second, datetime.Millisecond);
+                    if (datetimeFormat.StartsWith("sss") || datetimeFormat.StartsWith("mmm") || datetimeFormat.StartsWith("hhh"))
+                        datetime = startJobDateTime.AddTicks(datetime.Ticks);
+                    else
+                        datetime = new DateTime(startJobDateTime.Year, startJobDateTime.Month, startJobDateTime.Day,
+                                                datetime.Hour, datetime.Minute, datetime.Second, datetime.Millisecond);
                     if (lastDateTimeDefined == true)
                     {
                         // Equal times are not advanced here, so FillData can still detect them as

@@ -203,9 +203,8 @@ namespace Imex
             }
             else
             {
-                // Close does not stop the rest of this handler, which then runs with the default
-                // mainData.
                 this.Close();
+                return;
             }
 
             serverList = dmslib.DB.GetServerList(Environment.MachineName, primaryServer, secondaryServer, serverIpList, mainData.SQLServerName);
@@ -216,7 +215,7 @@ namespace Imex
             else
                 option = dmslib.Checker.Options.ImexImport;
             bool result = false;
-            result = dmslib.Checker.Access(mainData, licensePath, option, out licStatus);
+            result = dmslib.Checker.Access(mainData, licensePath, option, ref licStatus);
             if (result)
             {
                 if (licStatus.warning1 || licStatus.warning2)
@@ -572,6 +571,7 @@ namespace Imex
                             // zero-based line index.
                             cbDataStartIndex.SelectedIndex = lasFile.FirstRecordLineNumber;
                             dpProperties.Visibility = Visibility.Visible;
+                            lvProperties.ItemsSource = null;
                             lvProperties.Items.Clear();
                             lvProperties.ItemsSource = lasFile.GetPropertiesForDMS();
                             CheckDateTimeFormat();
@@ -633,7 +633,7 @@ namespace Imex
                         }
                     }
                     DateTime v1; string v2;
-                    if (dmslib.DateTimeFunction.ExcludeDatetime(ReadChoosenLine(tbFilepath.Text, cbDataStartIndex.SelectedIndex + 1), tbDateTimeFormat.Text, out v1, out v2, true))
+                    if (dmslib.DateTimeFunction.ExcludeDatetime(ReadChoosenLine(tbFilepath.Text, cbDataStartIndex.SelectedIndex + 1), tbDateTimeFormat.Text, out v1, out v2, true) && v1.Year > 1) // an elapsed time (sss, mmm, hhh) is no start date
                         dpStartDateTime.Value = v1;
                     btnRefresh.IsEnabled = true;
                     RefreshPreview();
@@ -706,7 +706,7 @@ namespace Imex
                 f0.Owner = this;
                 if (f0.ShowWindow())
                 {
-                    tbChannelList.Text = newFilepath + ".txt";
+                    tbChannelList.Text = Path.Combine(Instance.mainData.mainDirectoryPath, Instance.mainData.unitsFolder, newFilepath + ".txt");
                 }
             }
         }
@@ -732,7 +732,7 @@ namespace Imex
             // line.
             if (rbChannelNamesInDataFile.IsChecked == true && (cbDataStartIndex.SelectedIndex <= cbChannelNamesIndex.SelectedIndex || cbDataStartIndex.SelectedIndex <= cbChannelUnitsIndex.SelectedIndex))
                 errors += dictionary.Translate("ValueLineIndexMustBeBiggerThanChannelNamesAndUnitsIndexes!") + Environment.NewLine;
-            if (String.IsNullOrWhiteSpace(tbDateTimeFormat.Text)) errors += "- '" + lblUnitName.Content + "' " + dictionary.Translate("cannotBeEmpty") + Environment.NewLine;
+            if (String.IsNullOrWhiteSpace(tbDateTimeFormat.Text)) errors += "- '" + lblDateTimeFormat.Content + "' " + dictionary.Translate("cannotBeEmpty") + Environment.NewLine;
             if ((CheckDateTimeFormat() == false)) errors += "- '" + lblDateTimeFormat.Content + "' " + dictionary.Translate("incorrectFormat!") + Environment.NewLine;
 
             if (errors != "")
@@ -1686,6 +1686,7 @@ namespace Imex
         private void btnAddAll_Click(object sender, RoutedEventArgs e)
         {
             SelectAllChannels();
+            ChannelListFromSelection();
             RefreshChannelList();
             CountRecords(dataTableInfos);
         }
@@ -1693,6 +1694,7 @@ namespace Imex
         private void btnRemoveAll_Click(object sender, RoutedEventArgs e)
         {
             DeselectAllChannels();
+            ChannelListFromSelection();
             RefreshChannelList();
             CountRecords(dataTableInfos);
         }
@@ -1703,6 +1705,7 @@ namespace Imex
             {
                 dmslib.ReadChannels f0 = new dmslib.ReadChannels(dbl, currentDbIndex, currentJobIndex, mainData, dictionary);
                 dbl = f0.ShowWindow(this);
+                ChannelListFromSelection();
                 RefreshChannelList();
             }
             catch (Exception b1)
@@ -1730,6 +1733,22 @@ namespace Imex
             }
         }
 
+        // The channels marked in the job become the export list; listed channels keep their settings.
+        private void ChannelListFromSelection()
+        {
+            dmslib.JobType job = dbl[currentDbIndex].jobList[currentJobIndex];
+            List<dmslib.ChannelViewType> list = new List<dmslib.ChannelViewType>();
+            foreach (dmslib.UnitType unit in job.unitList)
+                foreach (dmslib.ChannelType channel in unit.channelList.Where(x => x.isSelected))
+                {
+                    dmslib.ChannelViewType cw = ldData.channelList.Find(x => x.unitConnection == unit.connection && x.channelName == channel.name)
+                        ?? new dmslib.ChannelViewType { identifier = job.identifier, unitConnection = unit.connection, channelName = channel.name };
+                    dmslib.SelectingChannels.ChangeIdInChannel(cw, list.Count, dbl);
+                    list.Add(cw);
+                }
+            ldData.channelList = list;
+        }
+
         private void RefreshChannelList()
         {
             lvChannels.Items.Clear();
@@ -1738,6 +1757,8 @@ namespace Imex
             foreach (dmslib.UnitType unit in dbl[currentDbIndex].jobList[currentJobIndex].unitList)
             {
                 selectedChannelCnt_all += unit.channelList.Count;
+                foreach (dmslib.ChannelType channel in unit.channelList)
+                    channel.isSelected = ldData.channelList.Exists(x => x.unitConnection == unit.connection && x.channelName == channel.name);
             }
             foreach (dmslib.ChannelViewType cw in ldData.channelList)
             {

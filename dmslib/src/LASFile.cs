@@ -83,8 +83,8 @@ namespace dmslib
             };
         }
 
-        // Channels = the curves after the time curve(s); dateTimeParsed = import format of the time
-        // column(s) followed by the separator " ".
+        // Channels = the time column first (Imex skips index 0 as the date-time), then the curves after the
+        // time curve(s); dateTimeParsed = import format of the time column(s) followed by the separator " ".
         public bool GetFileInformationForDMS(out List<ChannelListType> channels, out string dateTimeParsed, out string message)
         {
             channels = new List<ChannelListType>();
@@ -107,6 +107,7 @@ namespace dmslib
                 message = "The index curve " + curves[0].Mnemonic + " is not a time.";
                 return false;
             }
+            channels.Add(new ChannelListType { name = curves[0].Mnemonic + (timeCurves == 2 ? " " + curves[1].Mnemonic : ""), unit = dateTimeParsed });
             dateTimeParsed += " ";
             for (int i = timeCurves; i < curves.Count; i++)
                 channels.Add(new ChannelListType { name = curves[i].Mnemonic, unit = curves[i].Unit });

@@ -33,7 +33,7 @@ namespace dmslib.Tests
             string error;
             Assert.True(las.ReadFile(path, out error), error);
             Assert.True(las.GetFileInformationForDMS(out var channels, out var format, out var message), message);
-            Assert.Equal(new[] { "PRES:bar", "RATE:m³/min" }, channels.Select(c => c.name + ":" + c.unit));
+            Assert.Equal(new[] { "TIME:sss", "PRES:bar", "RATE:m³/min" }, channels.Select(c => c.name + ":" + c.unit));
             Assert.Equal("sss ", format);
             Assert.Equal("0 10.5 1.2", File.ReadAllLines(path)[las.FirstRecordLineNumber]);
             var props = las.GetPropertiesForDMS().Cast<LASFile.PropertyType>().ToList();
@@ -49,7 +49,7 @@ namespace dmslib.Tests
             Assert.True(las.ReadFile(Write("a.las", "~V", "WRAP. NO :", "~C", "DATE.DD/MM/YYYY :", "TIME.HH:MM:SS :", "P.bar :", "~A", "01/02/2024 10:00:00 1"), out error));
             Assert.True(las.GetFileInformationForDMS(out channels, out format, out message));
             Assert.Equal("dd/MM/yyyy HH:mm:ss ", format);
-            Assert.Equal("P", channels.Single().name);
+            Assert.Equal(new[] { "DATE TIME", "P" }, channels.Select(c => c.name));
 
             Assert.True(las.ReadFile(Write("b.las", "~C", "DEPT.M :", "GR.API :", "~A", "1 2"), out error));
             Assert.False(las.GetFileInformationForDMS(out channels, out format, out message));
