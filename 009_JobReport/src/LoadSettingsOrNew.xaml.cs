@@ -59,15 +59,15 @@ namespace JobReport
             RefreshReportList();
 
             string licenseFullFilename = Path.Combine(mainData.mainDirectoryPath, mainData.configFolder, mainData.licenseFilename);
-            Checker.Statuses statuses;
+            Checker.Statuses statuses = null;
             // Licencinis patikrinimas - siuntimas el. paštu.
-            Checker.Access(mainData, licenseFullFilename, Checker.Options.JOBREPORT_LICENSE_SENTEMAIL, out statuses);
+            Checker.Access(mainData, licenseFullFilename, Checker.Options.JOBREPORT_LICENSE_SENTEMAIL, ref statuses);
             // The e-mail button is collapsed in XAML and is shown only when the licence check
             // passes.
             if (statuses.valid)
                 btnSendEmail.Visibility = Visibility.Visible;
             // Licencinis patikrinimas - JobReport_extended
-            Checker.Access(mainData, licenseFullFilename, Checker.Options.JOBREPORT_LICENSE_EXTENDED, out statuses);
+            Checker.Access(mainData, licenseFullFilename, Checker.Options.JOBREPORT_LICENSE_EXTENDED, ref statuses);
             // The extended report group is visible by default and is hidden only when its licence
             // check fails.
             if (!statuses.valid)

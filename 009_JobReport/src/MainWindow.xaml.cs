@@ -178,10 +178,10 @@ namespace JobReport
             bool qjrValid = false;
             // Either license enables the program. The extended-license warning takes precedence in
             // the banner, and red means warning2, orange warning1.
-            qjrValid = Checker.Access(mainData, licensePath, Checker.Options.quickJobReport, out qjrlicStatus);
+            qjrValid = Checker.Access(mainData, licensePath, Checker.Options.quickJobReport, ref qjrlicStatus);
             //
             bool ejrValid = false;
-            ejrValid = Checker.Access(mainData, licensePath, Checker.Options.extendedJobReport, out ejrlicStatus);
+            ejrValid = Checker.Access(mainData, licensePath, Checker.Options.extendedJobReport, ref ejrlicStatus);
 
             if (qjrValid || ejrValid)
             {
@@ -341,6 +341,7 @@ namespace JobReport
             {
                 db = new DB(mainData);
                 // Choose first job
+                dbList.Clear();
                 DatabaseType dbInfo = new DatabaseType() { ip = Environment.MachineName, port = mainData.SQLServerName };
                 dbList.Add(dbInfo);
                 dbList[0].jobList = db.ReadJobList();
@@ -375,7 +376,7 @@ namespace JobReport
                 // start with fast loading; only if this screen is visible - display MainWindow 'LoadSettingsOrNew'
                 this.Visibility = Visibility.Collapsed;
 
-                loadSettingsOrNew = new LoadSettingsOrNew(lddata.jobReportSettings, reportSettingsDirectory, reportTemplatesDirectory, mainData, dictionary, dbList[selectedDbIndex].jobList);
+                loadSettingsOrNew = new LoadSettingsOrNew(lddata.jobReportSettings, reportSettingsDirectory, reportTemplatesDirectory, mainData, dictionary, selectedDbIndex != -1 ? dbList[selectedDbIndex].jobList : null);
                 loadSettingsOrNew.Owner = this;
 
                 if (!loadSettingsOrNew.ShowWindow(out quickReport))
@@ -927,6 +928,7 @@ namespace JobReport
         {
             // The date bookmarks must lie within the job and start must be before end. Otherwise
             // nothing is created.
+            if (selectedDbIndex == -1 || selectedJobIndex == -1) return;
             if (!CheckStartAndEndTime(dbList[selectedDbIndex].jobList[selectedJobIndex].startJob, dbList[selectedDbIndex].jobList[selectedJobIndex].stopJob)) return;
 
             if (quickReport) lddata.jobReportSettings.CurrentWindows = cbCurrentWindowsOrTemplate.SelectedIndex == 0;
@@ -1113,7 +1115,7 @@ namespace JobReport
 
                 if (setDateTime)
                 {
-                    if (jobProperties.TryReadJobProperties(ref properties))
+                    if (jobProperties.TryReadJobProperties(out properties))
                     {
                         foreach (JobProperties.PropertyType property in properties)
                         {
@@ -1734,8 +1736,7 @@ namespace JobReport
             ComboBox comboBox = sender as ComboBox;
             if (comboBox.SelectedIndex != -1) dpChooseItems.Visibility = Visibility.Visible;
 
-            // Index 0 means current windows, 1 a saved set, and 2 a new window. Index 2 is set
-            // elsewhere, since the combo lists only two items.
+            // Index 0 means current windows, 1 a saved set, and 2 a new window.
             if (comboBox.SelectedIndex == 0)
             {
                 ucWindowTemplate2.Visibility = Visibility.Collapsed;

@@ -122,10 +122,10 @@ namespace JobReport
 
             // License
             String filepath = Path.Combine(mainData.mainDirectoryPath, mainData.configFolder, mainData.licenseFilename);
-            Checker.Statuses statuses;
+            Checker.Statuses statuses = null;
             // Send e-mail is collapsed in the markup and becomes visible only when the license
             // check reports valid for these options.
-            Checker.Access(mainData, filepath, Checker.Options.AdminJob | Checker.Options.External, out statuses);
+            Checker.Access(mainData, filepath, Checker.Options.AdminJob | Checker.Options.External, ref statuses);
             if (statuses.valid)
             {
                 btnSendEmail.Visibility = Visibility.Visible;
