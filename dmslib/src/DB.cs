@@ -629,12 +629,19 @@ namespace dmslib
             return dt.Rows.Cast<DataRow>().Select(r => r.ItemArray.Select(ToText).ToList()).ToList();
         }
 
+        // A corrected twin [ch_1] stays NULL until corrected; read beside [ch], it then gives the raw value.
+        internal static string SelectColumns(List<string> columns)
+        {
+            return string.Join(",", columns.Select(c => c.EndsWith("_1") && columns.Contains(c.Substring(0, c.Length - 2))
+                ? "ISNULL(" + Q(c) + "," + Q(c.Substring(0, c.Length - 2)) + ") AS " + Q(c) : Q(c)));
+        }
+
         // Rows fromId..toId as text in column order; null on error. a and b are kept for the callers' sake.
         public void ReadDataInclId(string table, List<string> columns, int fromId, int toId, int a, int b, out List<List<string>> data)
         {
             try
             {
-                data = ToRows(Select(ConnectionString, "SELECT " + string.Join(",", columns.Select(Q)) + " FROM " + T(table) +
+                data = ToRows(Select(ConnectionString, "SELECT " + SelectColumns(columns) + " FROM " + T(table) +
                     " WHERE Id BETWEEN @from AND @to ORDER BY Id", "@from", fromId, "@to", toId));
             }
             catch (Exception ex) { Log("ReadDataInclId: " + ex.Message); data = null; }

@@ -112,6 +112,7 @@ namespace dmslib.Tests
             var points = DB.ToDataPoints(Table("Id,DateTime,P1", new object[] { 5, start, "1.5" }, new object[] { 6, start, null }));
             Assert.Equal(5, points.Single().recordId);
             Assert.Equal(1.5, points[0].value);
+            Assert.Equal("[Id],[P1],ISNULL([P1_1],[P1]) AS [P1_1]", DB.SelectColumns(new List<string> { "Id", "P1", "P1_1" }));
             Assert.Equal("5|2026-01-02 03:04:05.000|1.5", string.Join("|", DB.ToRows(Table("Id,DateTime,P1", new object[] { 5, start.ToString("yyyy-MM-dd HH:mm:ss.fff"), "1.5" }))[0]));
 
             var props = JobProperties.ToProperties(Table("ID,PropertyName,PropertyValue,PropertyKey", new object[] { 3, "Well", "A-1", null }));
