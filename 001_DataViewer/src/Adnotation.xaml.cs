@@ -46,7 +46,7 @@ namespace DataViewer
                     lineLength = tbText.GetLineLength(i);
             }
 
-            return tbText.Text;
+            return text;
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)

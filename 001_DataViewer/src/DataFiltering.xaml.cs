@@ -619,11 +619,10 @@ namespace DataViewer
             double sum = 0;
             double average = 0;
 
-            // The sum stops before endIndex, so the end point is not counted, yet the result is
-            // written to startIndex..endIndex inclusive.
-            for (int i = startIndex; i < endIndex; i++)
+            // The mean of startIndex..endIndex inclusive, written to the same points.
+            for (int i = startIndex; i <= endIndex; i++)
                 sum += points[i];
-            average = sum / (endIndex - startIndex);
+            average = sum / (endIndex - startIndex + 1);
 
             for (int i = 0; i < points.Length; i++)
             {
@@ -946,10 +945,6 @@ namespace DataViewer
 
                     await task1;
 
-                    // This is reset after each channel, so during the gap before the next
-                    // channel's task Window_Closing does not see a save in progress.
-                    savingInProgress = false;
-
                     pbProgress.Visibility = Visibility.Hidden;
                     gdAll.IsEnabled = true;
 
@@ -960,6 +955,7 @@ namespace DataViewer
                 }
 
             }
+            savingInProgress = false;
             if (!done)
             {
                 MessageBox.Show(dictionary.Translate("SavingDataInDatabaseError!") + Environment.NewLine +

@@ -609,13 +609,14 @@ namespace DataViewer
                 }
             }
 
-            // Markers are sorted by time, and each tag is then recomputed as 13001 plus
-            // databaseID. The cursor tags are not updated here.
+            // Markers are sorted by time, and each tag (annotation and its cursor) is then
+            // recomputed as 13001 plus databaseID.
             eventListWithAnnotations.Sort((x, y) => x.eventData.Datetime.CompareTo(y.eventData.Datetime));
 
             for(int i = 0; i < eventListWithAnnotations.Count; i++)
             {
                 eventListWithAnnotations[i].annotation.Tag = 13001 + eventListWithAnnotations[i].eventData.databaseID;
+                eventListWithAnnotations[i].cursor.Tag = eventListWithAnnotations[i].annotation.Tag;
             }
 
             if (wereRemoved)
@@ -804,18 +805,5 @@ namespace DataViewer
             chart.EndUpdate();
         }
         
-        #region Structs
-        
-        /// <summary>
-        /// Pairs one logged event with its chart annotation and cursor. As a struct it is copied by
-        /// value, so any change made to a copy taken out of a list does not reach the list entry.
-        /// </summary>
-        public struct EventType
-        {
-            public AnnotationXY annotation;
-            public EventLogger.EventType eventData;
-            public LineSeriesCursor cursor;
-        }
-        #endregion
     }
 }

@@ -19,10 +19,7 @@ namespace DataViewer
 {
     public partial class MainWindow : Window
     {
-        public dmslib.LDData ldData;
-        public static LightningChartLib.WPF.Charting.LightningChart chart;
         internal System.Windows.Controls.Canvas canvas;
-        public dct.LngDictionary dictionary;
         public void RemoveAnnotiation(object tag)
         {
             chart.BeginUpdate();

@@ -130,7 +130,7 @@ namespace DataViewer
             {
                 annotation.Highlight = Highlight.Off;
 
-                if (_ldData.colorTheme == ColorTheme.Default)
+                if (_ldData.colorTheme == (int)ColorTheme.Default)
                 {
                     annotation.BorderVisible = false;
 
@@ -142,7 +142,7 @@ namespace DataViewer
                     annotation.TextStyle.Color = Colors.Red;
                     annotation.TextStyle.Color = Colors.Black;
                 }
-                else if (_ldData.colorTheme == ColorTheme.Light)
+                else if (_ldData.colorTheme == (int)ColorTheme.Light)
                 {
                     annotation.BorderVisible = false;
 
@@ -154,7 +154,7 @@ namespace DataViewer
                     annotation.TextStyle.Color = Colors.Red;
                     annotation.TextStyle.Color = Colors.Black;
                 }
-                else if (_ldData.colorTheme == ColorTheme.Material)
+                else if (_ldData.colorTheme == (int)ColorTheme.Material)
                 {
                     annotation.BorderVisible = false;
 
@@ -166,7 +166,7 @@ namespace DataViewer
                     annotation.TextStyle.Color = Colors.Red;
                     annotation.TextStyle.Color = Colors.Black;
                 }
-                else if (_ldData.colorTheme == ColorTheme.White)
+                else if (_ldData.colorTheme == (int)ColorTheme.White)
                 {
                     // Only the White theme shows a border, drawn in grey so the note stands out
                     // against the white background.
@@ -231,7 +231,7 @@ namespace DataViewer
                 else
                     cursor.LineStyle.Width = 2;
 
-                if (_ldData.colorTheme == ColorTheme.Default)
+                if (_ldData.colorTheme == (int)ColorTheme.Default)
                 {
                     // Cursors in the 2001–12999 band are hidden by making them transparent rather
                     // than removed, so they stay in LineSeriesCursors.
@@ -257,7 +257,7 @@ namespace DataViewer
                     // canvas children again.
                     UpdateSlopeFinderLines(Brushes.White);
                 }
-                else if (_ldData.colorTheme == ColorTheme.Light)
+                else if (_ldData.colorTheme == (int)ColorTheme.Light)
                 {
                     if ((int)cursor.Tag > 2000 && (int)cursor.Tag < 13000)
                         ShowOrHideSlopeFinderCursors(cursor, false);
@@ -279,7 +279,7 @@ namespace DataViewer
 
                     UpdateSlopeFinderLines(new SolidColorBrush(Color.FromRgb(71, 73, 87)));
                 }
-                else if (_ldData.colorTheme == ColorTheme.Material)
+                else if (_ldData.colorTheme == (int)ColorTheme.Material)
                 {
                     if ((int)cursor.Tag > 2000 && (int)cursor.Tag < 13000)
                         ShowOrHideSlopeFinderCursors(cursor, false);
@@ -301,7 +301,7 @@ namespace DataViewer
 
                     UpdateSlopeFinderLines(new SolidColorBrush(Color.FromRgb(71, 73, 87)));
                 }
-                else if (_ldData.colorTheme == ColorTheme.White)
+                else if (_ldData.colorTheme == (int)ColorTheme.White)
                 {
                     if ((int)cursor.Tag > 2000 && (int)cursor.Tag < 13000)
                         ShowOrHideSlopeFinderCursors(cursor, false);
@@ -336,22 +336,22 @@ namespace DataViewer
         {
             if (visible)
             {
-                if (ldData.colorTheme == ColorTheme.Default)
+                if (ldData.colorTheme == (int)ColorTheme.Default)
                 {
                     cursor.LineStyle.Color = Colors.Red;
                     cursor.LineStyle.Color = Colors.Gray;
                 }
-                else if (ldData.colorTheme == ColorTheme.Light)
+                else if (ldData.colorTheme == (int)ColorTheme.Light)
                 {
                     cursor.LineStyle.Color = Colors.Red;
                     cursor.LineStyle.Color = Color.FromRgb(71, 73, 87);
                 }
-                else if (ldData.colorTheme == ColorTheme.Material)
+                else if (ldData.colorTheme == (int)ColorTheme.Material)
                 {
                     cursor.LineStyle.Color = Colors.Red;
                     cursor.LineStyle.Color = Color.FromRgb(71, 73, 87);
                 }
-                else if (ldData.colorTheme == ColorTheme.White)
+                else if (ldData.colorTheme == (int)ColorTheme.White)
                 {
                     cursor.LineStyle.Color = Colors.Red;
                     cursor.LineStyle.Color = Color.FromRgb(71, 73, 87);
@@ -435,7 +435,7 @@ namespace DataViewer
             {
                 if ((int)annotation.Tag == (int)tag || (cGOT && (int)annotation.Tag == 13000))
                 {
-                    if (ldData.colorTheme == ColorTheme.Default)
+                    if (ldData.colorTheme == (int)ColorTheme.Default)
                     {
                         annotation.Fill.Color = Colors.White;
                         annotation.Fill.Color = Colors.LightBlue;
@@ -447,7 +447,7 @@ namespace DataViewer
                         annotation.TextStyle.Color = Colors.White;
                         annotation.TextStyle.Color = Colors.Black;
                     }
-                    else if (ldData.colorTheme == ColorTheme.Light)
+                    else if (ldData.colorTheme == (int)ColorTheme.Light)
                     {
                         annotation.Fill.Color = Colors.White;
                         annotation.Fill.Color = Colors.LightGray;
@@ -457,7 +457,7 @@ namespace DataViewer
                         annotation.TextStyle.Color = Colors.White;
                         annotation.TextStyle.Color = Colors.Black;
                     }
-                    else if (ldData.colorTheme == ColorTheme.Material)
+                    else if (ldData.colorTheme == (int)ColorTheme.Material)
                     {
                         annotation.Fill.Color = Colors.White;
                         annotation.Fill.Color = Color.FromRgb(123, 164, 198);
@@ -467,7 +467,7 @@ namespace DataViewer
                         annotation.TextStyle.Color = Colors.White;
                         annotation.TextStyle.Color = Colors.Black;
                     }
-                    else if (ldData.colorTheme == ColorTheme.White)
+                    else if (ldData.colorTheme == (int)ColorTheme.White)
                     {
                         annotation.Fill.Color = Colors.White;
                         annotation.Fill.Color = Colors.LightGray;

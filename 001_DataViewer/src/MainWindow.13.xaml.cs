@@ -29,7 +29,6 @@ using dct;
 using WindowResizeBar;
 
 using Color = System.Windows.Media.Color;
-using ChartEditor;
 using print;
 using Arction.WPF.Gauges;
 
@@ -47,6 +46,7 @@ namespace DataViewer
             public int period_min { get; set; }
             public int period_hour { get; set; }
             public string description { get; set; }
+            public double value { get { return period_hour * 3600 + period_min * 60 + period_sec; } }
         }
 
         private class EventType
@@ -79,7 +79,7 @@ namespace DataViewer
 
                 string fileNameToSave = "";
                 DataExportOptionsType chosenOptions = new DataExportOptionsType();
-                if (dlg.ShowWindow("DataTable", ref fileNameToSave, ref chosenOptions))
+                if (dlg.ShowWindow("DataTable", ref fileNameToSave, out chosenOptions))
                 {
                     eData = new ExportData(
                         mainData,
@@ -478,11 +478,33 @@ namespace DataViewer
             sVCh.ShowDialog();
         }
 
+        internal System.Windows.Controls.Grid gdMainWindow, gdDigitalView, gdDigitalWiev, gdChartView, gdChart, gdDataTableView, gdDemo;
+        internal System.Windows.Controls.Border bdChartView, brdrDgTable;
+        internal System.Windows.Controls.Label lblTitle, lblCurrentDataTime, lblTitle2, lblConnectingToServer, lblDemo;
+        internal System.Windows.Controls.WrapPanel wpLegendOutside1, wpLegendOutside2, wpLegendInside;
+        internal System.Windows.Controls.ScrollViewer svDigitalView;
+        internal System.Windows.Controls.StackPanel spDigitalView, spConnectingToServer;
+        internal System.Windows.Controls.Canvas csRect, canvasHorizontalLines;
+        internal System.Windows.Controls.Image imageValueBox;
+        internal System.Windows.Controls.DockPanel spChartView, dpDataTableView, dpTable;
+        internal System.Windows.Shapes.Rectangle rctFilterRegion, rctWindowCover;
+        internal MouseOverValueBox ucTimeAndValueBox;
+        internal CrossPointSymbol ucCrossPointTimeAndValue;
+        internal Xceed.Wpf.Toolkit.DateTimePicker dtpStartTime, dtpStopTime;
+        internal System.Windows.Controls.RadioButton rbFilter2, rbFilter1;
+        internal System.Windows.Controls.ComboBox cbNrOfRecords, cbFilter, cbTotalFiltering;
+        internal System.Windows.Controls.Button BtnDataTableViewApply, btnDataTableRefresh, btnSearch;
+        internal System.Windows.Controls.DataGrid dgTable;
+        internal System.Windows.Controls.MenuItem cmDataTableViewSetNewValue, cmDataTableViewSelectAll, cmDataTableViewUnselectAll, cmDataTableViewCopy, cmView, cmRectangleFunction, cmRectFuncZooming, cmRectFuncFiltering, cmRectFuncShowInDurationMode, cmRectFuncShowInLogMode, cmRectFuncReset, cmChannels, cmSetVirtualChannels, cmEventLogger, cmAddEvent, cmShowEvents, cmShowInfo, cmShowWarnings, cmShowAlarms, cmShowOnlyActive, cmAnnotationStyle, cmAnnotationStyle_Short, cmAnnotationStyle_ShortWithList, cmAnnotationStyle_Horizontal, cmAnnotationStyle_Vertical, cmAnnotation, cmAddAnnotationWithCursor, cmAddGrowingOverTime, cmAddEmptyAnnotation, cmAnnotationRectangle, cmAnnotationRectangleArrow, cmAnnotationRoundedRectangle, cmAnnotationRoundedRectangleArrow, cmAnnotationArrow, cmAnnotationCallout, cmAnnotationRoundedCallout, cmAnnotationEllipse, cmAnnotationEllipseArrow, cmAnnotationTriangle, cmAnnotationTriangleArrow, cmAlarms, cmHorizontalLines, cmXAxis, cmXAxisSetZero, cmXAxisResetZero, cmReplay, cmPrint, cmExport, cmCopyToClipboard, cmSettingsAll;
+        internal System.Windows.Controls.ProgressBar pbDataTableViewLoading;
+        internal WindowResizeBar.ResizeBar ucResizeBar;
+        internal WindowResizeBar.CloseButton ucCloseButton;
+        internal System.Windows.Controls.ContextMenu cmMenu;
+
         public void InitializeComponent()
         {
             Loaded += Window_Loaded;
             Closing += Window_Closing;
-            SizeChanged += Window_SizeChanged;
             Closed += Window_Closed;
 
             gdMainWindow = new System.Windows.Controls.Grid();
@@ -510,8 +532,11 @@ namespace DataViewer
             var gdViews = new System.Windows.Controls.Grid();
             dpChartAndDigitalView.Children.Add(gdViews);
 
+            spChartView = new System.Windows.Controls.DockPanel();
+            gdViews.Children.Add(spChartView);
+
             gdDigitalView = new System.Windows.Controls.Grid();
-            gdViews.Children.Add(gdDigitalView);
+            spChartView.Children.Add(gdDigitalView);
 
             svDigitalView = new System.Windows.Controls.ScrollViewer();
             svDigitalView.MouseMove += svDigitalView_MouseMove;
@@ -532,10 +557,8 @@ namespace DataViewer
             gdDigitalWiev.Children.Add(csRect);
 
             imageValueBox = new System.Windows.Controls.Image();
+            imageValueBox.Visibility = Visibility.Collapsed;
             csRect.Children.Add(imageValueBox);
-
-            spChartView = new System.Windows.Controls.DockPanel();
-            gdViews.Children.Add(spChartView);
 
             gdChartView = new System.Windows.Controls.Grid();
             spChartView.Children.Add(gdChartView);
@@ -553,12 +576,16 @@ namespace DataViewer
             gdChartView.Children.Add(canvas);
 
             rctFilterRegion = new System.Windows.Shapes.Rectangle();
+            rctFilterRegion.Stroke = Brushes.Red;
             canvas.Children.Add(rctFilterRegion);
 
             ucTimeAndValueBox = new MouseOverValueBox();
+            ucTimeAndValueBox.Visibility = Visibility.Collapsed;
             canvas.Children.Add(ucTimeAndValueBox);
 
             ucCrossPointTimeAndValue = new CrossPointSymbol();
+            ucCrossPointTimeAndValue.Width = ucCrossPointTimeAndValue.Height = 12;
+            ucCrossPointTimeAndValue.Visibility = Visibility.Collapsed;
             canvas.Children.Add(ucCrossPointTimeAndValue);
 
             gdMainWindow.Children.Add(bdChartView);
@@ -578,24 +605,38 @@ namespace DataViewer
             spDataTableViewOptions.Children.Add(dtpStopTime);
 
             rbFilter2 = new System.Windows.Controls.RadioButton();
+            rbFilter2.Content = "Number of records";
             spDataTableViewOptions.Children.Add(rbFilter2);
 
             cbNrOfRecords = new System.Windows.Controls.ComboBox();
             spDataTableViewOptions.Children.Add(cbNrOfRecords);
 
             rbFilter1 = new System.Windows.Controls.RadioButton();
+            rbFilter1.Content = "Period";
             spDataTableViewOptions.Children.Add(rbFilter1);
 
             cbFilter = new System.Windows.Controls.ComboBox();
+            cbFilter.DisplayMemberPath = "description";
             spDataTableViewOptions.Children.Add(cbFilter);
 
+            cbTotalFiltering = new System.Windows.Controls.ComboBox();
+            cbTotalFiltering.ItemsSource = Enum.GetValues(typeof(TotalFilteringMode));
+            cbTotalFiltering.SelectedIndex = 0;
+            spDataTableViewOptions.Children.Add(cbTotalFiltering);
+
             BtnDataTableViewApply = new System.Windows.Controls.Button();
+            BtnDataTableViewApply.Content = "Apply";
             BtnDataTableViewApply.Click += BtnDataTableViewApply_Click;
             spDataTableViewOptions.Children.Add(BtnDataTableViewApply);
 
             btnDataTableRefresh = new System.Windows.Controls.Button();
+            btnDataTableRefresh.Content = "Refresh";
             btnDataTableRefresh.Click += btnDataTableRefresh_Click;
             spDataTableViewOptions.Children.Add(btnDataTableRefresh);
+
+            btnSearch = new System.Windows.Controls.Button();
+            btnSearch.Content = "Search";
+            spDataTableViewOptions.Children.Add(btnSearch);
 
             gdDataTableView = new System.Windows.Controls.Grid();
             dpDataTableView.Children.Add(gdDataTableView);
@@ -610,29 +651,43 @@ namespace DataViewer
             dgTable = new System.Windows.Controls.DataGrid();
             dgTable.Sorting += dgTable_Sorting;
             dgTable.SelectedCellsChanged += dgTable_SelectedCellsChanged;
-            dpTable.Children.Add(dgTable);
+            brdrDgTable = new System.Windows.Controls.Border();
+            brdrDgTable.Child = dgTable;
+            brdrDgTable.Visibility = Visibility.Hidden;
+            dpTable.Children.Add(brdrDgTable);
 
             var cmDataTableView = new System.Windows.Controls.ContextMenu();
             dgTable.ContextMenu = cmDataTableView;
 
             cmDataTableViewSetNewValue = new System.Windows.Controls.MenuItem();
+            cmDataTableViewSetNewValue.Header = "Set new value";
             cmDataTableViewSetNewValue.Click += cmDataTableViewSetNewValue_Click;
             cmDataTableView.Items.Add(cmDataTableViewSetNewValue);
 
             cmDataTableViewSelectAll = new System.Windows.Controls.MenuItem();
+            cmDataTableViewSelectAll.Header = "Select all";
             cmDataTableViewSelectAll.Command = ApplicationCommands.SelectAll;
             cmDataTableView.Items.Add(cmDataTableViewSelectAll);
 
             cmDataTableViewUnselectAll = new System.Windows.Controls.MenuItem();
+            cmDataTableViewUnselectAll.Header = "Unselect all";
             cmDataTableViewUnselectAll.Click += cmDataTableViewUnselectAll_Click;
             cmDataTableView.Items.Add(cmDataTableViewUnselectAll);
 
             cmDataTableViewCopy = new System.Windows.Controls.MenuItem();
+            cmDataTableViewCopy.Header = "Copy";
             cmDataTableViewCopy.Command = ApplicationCommands.Copy;
             cmDataTableView.Items.Add(cmDataTableViewCopy);
 
             pbDataTableViewLoading = new System.Windows.Controls.ProgressBar();
+            pbDataTableViewLoading.Visibility = Visibility.Collapsed;
             gdDataTableView.Children.Add(pbDataTableViewLoading);
+
+            spConnectingToServer = new System.Windows.Controls.StackPanel();
+            spConnectingToServer.HorizontalAlignment = HorizontalAlignment.Center;
+            spConnectingToServer.VerticalAlignment = VerticalAlignment.Center;
+            spConnectingToServer.Children.Add(new System.Windows.Controls.Label() { Content = "Connecting to server..." });
+            gdDataTableView.Children.Add(spConnectingToServer);
 
             gdMainWindow.Children.Add(dpDataTableView);
 
@@ -641,12 +696,20 @@ namespace DataViewer
             gdMainWindow.Children.Add(ucResizeBar);
 
             ucCloseButton = new WindowResizeBar.CloseButton();
+            ucCloseButton.HorizontalAlignment = HorizontalAlignment.Right;
+            ucCloseButton.VerticalAlignment = VerticalAlignment.Top;
+            ucCloseButton.Visibility = Visibility.Collapsed;
             gdMainWindow.Children.Add(ucCloseButton);
 
             rctWindowCover = new System.Windows.Shapes.Rectangle();
+            rctWindowCover.Fill = Brushes.Transparent;
+            rctWindowCover.Visibility = Visibility.Collapsed;
+            System.Windows.Controls.Panel.SetZIndex(rctWindowCover, 1);
             gdMainWindow.Children.Add(rctWindowCover);
 
             lblConnectingToServer = new System.Windows.Controls.Label();
+            lblConnectingToServer.Content = "Connecting to server...";
+            lblConnectingToServer.Visibility = Visibility.Hidden;
             gdMainWindow.Children.Add(lblConnectingToServer);
 
             gdDemo = new System.Windows.Controls.Grid();
@@ -661,184 +724,265 @@ namespace DataViewer
             gdMainWindow.ContextMenu = cmMenu;
 
             cmView = new System.Windows.Controls.MenuItem();
+            cmView.Header = "View all";
             cmView.Click += cmView_Click;
             cmMenu.Items.Add(cmView);
 
             cmRectangleFunction = new System.Windows.Controls.MenuItem();
+            cmRectangleFunction.Header = "Rectangle function";
             cmMenu.Items.Add(cmRectangleFunction);
 
             cmRectFuncZooming = new System.Windows.Controls.MenuItem();
+            cmRectFuncZooming.Header = "Zooming";
             cmRectFuncZooming.Click += cmRectFuncZooming_Click;
             cmRectangleFunction.Items.Add(cmRectFuncZooming);
 
             cmRectFuncFiltering = new System.Windows.Controls.MenuItem();
+            cmRectFuncFiltering.Header = "Filtering";
             cmRectFuncFiltering.Click += cmRectFuncFiltering_Click;
             cmRectangleFunction.Items.Add(cmRectFuncFiltering);
 
             cmRectFuncShowInDurationMode = new System.Windows.Controls.MenuItem();
+            cmRectFuncShowInDurationMode.Header = "Show in duration mode";
             cmRectFuncShowInDurationMode.Click += cmRectFuncShowInDurationMode_Click;
             cmRectangleFunction.Items.Add(cmRectFuncShowInDurationMode);
 
             cmRectFuncShowInLogMode = new System.Windows.Controls.MenuItem();
+            cmRectFuncShowInLogMode.Header = "Show in log mode";
             cmRectFuncShowInLogMode.Click += cmRectFuncShowInLogMode_Click;
             cmRectangleFunction.Items.Add(cmRectFuncShowInLogMode);
 
             cmRectFuncReset = new System.Windows.Controls.MenuItem();
+            cmRectFuncReset.Header = "Reset";
             cmRectFuncReset.Click += cmRectFuncReset_Click;
             cmRectangleFunction.Items.Add(cmRectFuncReset);
 
             cmChannels = new System.Windows.Controls.MenuItem();
+            cmChannels.Header = "Channels";
             cmChannels.Click += cmChannelSettings_Click;
             cmMenu.Items.Add(cmChannels);
 
             cmSetVirtualChannels = new System.Windows.Controls.MenuItem();
+            cmSetVirtualChannels.Header = "Set virtual channels";
             cmSetVirtualChannels.Click += cmSetVirtualChannels_Click;
             cmMenu.Items.Add(cmSetVirtualChannels);
 
             cmEventLogger = new System.Windows.Controls.MenuItem();
+            cmEventLogger.Header = "Event logger";
             cmEventLogger.Loaded += cmEventLogger_Loaded;
             cmMenu.Items.Add(cmEventLogger);
 
             cmAddEvent = new System.Windows.Controls.MenuItem();
+            cmAddEvent.Header = "Add event";
             cmAddEvent.Click += cmAddEvent_Click;
             cmEventLogger.Items.Add(cmAddEvent);
 
             cmShowEvents = new System.Windows.Controls.MenuItem();
+            cmShowEvents.Header = "Show events";
+            cmShowEvents.IsCheckable = true;
             cmShowEvents.Click += cmShowEvents_Click;
             cmEventLogger.Items.Add(cmShowEvents);
 
             cmShowInfo = new System.Windows.Controls.MenuItem();
+            cmShowInfo.Header = "Show info";
+            cmShowInfo.IsCheckable = true;
             cmShowInfo.Click += cmShowEvents_Click;
             cmEventLogger.Items.Add(cmShowInfo);
 
             cmShowWarnings = new System.Windows.Controls.MenuItem();
+            cmShowWarnings.Header = "Show warnings";
+            cmShowWarnings.IsCheckable = true;
             cmShowWarnings.Click += cmShowEvents_Click;
             cmEventLogger.Items.Add(cmShowWarnings);
 
             cmShowAlarms = new System.Windows.Controls.MenuItem();
+            cmShowAlarms.Header = "Show alarms";
+            cmShowAlarms.IsCheckable = true;
             cmShowAlarms.Click += cmShowEvents_Click;
             cmEventLogger.Items.Add(cmShowAlarms);
 
             cmShowOnlyActive = new System.Windows.Controls.MenuItem();
+            cmShowOnlyActive.Header = "Show only active";
+            cmShowOnlyActive.IsCheckable = true;
             cmShowOnlyActive.Click += cmShowEvents_Click;
             cmEventLogger.Items.Add(cmShowOnlyActive);
 
+            var cmShowEventList = new System.Windows.Controls.MenuItem();
+            cmShowEventList.Header = "Event list";
+            cmShowEventList.Click += cmShowEventList_Click;
+            cmEventLogger.Items.Add(cmShowEventList);
+
             cmAnnotationStyle = new System.Windows.Controls.MenuItem();
+            cmAnnotationStyle.Header = "Annotation style";
             cmEventLogger.Items.Add(cmAnnotationStyle);
 
             cmAnnotationStyle_Short = new System.Windows.Controls.MenuItem();
+            cmAnnotationStyle_Short.Header = "Short";
             cmAnnotationStyle_Short.Click += cmAnnotationStyle_Short_Click;
             cmAnnotationStyle.Items.Add(cmAnnotationStyle_Short);
 
             cmAnnotationStyle_ShortWithList = new System.Windows.Controls.MenuItem();
+            cmAnnotationStyle_ShortWithList.Header = "Short with list";
             cmAnnotationStyle_ShortWithList.Click += cmAnnotationStyle_ShortWithList_Click;
             cmAnnotationStyle.Items.Add(cmAnnotationStyle_ShortWithList);
 
             cmAnnotationStyle_Horizontal = new System.Windows.Controls.MenuItem();
+            cmAnnotationStyle_Horizontal.Header = "Horizontal";
             cmAnnotationStyle_Horizontal.Click += cmAnnotationStyle_Horizontal_Click;
             cmAnnotationStyle.Items.Add(cmAnnotationStyle_Horizontal);
 
             cmAnnotationStyle_Vertical = new System.Windows.Controls.MenuItem();
+            cmAnnotationStyle_Vertical.Header = "Vertical";
             cmAnnotationStyle_Vertical.Click += cmAnnotationStyle_Vertical_Click;
             cmAnnotationStyle.Items.Add(cmAnnotationStyle_Vertical);
 
             cmAnnotation = new System.Windows.Controls.MenuItem();
+            cmAnnotation.Header = "Annotation";
             cmMenu.Items.Add(cmAnnotation);
 
             cmAddAnnotationWithCursor = new System.Windows.Controls.MenuItem();
+            cmAddAnnotationWithCursor.Header = "Add annotation with cursor";
             cmAddAnnotationWithCursor.Click += cmAddAnnotationWithCursor_Click;
             cmAnnotation.Items.Add(cmAddAnnotationWithCursor);
 
             cmAddGrowingOverTime = new System.Windows.Controls.MenuItem();
+            cmAddGrowingOverTime.Header = "Add growing over time";
             cmAddGrowingOverTime.Loaded += cmAddGrowingOverTime_Loaded;
             cmAnnotation.Items.Add(cmAddGrowingOverTime);
 
             cmAddEmptyAnnotation = new System.Windows.Controls.MenuItem();
+            cmAddEmptyAnnotation.Header = "Add empty annotation";
             cmAnnotation.Items.Add(cmAddEmptyAnnotation);
 
             cmAnnotationRectangle = new System.Windows.Controls.MenuItem();
+            cmAnnotationRectangle.Header = "Rectangle";
             cmAnnotationRectangle.Click += cmAnnotationRectangle_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationRectangle);
 
             cmAnnotationRectangleArrow = new System.Windows.Controls.MenuItem();
+            cmAnnotationRectangleArrow.Header = "Rectangle arrow";
             cmAnnotationRectangleArrow.Click += cmAnnotationRectangleArrow_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationRectangleArrow);
 
             cmAnnotationRoundedRectangle = new System.Windows.Controls.MenuItem();
+            cmAnnotationRoundedRectangle.Header = "Rounded rectangle";
             cmAnnotationRoundedRectangle.Click += cmAnnotationRoundedRectangle_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationRoundedRectangle);
 
             cmAnnotationRoundedRectangleArrow = new System.Windows.Controls.MenuItem();
+            cmAnnotationRoundedRectangleArrow.Header = "Rounded rectangle arrow";
             cmAnnotationRoundedRectangleArrow.Click += cmAnnotationRoundedRectangleArrow_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationRoundedRectangleArrow);
 
             cmAnnotationArrow = new System.Windows.Controls.MenuItem();
+            cmAnnotationArrow.Header = "Arrow";
             cmAnnotationArrow.Click += cmAnnotationArrow_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationArrow);
 
             cmAnnotationCallout = new System.Windows.Controls.MenuItem();
+            cmAnnotationCallout.Header = "Callout";
             cmAnnotationCallout.Click += cmAnnotationCallout_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationCallout);
 
             cmAnnotationRoundedCallout = new System.Windows.Controls.MenuItem();
+            cmAnnotationRoundedCallout.Header = "Rounded callout";
             cmAnnotationRoundedCallout.Click += cmAnnotationRoundedCallout_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationRoundedCallout);
 
             cmAnnotationEllipse = new System.Windows.Controls.MenuItem();
+            cmAnnotationEllipse.Header = "Ellipse";
             cmAnnotationEllipse.Click += cmAnnotationEllipse_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationEllipse);
 
             cmAnnotationEllipseArrow = new System.Windows.Controls.MenuItem();
+            cmAnnotationEllipseArrow.Header = "Ellipse arrow";
             cmAnnotationEllipseArrow.Click += cmAnnotationEllipseArrow_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationEllipseArrow);
 
             cmAnnotationTriangle = new System.Windows.Controls.MenuItem();
+            cmAnnotationTriangle.Header = "Triangle";
             cmAnnotationTriangle.Click += cmAnnotationTriangle_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationTriangle);
 
             cmAnnotationTriangleArrow = new System.Windows.Controls.MenuItem();
+            cmAnnotationTriangleArrow.Header = "Triangle arrow";
             cmAnnotationTriangleArrow.Click += cmAnnotationTriangleArrow_Click;
             cmAddEmptyAnnotation.Items.Add(cmAnnotationTriangleArrow);
 
             cmAlarms = new System.Windows.Controls.MenuItem();
+            cmAlarms.Header = "Alarms";
             cmAlarms.Click += cmAlarms_Click;
             cmMenu.Items.Add(cmAlarms);
 
             cmHorizontalLines = new System.Windows.Controls.MenuItem();
+            cmHorizontalLines.Header = "Horizontal lines";
             cmHorizontalLines.Click += cmHorizontalLines_Click;
             cmMenu.Items.Add(cmHorizontalLines);
 
             cmXAxis = new System.Windows.Controls.MenuItem();
+            cmXAxis.Header = "X axis";
             cmXAxis.Loaded += cmXAxis_Loaded;
             cmMenu.Items.Add(cmXAxis);
 
             cmXAxisSetZero = new System.Windows.Controls.MenuItem();
+            cmXAxisSetZero.Header = "Set zero";
             cmXAxisSetZero.Click += cmXAxisSetZero_Click;
             cmXAxis.Items.Add(cmXAxisSetZero);
 
             cmXAxisResetZero = new System.Windows.Controls.MenuItem();
+            cmXAxisResetZero.Header = "Reset zero";
             cmXAxisResetZero.Click += cmXAxisResetZero_Click;
             cmXAxis.Items.Add(cmXAxisResetZero);
 
             cmReplay = new System.Windows.Controls.MenuItem();
+            cmReplay.Header = "Replay";
             cmReplay.Click += cmReplay_Click;
             cmMenu.Items.Add(cmReplay);
 
             cmPrint = new System.Windows.Controls.MenuItem();
+            cmPrint.Header = "Print";
             cmPrint.Click += cmPrint_Click;
             cmMenu.Items.Add(cmPrint);
 
             cmExport = new System.Windows.Controls.MenuItem();
+            cmExport.Header = "Export";
             cmExport.Click += cmExport_Click;
             cmMenu.Items.Add(cmExport);
 
             cmCopyToClipboard = new System.Windows.Controls.MenuItem();
+            cmCopyToClipboard.Header = "Copy to clipboard";
             cmCopyToClipboard.Click += cmCopyToClipboard_Click;
             cmMenu.Items.Add(cmCopyToClipboard);
 
             cmSettingsAll = new System.Windows.Controls.MenuItem();
+            cmSettingsAll.Header = "Settings";
             cmSettingsAll.Click += cmSettingsAll_Click;
             cmMenu.Items.Add(cmSettingsAll);
+
+            var cmWindowFrame = new System.Windows.Controls.MenuItem();
+            cmWindowFrame.Header = "Window frame";
+            cmMenu.Items.Add(cmWindowFrame);
+
+            var cmWindowFrame_Standard = new System.Windows.Controls.MenuItem();
+            cmWindowFrame_Standard.Header = "Standard";
+            cmWindowFrame_Standard.Click += cmWindowFrame_Standard_Click;
+            cmWindowFrame.Items.Add(cmWindowFrame_Standard);
+
+            var cmWindowFrame_Frame = new System.Windows.Controls.MenuItem();
+            cmWindowFrame_Frame.Header = "Frame";
+            cmWindowFrame_Frame.Click += cmWindowFrame_Frame_Click;
+            cmWindowFrame.Items.Add(cmWindowFrame_Frame);
+
+            var cmWindowFrame_None = new System.Windows.Controls.MenuItem();
+            cmWindowFrame_None.Header = "None";
+            cmWindowFrame_None.Click += cmWindowFrame_None_Click;
+            cmWindowFrame.Items.Add(cmWindowFrame_None);
+
+            var cmJobReportSaveAndExit = new System.Windows.Controls.MenuItem();
+            cmJobReportSaveAndExit.Header = "Save and exit";
+            cmJobReportSaveAndExit.Click += cmJobReportSaveAndExit_Click;
+            if (string.IsNullOrEmpty(jobReportDestinationSettingsFile) || string.IsNullOrEmpty(jobReportDestinationPictureFile)) cmJobReportSaveAndExit.Visibility = Visibility.Collapsed;
+            cmMenu.Items.Add(cmJobReportSaveAndExit);
         }
     }
 }

@@ -609,8 +609,8 @@ namespace DataViewer
             {
                 _ldData.digitalViewSettings = new DigitalViewSettingsType();
                 settings = _ldData.digitalViewSettings;
-                _ldData.colorTheme = 0;
-                for (; _ldData.colorTheme < 4; _ldData.colorTheme++)
+                _ldData.colorTheme = 3;
+                for (; _ldData.colorTheme >= 0; _ldData.colorTheme--)
                 {
                     settings.showLabels = MyGlobals.defaultShowLabels;
                     settings.labelsColor = MyGlobals.defaultLabelsColor[_ldData.colorTheme];

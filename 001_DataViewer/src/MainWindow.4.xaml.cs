@@ -24,19 +24,16 @@ using LightningChartLib.WPF.Charting.Series;
 using WpfToolkit.Controls.Panels;
 using dmslib;
 using System.Windows.Controls.Primitives;
-using dmslib.DB;
 using Arction.WPF.Gauges;
 
 using Xceed.Wpf.Toolkit.PropertyGrid.Commands;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
-using WindowEventTimerExample;
 using Arction.WPF.Gauges.Indicators;
 using LightningChartLib.WPF.Charting.Axes.FastLine;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using dmslib.EventLogger;
 using System.Data.SqlClient;
 using System.Collections.Concurrent;
 

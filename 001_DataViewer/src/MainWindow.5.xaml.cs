@@ -27,7 +27,7 @@ using System.Windows.Markup;
 
 namespace DataViewer
 {
-    public partial class MainWindow : Window, IComponentConnector
+    public partial class MainWindow : Window
     {
         void ChartInit(List<dmslib.ChannelViewType> channels)
         {
@@ -59,9 +59,9 @@ namespace DataViewer
                 if (newChartViewSettings)
                 {
                     // Loops over every colour theme but writes into the same settings object, so
-                    // only the last theme's colours remain; ldData.colorTheme is used as the loop
-                    // index and is reset to the default theme after the loop.
-                    for (ldData.colorTheme = 0; ldData.colorTheme < (int)ColorThemeEnum.NumberOfModes; ldData.colorTheme++)
+                    // only the last theme's colours remain; it runs down to theme 0, the default
+                    // theme that ldData.colorTheme is reset to after the loop.
+                    for (ldData.colorTheme = (int)ColorThemeEnum.NumberOfModes - 1; ldData.colorTheme >= 0; ldData.colorTheme--)
                     {
                         chartViewSettings.DigitalViewStyle = MyGlobals.defaultDigitalViewStyle;
                         chartViewSettings.axesStyle = MyGlobals.DefaultAxesStyle;

@@ -30,13 +30,6 @@ namespace DataViewer
     /// </summary>
     public partial class MainWindow : Window
     {
-        private enum RescalingMode // Scaling by dragging
-        {
-            None,
-            YAxe,
-            XAxe
-        };
-
         // for nuclear chart
         private enum MouseRectangleFunctions
         {
@@ -454,6 +447,7 @@ namespace DataViewer
 
         private void WindowAndChart_MouseRightButtonUp()
         {
+            if (chart == null) return;
 
             // check if there are more than one points in any channel
             bool isOk = false;

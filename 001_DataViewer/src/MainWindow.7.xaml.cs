@@ -21,7 +21,7 @@ namespace DataViewer {
     /// <summary>
     /// Logica di interazione per MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : Window, System.Windows.Markup.IComponentConnector {
+    public partial class MainWindow : Window {
         //***********************************************************
         #region Public Methods
         //***********************************************************

@@ -557,18 +557,17 @@ namespace DataViewer
                 startIds.Add(0);
                 currentAxesState.YAxes[channels[i].yAxisId].Min = -1;
                 currentAxesState.YAxes[channels[i].yAxisId].Max = -1;
-                currentAxesState.channelsMinMax[channels[i].yAxisId].Min = -1;
-                currentAxesState.channelsMinMax[channels[i].yAxisId].Max = -1;
-                currentAxesState.channelsMinMax[channels[i].yAxisId].Initiated = false;
+                currentAxesState.channelsMinMax[i].Min = -1;
+                currentAxesState.channelsMinMax[i].Max = -1;
+                currentAxesState.channelsMinMax[i].Initiated = false;
             }
 
-            // Every annotated event is removed from the chart and from the database.
+            // Every annotated event is removed from the chart; the event log keeps them.
             if (eventListWithAnnotations != null)
             {
-                foreach (var item in eventListWithAnnotations)
+                foreach (var item in eventListWithAnnotations.ToList())
                 {
                     RemoveEvent(item);
-                    RemoveEventFromDatabase(item.eventData);
                 }
             }
         }
@@ -805,6 +804,7 @@ namespace DataViewer
             DataExportOptionsType de = new DataExportOptionsType(mainData);
             // The radio state is captured here because the task below runs off the UI thread.
             bool rbFilter1IsChecked = (bool)rbFilter1.IsChecked;
+            TotalFilteringMode totalFilteringMode = (TotalFilteringMode)cbTotalFiltering.SelectedIndex;
 
             createTable = new Task(() => {
                 // Rows are read in batches of 10 ids. For 25 ids, the batches are [0..9], [10..19]
@@ -844,7 +844,7 @@ namespace DataViewer
                                 // Filter 1 drops a row whose time difference from the last kept
                                 // row is below recFilter.value. The very first row is always kept.
                                 // previousDateTime moves only when a row is kept.
-                                double timeDifference = GetTimeDifferenceForFilter((TotalFilteringMode)cbTotalFiltering.SelectedIndex, timeFilteringData);
+                                double timeDifference = GetTimeDifferenceForFilter(totalFilteringMode, timeFilteringData);
 
                                 // datarow added always for first
                                 if (!(i == 0 && j == 0))
@@ -854,7 +854,9 @@ namespace DataViewer
                             }
 
                             // The row holds ID, then Time, then one cell per channel. In the read
-                            // data, channel k's raw value is at 2+2k and its "_1" value at 3+2k.
+                            // data, channel k's raw value is at 2+2k and its "_1" value at 3+2k
+                            // (at 2+k when only raw values are read).
+                            int stride = modifiedData ? 2 : 1;
                             string[] arr = new string[channelList.Count + 2];
 
                             arr[0] = data[j][0];
@@ -877,14 +879,14 @@ namespace DataViewer
                                     else
                                     {
                                         double value;
-                                        if (dmslib.ConvertDouble.TryConvertToDouble(data[j][2 + k * 2 + 0], out value))
+                                        if (dmslib.ConvertDouble.TryConvertToDouble(data[j][2 + k * stride], out value))
                                             arr[2 + k] = value.ToString(res + channelList[k].decimalCount);
                                         else
-                                            arr[2 + k] = data[j][2 + k * 2 + 0];
+                                            arr[2 + k] = data[j][2 + k * stride];
 
                                     }
                                 else
-                                    arr[2 + k] = data[j][2 + k * 2 + 0];
+                                    arr[2 + k] = data[j][2 + k * stride];
                             }
                             DataRow dr = table.NewRow();
                             dr.ItemArray = arr;
@@ -925,11 +927,14 @@ namespace DataViewer
                         spConnectingToServer.Visibility = Visibility.Hidden;
                     }));
                 }
+                this.Dispatcher.Invoke(new Action(() =>
+                {
                 if (dgTable.Columns.Count > 1)
                 {
                     // Copying the ID column puts the Time value ("1") on the clipboard.
                     dgTable.Columns[0].ClipboardContentBinding = new System.Windows.Data.Binding("1");
                 }
+                }));
             });
             createTable.Start();
         }// createTable

@@ -21,7 +21,6 @@ using LightningChartLib.WPF.Charting.Markers;
 using LightningChartLib.WPF.Charting.Views;
 using LightningChartLib.WPF.Charting.Highlighting;
 using LightningChartLib.WPF.Charting.Editors;
-using WPFGauge;
 using System.Runtime.InteropServices.ComTypes;
 using System.Net.Sockets;
 

@@ -193,6 +193,7 @@ namespace DataViewer
                 digitalViewSettings.gaugeSize = 1;
             cbGaugeSize.SelectedItem = (double)digitalViewSettings.gaugeSize;
 
+            spGaugeRanges.Children.Clear();
             foreach(ChannelViewType channel in allSettings.channelList)
             {
                 ucGaugeRangeField ugrf = new ucGaugeRangeField();
@@ -715,14 +716,12 @@ namespace DataViewer
 
         private void btnTabValueBoxesDefault_Click(object sender, RoutedEventArgs e)
         {
-            // Indexes spValueBoxesList as if it had one row per channel in order.
-            // LoadDigitalViewSettings skips channels without a value box, so the two lists stay
-            // aligned only when every channel has one. A null Stroke colour falls back to the
-            // global default background.
-            for (int i = 0; i < allSettings.channelList.Count; i++)
+            // Each row finds its channel by its tag (unitConnection + channelName). A null Stroke
+            // colour falls back to the global default background.
+            foreach (ucValueBoxSettings ucVB in spValueBoxesList.Children)
             {
-                ucValueBoxSettings ucVB = spValueBoxesList.Children[i] as ucValueBoxSettings;
-                Brush brush = UnitList.GetColorFromParameters(allSettings.channelList[i].Parameters);
+                ChannelViewType channel = allSettings.channelList.Find(x => x.unitConnection + x.channelName == (string)ucVB.Tag);
+                Brush brush = UnitList.GetColorFromParameters(channel.Parameters);
                 if (brush != null)
                     ucVB.rctBackgroundColor.Stroke = brush;
                 else

@@ -24,14 +24,6 @@ namespace DataViewer
 {
     public partial class MainWindow : Window
     {
-        public static MainWindow Instance;
-
-        public List<dmslib.DatabaseType> databaseList = new List<dmslib.DatabaseType>();
-
-        public dmslib.LDData ldData;
-
-        public static LightningChartLib.WPF.Charting.LightningChart chart;
-
         /// <summary>
         /// Sets headers and cell styles on the table's columns by position. Column 0 holds the row
         /// ID and column 1 the time, and every column from 2 on maps to channelList[i - 2]. The
@@ -215,12 +207,6 @@ namespace DataViewer
                 this.dgTable.UnselectAll();
         }
 
-        public string dataViewerOption { get; set; }
-        public dct.LngDictionary dictionary;
-        public dmslib.MainData mainData;
-        public int currentDbIndex;
-        public int currentJobIndex;
-
         public void UpdateTitle()
         {
             lblTitle2.Content = this.ldData.WindowTitle;
@@ -372,7 +358,6 @@ namespace DataViewer
             return list;
         }
 
-        Thread alarmsThread;
         /// <summary>
         /// Starts a background thread that checks the alarms about every 100 ms for as long as the
         /// app runs. Every read and change of UI elements goes through Dispatcher.Invoke, because

@@ -90,19 +90,19 @@ namespace DataViewer {
                 // The view spans the alarm limits widened by OutsideArea on each side. With min 0,
                 // max 100, OutsideArea 10 and width 240, value 50 gives x = 60/120*240 = 120.
                 double x = (_value-minValue)/valueRange*width;
-                if(x<0) rctProgress.Height = 0;
+                if(x<0) rctProgress.Width = 0;
                 else if(x>width) rctProgress.Width = width;
                 else rctProgress.Width = x;
                 Visibility v = this.Visibility;
                 lnWarningMin.Y1 = 0;
-                // Marker positions use width minus 3 and are measured from the right edge.
-                lnWarningMin.X1 = width-3-(AlarmMin-minValue)/valueRange*(width-3);
+                // Marker positions use width minus 3 and are measured from the left edge, like the fill.
+                lnWarningMin.X1 = (AlarmMin-minValue)/valueRange*(width-3);
                 lnWarningMin.Y2 = height;
-                lnWarningMin.X2 = width-3-(AlarmMin-minValue)/valueRange*(width-3);
+                lnWarningMin.X2 = (AlarmMin-minValue)/valueRange*(width-3);
                 lnWarningMax.Y1 = 0;
-                lnWarningMax.X1 = width-3-(AlarmMax-minValue)/valueRange*(width-3);
+                lnWarningMax.X1 = (AlarmMax-minValue)/valueRange*(width-3);
                 lnWarningMax.Y2 = height;
-                lnWarningMax.X2 = width-3-(AlarmMax-minValue)/valueRange*(width-3);
+                lnWarningMax.X2 = (AlarmMax-minValue)/valueRange*(width-3);
                 }
             else
                 {

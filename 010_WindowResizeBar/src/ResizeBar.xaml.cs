@@ -26,7 +26,7 @@ namespace WindowResizeBar
 
         #region "WindowFrame"
 
-        public enum WindowFrameStyle { Standard, Frame, None };
+        public enum WindowFrameStyle { Standard, Frame, None, style0 = Standard, style1 = Frame, style2 = None, StandardSmall = Frame, ClearStyle = None };
         #endregion
 
         // TIMER

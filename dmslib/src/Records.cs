@@ -55,14 +55,14 @@ namespace dmslib
         public string unitName;
         public string unitNameUser;
         public string channelName;
-        public string channelNameUser;
+        public string channelNameUser { get; set; }
         public string channelUnitName;
         public string channelUnitNameUser;
         public int decimalCount;
         public int orderIndex;
         public int yAxisId;
-        public double rangeMin;
-        public double rangeMax;
+        public double rangeMin { get; set; }
+        public double rangeMax { get; set; }
         // Calibration of the shown value against the stored one (UnitConverter.CalculateValue factors/offsets).
         public double A0 = 1;
         public double A1 = 1;

@@ -66,12 +66,12 @@ namespace dmslib
     public class AlarmSettingsType
     {
         public string tag;
-        public bool minAlarmEnabled;
-        public bool maxAlarmEnabled;
-        public bool minSoundEnabled;
-        public bool maxSoundEnabled;
-        public double valueMin;
-        public double valueMax;
+        public bool minAlarmEnabled { get; set; }
+        public bool maxAlarmEnabled { get; set; }
+        public bool minSoundEnabled { get; set; }
+        public bool maxSoundEnabled { get; set; }
+        public double valueMin { get; set; }
+        public double valueMax { get; set; }
     }
 
     public class ChartViewSettingsType
@@ -111,11 +111,11 @@ namespace dmslib
 
     public class AxisSettingsType
     {
-        public string name;
-        public bool isAutoScalingEnabled;
-        public bool isMajorDivManual;
+        public string name { get; set; }
+        public bool isAutoScalingEnabled { get; set; }
+        public bool isMajorDivManual { get; set; }
         public bool lockRescaling;
-        public bool logarithmicScale;
+        public bool logarithmicScale { get; set; }
         public double majorDiv;
         public double scaleRangeMin;
         public double scaleRangeMax;
@@ -138,8 +138,8 @@ namespace dmslib
     public class LineViewSettingsType
     {
         public string tag;
-        public SerializedColor lineColor;
-        public double lineThickness;
+        public SerializedColor lineColor { get; set; }
+        public double lineThickness { get; set; }
     }
 
     public class DigitalViewSettingsType
@@ -156,7 +156,7 @@ namespace dmslib
     public class ValueBoxViewType
     {
         public string tag;
-        public SerializedColor backgroundColor;
+        public SerializedColor backgroundColor { get; set; }
     }
 
     public class DataTableViewSettings
@@ -173,7 +173,8 @@ namespace dmslib
         public bool HideWarnings;
         public bool HideAlarms;
         public bool ShowDetails;
-        public bool ShowEvents;
+        // Events are shown while any kind of them is not hidden.
+        public bool ShowEvents { get { return !(HideEvents && HideInfo && HideWarnings && HideAlarms); } }
         public bool ShowOnlyActive;
 
         public bool IsHidden(EventLogger.EventType ev)

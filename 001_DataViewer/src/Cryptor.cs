@@ -1,0 +1,7 @@
+namespace DataViewer
+{
+    // Created by MainWindow, not used further.
+    public class Cryptor
+    {
+    }
+}
