@@ -315,7 +315,7 @@ namespace DMS
         private void btnChooseNetwork_Click(object sender, RoutedEventArgs e)
         {
             ChooseNetInterface chooseNetInterface = new ChooseNetInterface();
-            // The chosen adapter is kept in this window only; nothing here stores it in mainData.
+            // The chosen adapter is stored in mainData by OK.
             ethAdapter = chooseNetInterface.ShowWindow(this);
             RefreshTabConnection(ethAdapter);
         }
@@ -2022,10 +2022,10 @@ namespace DMS
 
             // The map opens only when both texts parse as numbers; "-" from an unknown position
             // fails this check.
-            if (!ConvertDouble.TryConvertToDouble(tbPositionSystemLatitude.Text, ref value))
+            if (!ConvertDouble.TryConvertToDouble(tbPositionSystemLatitude.Text, out value))
                 reinit = true;
 
-            if (!ConvertDouble.TryConvertToDouble(tbPositionSystemLongitude.Text, ref value))
+            if (!ConvertDouble.TryConvertToDouble(tbPositionSystemLongitude.Text, out value))
                 reinit = true;
 
             if(!reinit)
@@ -2038,10 +2038,10 @@ namespace DMS
             bool reinit = false;
             double value = 0;
 
-            if (!ConvertDouble.TryConvertToDouble(tbPositionFixedLatitude.Text, ref value))
+            if (!ConvertDouble.TryConvertToDouble(tbPositionFixedLatitude.Text, out value))
                 reinit = true;
 
-            if (!ConvertDouble.TryConvertToDouble(tbPositionFixedLongitude.Text, ref value))
+            if (!ConvertDouble.TryConvertToDouble(tbPositionFixedLongitude.Text, out value))
                 reinit = true;
 
             if(!reinit)
@@ -2058,7 +2058,7 @@ namespace DMS
             if (rbPositionFixed.IsChecked == true)
             {
                 // Latitude
-                if (ConvertDouble.TryConvertToDouble(tbPositionFixedLatitude.Text, ref checkValue)) tbPositionFixedLatitude.Foreground = Brushes.Black;
+                if (ConvertDouble.TryConvertToDouble(tbPositionFixedLatitude.Text, out checkValue)) tbPositionFixedLatitude.Foreground = Brushes.Black;
                 else
                 {
                     tbPositionFixedLatitude.Foreground = Brushes.Red;
@@ -2066,7 +2066,7 @@ namespace DMS
                 }
 
                 // Longitude
-                if (ConvertDouble.TryConvertToDouble(tbPositionFixedLongitude.Text, ref checkValue)) tbPositionFixedLongitude.Foreground = Brushes.Black;
+                if (ConvertDouble.TryConvertToDouble(tbPositionFixedLongitude.Text, out checkValue)) tbPositionFixedLongitude.Foreground = Brushes.Black;
                 else
                 {
                     tbPositionFixedLongitude.Foreground = Brushes.Red;
@@ -2129,12 +2129,12 @@ namespace DMS
             {
                 // Latitude
                 double latitude = 0;
-                if (ConvertDouble.TryConvertToDouble(tbPositionFixedLatitude.Text, ref latitude))
+                if (ConvertDouble.TryConvertToDouble(tbPositionFixedLatitude.Text, out latitude))
                     ldData.FixedPositionLatitude = latitude;
 
                 // Longitude
                 double longitude = 0;
-                if (ConvertDouble.TryConvertToDouble(tbPositionFixedLongitude.Text, ref longitude))
+                if (ConvertDouble.TryConvertToDouble(tbPositionFixedLongitude.Text, out longitude))
                     ldData.FixedPositionLongitude = longitude;
             }
 
@@ -2309,9 +2309,14 @@ namespace DMS
         /// <param name="e"></param>
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            // OK stores the export format and mainData only. ldData, cloud and DMH settings are
-            // written only by the buttons on their own tabs.
+            // OK stores the export format, role, adapter and mainData. ldData, cloud and DMH
+            // settings are written only by the buttons on their own tabs.
             tabExportDataFormatApply();
+
+            MainWindow.Instance.mainData.roleInSystem = GetRoleInSystemFromIndex(cbRoleInSystem.SelectedIndex);
+            MainWindow.Instance.mainData.ethAdapter = ethAdapter;
+            NetworkAdapters.Parameters adapter = NetworkAdapters.GetList().Find(x => x.Name == ethAdapter);
+            if (adapter != null) MainWindow.Instance.mainData.myIp = adapter.Ip.ToString();
 
             SaveLoadMainData saveLoadMainData = new SaveLoadMainData();
             saveLoadMainData.Save(Path.Combine(mainDirectory, Globals.configFolder, Globals.dmsConfigFileName), MainWindow.Instance.mainData);

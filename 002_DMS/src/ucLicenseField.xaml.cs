@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using dmslib;
-using DMSL.LicenseLibrary;
+using static DMSL.LicenseLibrary;
 
 namespace DMS
 {

@@ -23,6 +23,7 @@ namespace RENBEFEN
         public string primaryServer = "";
         public string secondaryServer = "";
         string selectedJob = "";
+        bool limitedAccess = false;
         List<string> serverIpList = new List<string>();
 
         MainData mainData = null;
@@ -100,6 +101,10 @@ namespace RENBEFEN
                             this.selectedJob = agrument.Remove(0, Constants.SELECTEDJOB.Length);
                         }
                     }
+                    else if (agrument.StartsWith(Constants.LIMITEDACCESS))
+                    {
+                        this.limitedAccess = true;
+                    }
                 }
             }
 
@@ -167,8 +172,7 @@ namespace RENBEFEN
                 }
             }
 
-            // The local fallback selects the first job. If the list is empty, the indexes stay at
-            // -1, and the property loading below indexes dbList with them.
+            // The local fallback selects the first job. If the list is empty, the window closes.
             if (this.selectedDbIndex == -1 || this.selectedJobIndex == -1)
             {
                 dbList.Clear();
@@ -189,6 +193,12 @@ namespace RENBEFEN
                     this.selectedJobIndex = 0;
                     ucJobName.Text = dbList[selectedDbIndex].jobList[selectedJobIndex].name;
                 }
+            }
+            if (this.selectedJobIndex == -1)
+            {
+                MyLog.Write(mainData, "No job");
+                this.Close();
+                return;
             }
 
             // File properties are added first so that database rows can attach their values to

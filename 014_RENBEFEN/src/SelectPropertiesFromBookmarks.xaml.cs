@@ -147,7 +147,7 @@ namespace RENBEFEN
                                         bool addToWrapPanel = true;
                                         SpecialBookmarks.SpecialBookmarkType specialBookmarkType = null;
 
-                                        if (sb.TryParse(bookmark, out specialBookmarkType))
+                                        if (sb.TryParse(bookmark, ref specialBookmarkType))
                                         {
                                             // Special bookmarks that cannot be properties are left
                                             // off the panel, so they appear in neither returned

@@ -74,6 +74,7 @@ namespace WellboreView3D
                 Height = 750; MinHeight = 700;
                 Title = dictionary.Translate("RheologyData");
                 tcMain.SelectedIndex = 0;
+                ((TabItem)tcMain.Items[1]).Visibility = Visibility.Collapsed;
             }
             else
             {
@@ -85,6 +86,7 @@ namespace WellboreView3D
 
                 Title = dictionary.Translate("FrictionData");
                 tcMain.SelectedIndex = 1;
+                ((TabItem)tcMain.Items[0]).Visibility = Visibility.Collapsed;
 
                 Width = 920; MinWidth = 920;
                 Height = 750; MinHeight = 700;
