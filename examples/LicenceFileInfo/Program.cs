@@ -1,0 +1,18 @@
+// 007 example: the company and licence ids of a licence file (read only; no check is made or passed).
+using System;
+using System.IO;
+using DMSL.Extensions;
+using LicenseLibrary;
+using Newtonsoft.Json;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        if (args.Length != 1) { Console.WriteLine("usage: LicenceFileInfo <licence file>"); return 1; }
+        LicenseFile file = JsonConvert.DeserializeObject<LicenseFile>(File.ReadAllText(args[0]));
+        Console.WriteLine("Company: " + file.GetCompanyName());
+        Console.WriteLine("Licence ids: " + string.Join(", ", file.GetLicenseIds()));
+        return 0;
+    }
+}
