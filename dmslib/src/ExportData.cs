@@ -29,11 +29,6 @@ namespace dmslib
             return dt.ToString(options.dateTimeFormats[options.DateTimeFormat1], CultureInfo.InvariantCulture);
         }
 
-        public string ConvertDateTimeFormatDefault(DateTime dt)
-        {
-            return dt.ToString(options.timeformat, CultureInfo.InvariantCulture);
-        }
-
         public string GetChannelNamesString(List<string> names)
         {
             return string.Join(DataSeparator(), names);

@@ -42,7 +42,6 @@ namespace LightningChartLib.WPF.Charting
         public TextShadow Shadow { get; set; } = new TextShadow();
         public string Text { get; set; }
         public bool Visible { get; set; } = true;
-        public ChartTitleAlignment Align { get; set; }
     }
     public class WpfFont
     {
@@ -72,7 +71,7 @@ namespace LightningChartLib.WPF.Charting
     public class LineSeriesCoordinateSolveResult { public float CoordBottom { get; set; } public float CoordTop { get; set; } public LineSeriesSolveStatus SolveStatus { get; set; } }
     public class LineSeriesValueSolveResult { public double YMax { get; set; } public double YMin { get; set; } public LineSeriesSolveStatus SolveStatus { get; set; } }
     public enum LineSeriesSolveStatus { OK, Success = OK, Failed }
-    public enum OrderChangeAction { BringToFront, ToFront = BringToFront, SendToBack, ToBack = SendToBack }
+    public enum OrderChangeAction { BringToFront, ToFront = BringToFront }
     public class UserInteractiveObjectInt { public object Tag { get; set; } }
     public class RangeChangeInfo { public AxisBase Axis { get; set; } public double NewMin { get; set; } public double NewMax { get; set; } public double OldMin { get; set; } public double OldMax { get; set; } }
     public class Legend { }

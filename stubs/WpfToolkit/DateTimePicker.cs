@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 namespace WpfToolkit
 {
-    public enum DateTimeFormat { Custom, FullDateTime, LongDate, LongTime, MonthDay, RFC1123, ShortDate, ShortTime, SortableDateTime, UniversalSortableDateTime, YearMonth }
+    public enum DateTimeFormat { Custom, FullDateTime, LongTime, ShortTime }
 
     public class DateTimePicker : Control
     {
@@ -45,15 +45,8 @@ namespace WpfToolkit
             switch (_format)
             {
                 case DateTimeFormat.Custom: pattern = string.IsNullOrEmpty(_formatString) ? f.FullDateTimePattern : _formatString; break;
-                case DateTimeFormat.LongDate: pattern = f.LongDatePattern; break;
                 case DateTimeFormat.LongTime: pattern = f.LongTimePattern; break;
-                case DateTimeFormat.MonthDay: pattern = f.MonthDayPattern; break;
-                case DateTimeFormat.RFC1123: pattern = f.RFC1123Pattern; break;
-                case DateTimeFormat.ShortDate: pattern = f.ShortDatePattern; break;
                 case DateTimeFormat.ShortTime: pattern = f.ShortTimePattern; break;
-                case DateTimeFormat.SortableDateTime: pattern = f.SortableDateTimePattern; break;
-                case DateTimeFormat.UniversalSortableDateTime: pattern = f.UniversalSortableDateTimePattern; break;
-                case DateTimeFormat.YearMonth: pattern = f.YearMonthPattern; break;
                 default: pattern = f.FullDateTimePattern; break;
             }
             Text = _value.Value.ToString(pattern, CultureInfo.CurrentCulture);
