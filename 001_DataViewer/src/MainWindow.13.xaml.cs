@@ -635,8 +635,6 @@ namespace DataViewer
             spDataTableViewOptions.Children.Add(btnDataTableRefresh);
 
             btnSearch = new System.Windows.Controls.Button();
-            btnSearch.Content = "Search";
-            spDataTableViewOptions.Children.Add(btnSearch);
 
             gdDataTableView = new System.Windows.Controls.Grid();
             dpDataTableView.Children.Add(gdDataTableView);

@@ -560,10 +560,10 @@ namespace DataViewer
                 {
                     string id_jobName = message.Remove(0, Constants.NP_IDANDJOBNAME.Length);
                     // The payload after the prefix is a 15-character job identifier followed
-                    // directly by the job name, so more than 15 characters means at least one name
-                    // character follows the identifier. Example: a 20-character payload gives a
+                    // directly by the job name, so more than 16 characters means at least two name
+                    // characters follow the identifier. Example: a 20-character payload gives a
                     // 15-character identifier and a 5-character name.
-                    if (id_jobName.Length > 15)
+                    if (id_jobName.Length > 16)
                     {
                         // Remove(15) keeps characters 0 to 14 as the identifier; Remove(0, 15)
                         // below drops them and keeps the rest as the name.

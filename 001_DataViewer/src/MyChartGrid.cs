@@ -11,8 +11,8 @@ namespace DataViewer
         public static int defaultNrOfRecordsFilterIndex = 0;
     }
 
-    // How filter 1 measures the time since the last kept row: not at all (keep every row read), exactly, or in whole seconds.
-    public enum TotalFilteringMode { None, Exact, Rounded }
+    // How filter 1 measures the time since the last kept row: exactly, or in whole seconds.
+    public enum TotalFilteringMode { Exact, Rounded }
 
     public partial class MainWindow : Window
     {
@@ -28,8 +28,7 @@ namespace DataViewer
         {
             double seconds = (data.dt1 - data.previousDateTime).TotalSeconds;
             if (mode == TotalFilteringMode.Exact) return seconds;
-            if (mode == TotalFilteringMode.Rounded) return Math.Round(seconds);
-            return double.MaxValue;
+            return Math.Round(seconds);
         }
     }
 }

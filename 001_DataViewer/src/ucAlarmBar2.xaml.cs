@@ -11,6 +11,9 @@ namespace DataViewer {
         AlarmSettingsType alarmSettings = null;
 
         public ucAlarmBar2() {
+            WorkAreaBarColor = new SolidColorBrush(Brushes.Green.Color);
+            AlarmAreaBarColor = new SolidColorBrush(Brushes.Red.Color);
+            WarningAreaBarColor = new SolidColorBrush(Brushes.Orange.Color);
             InitializeComponent();
             }
 

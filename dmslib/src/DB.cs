@@ -598,6 +598,28 @@ namespace dmslib
             catch (Exception ex) { Log("ReadDataAllChannelsIndependent: " + ex.Message); return false; }
         }
 
+        // The row with that id: one value per channel (the corrected _1 value where modified and one is stored, NaN for none);
+        // false when there is no such row.
+        public bool ReadDataLineAllChannelsAt(int id, List<ChannelViewType> channels, bool modified, out List<float> values, out DateTime time)
+        {
+            values = new List<float>();
+            time = default(DateTime);
+            try
+            {
+                foreach (ChannelViewType ch in channels)
+                {
+                    string col = Q(ch.channelName);
+                    if (modified) col = "ISNULL(" + Q(ch.channelName + "_1") + ", " + col + ")";
+                    DataTable dt = Select(ConnectionString, "SELECT DateTime, " + col + " FROM " + T(GetDataTableName(ch.identifier, ch.unitConnection)) + " WHERE Id = @id", "@id", id);
+                    if (dt.Rows.Count == 0) return false;
+                    time = ToDateTime(dt.Rows[0][0]);
+                    values.Add(dt.Rows[0][1] is DBNull ? float.NaN : Convert.ToSingle(dt.Rows[0][1], CultureInfo.InvariantCulture));
+                }
+                return values.Count > 0;
+            }
+            catch (Exception ex) { Log("ReadDataLineAllChannelsAt: " + ex.Message); return false; }
+        }
+
         private List<int> ReadIds(string sql, params object[] args)
         {
             try { return Select(ConnectionString, sql, args).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])).ToList(); }
@@ -609,11 +631,10 @@ namespace dmslib
             return ReadIds("SELECT Id FROM " + T(table) + " WHERE DateTime BETWEEN @s AND @e ORDER BY Id", "@s", start, "@e", stop);
         }
 
-        // count ids spread evenly over the range.
+        // The first count ids of the range, in order.
         public List<int> ReadFilteredIds(string table, DateTime start, DateTime stop, int count)
         {
-            return ReadIds("SELECT MIN(Id) FROM (SELECT Id, NTILE(@n) OVER (ORDER BY Id) AS g FROM " + T(table) +
-                " WHERE DateTime BETWEEN @s AND @e) x GROUP BY g ORDER BY MIN(Id)", "@n", Math.Max(count, 1), "@s", start, "@e", stop);
+            return ReadIds("SELECT TOP (@n) Id FROM " + T(table) + " WHERE DateTime BETWEEN @s AND @e ORDER BY Id", "@n", count, "@s", start, "@e", stop);
         }
 
         // The first id of each period h:m:s over the range.

@@ -24,6 +24,11 @@ namespace dmslib
 
         public string DateTimeFormatDefault() { return options.timeformat; }
 
+        public string ConvertDateTimeFormatDefault(DateTime dt)
+        {
+            return dt.ToString(DateTimeFormatDefault(), CultureInfo.InvariantCulture);
+        }
+
         public string ConvertDateTimeFormat(DateTime dt)
         {
             return dt.ToString(options.dateTimeFormats[options.DateTimeFormat1], CultureInfo.InvariantCulture);

@@ -41,17 +41,18 @@ namespace dmslib
             btnCancel.Content = dictionary.Translate("Cancel");
         }
 
-        // False when left without OK; exitPressed also when no job could be chosen.
+        // False when left without OK; exitPressed also when no job could be chosen or the first choice was left without OK.
         public bool ShowWindow(Window owner, ref int dbIndex, ref int jobIndex, ref bool showModified, ref bool channelChanged, ref bool exitPressed)
         {
             Owner = owner;
-            if (!ValidJob() && !ChooseJob())
+            bool firstChoice = !ValidJob();
+            if (firstChoice && !ChooseJob())
             {
                 exitPressed = true;
                 return false;
             }
             bool ok = ShowDialog() == true;
-            exitPressed = this.exitPressed || !ValidJob();
+            exitPressed = this.exitPressed || !ValidJob() || (firstChoice && !ok);
             if (!ok) return false;
             JobType job = dbList[this.dbIndex].jobList[this.jobIndex];
             var chosen = lbChannels.Items.Cast<ListBoxItem>().Where(i => i.IsSelected).Select(i => items[(int)i.Tag]).ToList();
@@ -67,7 +68,8 @@ namespace dmslib
                 list.Add(cv);
             }
             channelChanged = !list.SequenceEqual(ldData.channelList);
-            ldData.channelList = list;
+            ldData.channelList.Clear();
+            ldData.channelList.AddRange(list);
             dbIndex = this.dbIndex;
             jobIndex = this.jobIndex;
             showModified = cbModified.IsChecked == true;
