@@ -2314,7 +2314,7 @@ namespace DMS
             tabExportDataFormatApply();
 
             MainWindow.Instance.mainData.roleInSystem = GetRoleInSystemFromIndex(cbRoleInSystem.SelectedIndex);
-            MainWindow.Instance.mainData.ethAdapter = ethAdapter;
+            if (ethAdapter != "") MainWindow.Instance.mainData.ethAdapter = ethAdapter; // "" after a cancelled chooser: the stored adapter stays
             NetworkAdapters.Parameters adapter = NetworkAdapters.GetList().Find(x => x.Name == ethAdapter);
             if (adapter != null) MainWindow.Instance.mainData.myIp = adapter.Ip.ToString();
 

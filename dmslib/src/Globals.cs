@@ -80,10 +80,10 @@ namespace dmslib
             public static string defaultDatabaseName = "DMS";
             public static string defaultAdminName = "sa";
             public static string defaultAdminPassword = "";
-            public static string defaultDBFilepath = @"C:\ProgramData\DMS\Database\DMS.mdf";
+            public static string defaultDBFilepath = Constants.DMS_MAIN_FOLDER + @"\DMS.mdf"; // the main folder exists by then; SQL Server creates no folders
             public static string defaultDBSize = "100MB";
             public static string defaultDBFilegrowth = "100MB";
-            public static string defaultDBLogFilepath = @"C:\ProgramData\DMS\Database\DMS_log.ldf";
+            public static string defaultDBLogFilepath = Constants.DMS_MAIN_FOLDER + @"\DMS_log.ldf";
             public static string defaultDBLogSize = "50MB";
             public static string defaultDBLogFilegrowth = "50MB";
         }

@@ -23,6 +23,7 @@ namespace dmslib
 
         const int MaxKeptMessages = 100;
         public List<MessageType> Messages = new List<MessageType>();
+        long received; // messages received so far
 
         // Serves the pipe on background threads; PipeMessage is raised on those threads.
         public void Listen(string pipeName, int maxNumberOfServerInstances)
@@ -56,6 +57,7 @@ namespace dmslib
                         lock (Messages)
                         {
                             Messages.Add(new MessageType { text = message, time = DateTime.Now });
+                            received++;
                             if (Messages.Count > MaxKeptMessages) Messages.RemoveAt(0);
                         }
                         PipeMessage?.Invoke(message);
@@ -89,20 +91,30 @@ namespace dmslib
         // Sends and waits for a reply that starts with 'expected' on this object's listening pipe.
         public bool SendAndWaitForMessage(string pipeName, string message, int timeout, string expected, int waitTimeout)
         {
-            lock (Messages) Messages.Clear();
+            long since;
+            lock (Messages) { Messages.Clear(); since = received; }
             Send(message, pipeName, timeout);
-            return WaitForMessage(expected, waitTimeout);
+            return WaitForMessage(expected, waitTimeout, since);
         }
 
-        // True when a received message starts with 'message'; older messages are dropped so it is Messages[0].
+        // True when a message received after the wait began starts with 'message'; older messages are dropped so it is Messages[0].
         public bool WaitForMessage(string message, int timeout)
+        {
+            long since;
+            lock (Messages) since = received;
+            return WaitForMessage(message, timeout, since);
+        }
+
+        bool WaitForMessage(string message, int timeout, long since)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeout);
             do
             {
                 lock (Messages)
                 {
-                    int i = Messages.FindIndex(m => m.text != null && m.text.StartsWith(message));
+                    // The messages received after 'since' are the last (received - since) of the list.
+                    int first = (int)Math.Max(0, Messages.Count - (received - since));
+                    int i = Messages.FindIndex(first, m => m.text != null && m.text.StartsWith(message));
                     if (i >= 0)
                     {
                         Messages.RemoveRange(0, i);

@@ -95,6 +95,9 @@ namespace dmslib
         public string channelListFilename;
         public string ethIP;
         public bool isSelected;
+
+        // The text a list shows: the user name, else the name.
+        public override string ToString() { return string.IsNullOrEmpty(nameUser) ? name : nameUser; }
     }
 
     public class ServerIpAndPortType

@@ -22,7 +22,9 @@ namespace dmslib.Tests
         {
             string exe = Path.Combine(dir, name);
             File.Copy("/bin/sleep", exe);
-            return Process.Start(new ProcessStartInfo(exe, "30") { UseShellExecute = false });
+            Process p = Process.Start(new ProcessStartInfo(exe, "30") { UseShellExecute = false });
+            SpinWait.SpinUntil(() => Process.GetProcessesByName(name).Length > 0, 5000); // known by its name once exec is done
+            return p;
         }
 
         [Fact]
@@ -47,13 +49,15 @@ namespace dmslib.Tests
                 Environment.CurrentDirectory = cwd;
                 foreach (Process p in new[] { dms, reader }) if (!p.HasExited) p.Kill();
             }
-            Assert.Equal(new[] { "DR:" + Constants.NP_CLOSEWINDOW, "DMS:" + Constants.NP_SHUT_DOWN_DMS }, received);
+            // Two pipes deliver in no fixed order; the log shows the order of sending.
+            Assert.Equal(new[] { "DMS:" + Constants.NP_SHUT_DOWN_DMS, "DR:" + Constants.NP_CLOSEWINDOW }, received.OrderBy(m => m));
             string log = Directory.GetFiles(dir, "DMSShutDown_*.log", SearchOption.AllDirectories).Select(File.ReadAllText).Single();
-            Assert.Contains("Sending 'Schut down' to DMS", log);
+            int close = log.IndexOf("Sending 'Close' command to Data Reader"), shutDown = log.IndexOf("Sending 'Schut down' to DMS");
+            Assert.True(close >= 0 && close < shutDown);
         }
 
         [Fact]
-        public void NamedPipes_SendReceive_WaitKeepsMatchFirst_AndReportsSendErrors()
+        public void NamedPipes_WaitIsMetOnlyByNewMessage_AndReportsSendErrors()
         {
             string name = "core_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             NamedPipes server = new NamedPipes();
@@ -61,12 +65,18 @@ namespace dmslib.Tests
             server.PipeMessage += m => { lock (events) events.Add(m); };
             server.Listen(name, 2);
             NamedPipes client = new NamedPipes();
-            client.Send(Constants.NP_STATUS + "Work", name, 2000);
-            client.Send(Constants.NP_JOBIDENTIFIER + "20260101_120000", name, 2000);
-            Assert.True(server.WaitForMessage(Constants.NP_JOBIDENTIFIER, 3000));
+            client.Send(Constants.NP_JOBIDENTIFIER + "20250101_000000", name, 2000);
+            Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count == 1; }, 3000));
+            Assert.False(server.WaitForMessage(Constants.NP_JOBIDENTIFIER, 100));
+
+            new Thread(() =>
+            {
+                Thread.Sleep(200);
+                client.Send(Constants.NP_STATUS + "Work", name, 2000);
+                client.Send(Constants.NP_JOBIDENTIFIER + "20260101_120000", name, 2000);
+            }).Start();
+            Assert.True(server.WaitForMessage(Constants.NP_JOBIDENTIFIER, 5000));
             Assert.Equal(Constants.NP_JOBIDENTIFIER + "20260101_120000", server.Messages[0].text);
-            Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Contains(Constants.NP_STATUS + "Work"); }, 3000));
-            Assert.False(server.WaitForMessage(Constants.NP_CLOSEWINDOW, 50));
 
             var errors = new List<string>();
             client.logMessage += errors.Add;

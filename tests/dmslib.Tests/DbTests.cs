@@ -48,6 +48,8 @@ namespace dmslib.Tests
             Assert.True(uc.TryCalculateValue(100, "°C", "°F", out v)); Assert.Equal(212, v, 9);
             Assert.False(uc.TryCalculateValue(1, "ft", "nounit", out v));
 
+            Assert.Equal("", uc.GetDefaultUnit("length")); // shipped without defaults: DMS asks for a unit system
+            uc.SetDefaultUnits(UnitConverter.UnitSystem.met);
             Assert.Equal("m", uc.GetDefaultUnit("length"));
             uc.SetDefaultUnits(UnitConverter.UnitSystem.oil);
             Assert.Equal("ft", uc.GetDefaultUnit("length"));
