@@ -10,7 +10,8 @@ namespace Ralviria.DataAccess
     {
         public static void WriteFile(string path, object obj, bool indent)
         {
-            var serializer = new XmlSerializer(obj.GetType());
+            // Without an XmlRoot the root element takes the default namespace: give it the type's own.
+            var serializer = new XmlSerializer(obj.GetType(), ((XmlTypeAttribute)Attribute.GetCustomAttribute(obj.GetType(), typeof(XmlTypeAttribute)))?.Namespace);
             using (XmlWriter writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = indent }))
                 serializer.Serialize(writer, obj);
         }
