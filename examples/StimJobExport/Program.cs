@@ -1,4 +1,4 @@
-// 008 example: a two-stage pumping schedule (calculation units) written as a WITSML 2.0 StimJob file.
+// 008 example: a pumping schedule of one stage with two steps, pad and slurry (calculation units), written as a WITSML 2.0 StimJob file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +25,6 @@ static class Program
                 Additives = new List<PumpingScheduleType.AdditiveType>() }
         };
         WITSML.Convert.ConvertToStimJob(schedule, units, output);
-        Console.WriteLine(File.Exists(output) ? "Written: " + Path.GetFullPath(output) : "Not written");
+        Console.WriteLine(File.Exists(output) ? File.ReadAllText(output) : "Not written");
     }
 }
