@@ -23,15 +23,15 @@ namespace LightningChartLib.WPF.Charting
         public static void SetDeploymentKey(string key) { }
     }
     public class Fill { public Color Color { get; set; } public Color GradientColor { get; set; } public GradientFill GradientFill { get; set; } }
-    public enum GradientFill { Solid, Linear, Radial, Cylindrical }
+    public enum GradientFill { Solid, Linear }
     public class ChartRenderOptions { public RendererDeviceType DeviceType { get; set; } }
     // 002 lists every value by index and 001/015 cast the index back: declaration order matters.
     public enum RendererDeviceType { Auto, HardwareOnlyD11, SoftwareOnlyD11, HardwareWithSoftwareFallback }
     public enum ColorTheme { Default, Grey, White, Light, Material, BlackOnWhite }
     public class TextShadow { public TextShadowStyle Style { get; set; } public bool Visible { get; set; } }
     // Names the code uses in two spellings share one value.
-    public enum TextShadowStyle { None, Off = None, DropShadow, HighContrast }
-    public enum Highlight { None, Off = None, Simple, Blink }
+    public enum TextShadowStyle { None, Off = None }
+    public enum Highlight { None, Off = None, Simple }
     public class ChartTitle
     {
         public bool AllowDragging { get; set; }
@@ -66,7 +66,7 @@ namespace LightningChartLib.WPF.Charting
     public enum AnnotationStyle { Arrow, Callout, Ellipse, EllipseArrow, Rectangle, RectangleArrow, RectangleUp, RoundedCallout, RoundedRectangle, RoundedRectangleArrow, TextOnly, Triangle, TriangleArrow }
     public enum LegendBoxLayout { Auto, Column, Column_FillUp, Horizontal, Row, Row_FillUp, Vertical }
     public enum LegendBoxPosition { LeftBottom, LeftBottom_OutsideAxes, LeftTop, LeftTop_OutsideAxes, RightBottom, RightBottom_OutsideAxes, RightTop, RightTop_OutsideAxes }
-    public enum LegendBoxPositionXY { TopLeft, TopRight, BottomLeft, BottomRight, Manual }
+    public enum LegendBoxPositionXY { TopLeft, BottomLeft, BottomRight, Manual }
     public enum ChartTitleAlignment { BottomCenter, BottomLeft, BottomLeft_PlotArea, BottomRight, MiddleCenter, MiddleLeft, MiddleLeft_PlotArea, MiddleRight, MiddleRight_PlotArea, TopCenter, TopLeft_PlotArea, TopRight_PlotArea }
     public class LineSeriesCoordinateSolveResult { public float CoordBottom { get; set; } public float CoordTop { get; set; } public LineSeriesSolveStatus SolveStatus { get; set; } }
     public class LineSeriesValueSolveResult { public double YMax { get; set; } public double YMin { get; set; } public LineSeriesSolveStatus SolveStatus { get; set; } }
@@ -75,23 +75,23 @@ namespace LightningChartLib.WPF.Charting
     public class UserInteractiveObjectInt { public object Tag { get; set; } }
     public class RangeChangeInfo { public AxisBase Axis { get; set; } public double NewMin { get; set; } public double NewMax { get; set; } public double OldMin { get; set; } public double OldMax { get; set; } }
     public class Legend { }
-    public enum LinePattern { Solid, Dot, Dash, DashDot }
+    public enum LinePattern { Solid, Dot, DashDot }
     public enum ScaleType { Linear, Logarithmic }
     public enum YAxisTitleAlignmentVertical { Top, Center, Bottom }
     public enum YAxisTitleAlignmentHorizontal { Left, Right }
     public enum XAxisTitleAlignmentVertical { Above, Below }
     public enum XAxisTitleAlignmentHorizontal { Left, Center, Right }
-    public enum XAxisScrollMode { None, Scrolling, Stepping, Sweeping }
+    public enum XAxisScrollMode { None, Scrolling }
     public enum WheelZooming { Off, Horizontal, Vertical, HorizontalAndVertical, Both = HorizontalAndVertical }
     public enum RectangleZoomMode { None, Horizontal, Vertical, HorizontalAndVertical }
     public enum UserInteractiveDeviceButtonAction { None, Pan, Zoom }
-    public enum CoordinateSystem { AxisValues, ScreenCoordinates, RelativeCoordinatesToTarget }
-    public enum AnnotationXYSizing { Automatic, ScreenCoordinates, AxisValuesBoundaries, MultiplyByZoomRatioOnZoomOperations }
+    public enum CoordinateSystem { ScreenCoordinates, RelativeCoordinatesToTarget }
+    public enum AnnotationXYSizing { Automatic, ScreenCoordinates, MultiplyByZoomRatioOnZoomOperations }
     public enum AxisValueType { Number, Time, DateTime, DateTimeTicks }
     public enum AlignmentHorizontal { Left, Center, Right }
     public enum AlignmentVertical { Top, Center, Bottom }
     public enum YAxisAutoPlacement { Off, Gap, LeftOfDynamicMargin, LeftOfGraph, RightOfDynamicMargin, RightOfGraph }
-    public enum YAxesLayout { Layered, Stacked, Segmented }
-    public enum Alignment { Near, Center, Far, Outside, Inside }
+    public enum YAxesLayout { Layered, Stacked }
+    public enum Alignment { Near, Center, Outside }
     public enum XYAxisGridStrips { None, X, Y, Both }
 }
