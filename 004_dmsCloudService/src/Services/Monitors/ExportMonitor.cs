@@ -81,7 +81,12 @@ namespace dmsCloudService.Services.Monitors
         public bool Cancel(string jobIdentifier)
         {
             if (!tokens.TryGetValue(jobIdentifier, out var source)) return false;
-            source.Cancel();
+            // A cancelled job leaves the export: status no longer lists it and it may be started again.
+            lock (sync)
+            {
+                source.Cancel();
+                Jobs.Remove(jobIdentifier);
+            }
             return true;
         }
 
@@ -170,7 +175,9 @@ namespace dmsCloudService.Services.Monitors
             {
                 if (!Jobs.TryGetValue(jobIdentifier, out var job))
                 {
-                    Jobs[jobIdentifier] = job = new ExportJobResponse { Units = new ConcurrentDictionary<string, ExportUnitResponse>() };
+                    job = new ExportJobResponse { Units = new ConcurrentDictionary<string, ExportUnitResponse>() };
+                    // The last writes of a cancelled export do not list its job again.
+                    if (!(tokens.TryGetValue(jobIdentifier, out var source) && source.IsCancellationRequested)) Jobs[jobIdentifier] = job;
                 }
                 return job;
             }
