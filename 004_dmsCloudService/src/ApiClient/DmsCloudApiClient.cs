@@ -43,8 +43,18 @@ namespace dmsCloudService.ApiClient
         public Task<CloudJobResponse> GetJobByIdentifier(string identifier, string accessToken, IDictionary<string, string> headers) =>
             Call<CloudJobResponse>(HttpMethod.Get, $"api/jobs/by-identifier/{Uri.EscapeDataString(identifier)}", null, accessToken, headers);
 
-        public Task<CloudJobShortResponse> GetJobByIdentifierShort(string identifier, string accessToken, IDictionary<string, string> headers) =>
-            Call<CloudJobShortResponse>(HttpMethod.Get, $"api/jobs/by-identifier/{Uri.EscapeDataString(identifier)}/short", null, accessToken, headers);
+        // An unreachable cloud gives null, as an unknown job (404) does.
+        public async Task<CloudJobShortResponse> GetJobByIdentifierShort(string identifier, string accessToken, IDictionary<string, string> headers)
+        {
+            try
+            {
+                return await Call<CloudJobShortResponse>(HttpMethod.Get, $"api/jobs/by-identifier/{Uri.EscapeDataString(identifier)}/short", null, accessToken, headers);
+            }
+            catch (Exception ex) when (ex is HttpRequestException { StatusCode: null } || ex is TaskCanceledException)
+            {
+                return null;
+            }
+        }
 
         public Task<CloudJobResponse> CreateJob(Job job, IEnumerable<Unit> units, string licenseId, Guid companyId, string accessToken, IDictionary<string, string> headers) =>
             Call<CloudJobResponse>(HttpMethod.Post, "api/jobs", new { job.Identifier, job.Name, StartTime = job.StartDateTime, StopTime = job.StopDateTime, job.IsLive, Units = units, LicenseId = licenseId, CompanyId = companyId }, accessToken, headers);
