@@ -60,17 +60,17 @@ namespace DMS
                 {
                     ShortResponse response = new ShortResponse
                     {
-                        ExportState = ExportStates.Running
+                        ExportState = ExportStates.Exporting
                     };
 
                     ShowProgress(job, jobsToExport.Count, 0);
                     ShowMessage(dictionary.Translate("Exporting") + " '" + jobsToExport[job].Name + "' (" + jobsToExport[job].Identifier + ")");
 
-                    // A job already reported Done skips the polling loop, so no completion message
+                    // A job already reported Completed skips the polling loop, so no completion message
                     // is logged or shown for it.
                     response = await cloudExport.StartExportAsync(jobsToExport[job].Identifier);
 
-                    while (response.ExportState != ExportStates.Done)
+                    while (response.ExportState != ExportStates.Completed)
                     {
                         if (token.IsCancellationRequested)
                             break;
@@ -81,13 +81,13 @@ namespace DMS
 
                         // Every job needs both StartTime and StopTime. .Value throws on null.
                         response = await cloudExport.GetExportState(jobsToExport[job].Identifier, jobsToExport[job].StartTime.Value, jobsToExport[job].StopTime.Value);
-                        if (response.ExportState == ExportStates.Running)
+                        if (response.ExportState == ExportStates.Exporting)
                         {
                             // Progress is per job on a 0 to 100 scale, so the bar restarts at 0
                             // for each job.
                             ShowProgress(job, jobsToExport.Count, response.Progress);
                         }
-                        else if (response.ExportState == ExportStates.Done)
+                        else if (response.ExportState == ExportStates.Completed)
                         {
                             ShowProgress(job, jobsToExport.Count, 100);
                             MyLog.Write(mainData, "Exporting job '" + jobsToExport[job].Name + "' (" + jobsToExport[job].Identifier + ") completed");

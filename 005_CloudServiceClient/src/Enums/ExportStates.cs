@@ -16,8 +16,6 @@ namespace CloudServiceClient.Enums
         /// <summary>
         /// Exporting error, for example: server cannot be reached.
         /// </summary>
-        Error,
-        Running = Exporting,
-        Done = Completed
+        Error
     }
 }
