@@ -75,9 +75,11 @@ namespace dmsCloudService.Tests
         public async Task Unprocessable_resumes_from_the_cloud_cursor()
         {
             f.Job.StopDateTime = null;
-            f.Units = new Dictionary<string, string[]> { ["U1"] = new[] { "A" } };
+            // B, first in the unit, is already in the cloud: only A's block meets the 422 and reads A's cursor.
+            f.Units = new Dictionary<string, string[]> { ["U1"] = new[] { "B", "A" } };
             f.RowCount["U1"] = 5;
-            f.CloudJob = new CloudJobResponse { Id = 1, Identifier = "J1", Units = { new CloudUnitResponse { Id = 10, Connection = "U1", Channels = { new CloudChannelResponse { Id = 11, Name = "A", LastProcessed = Fakes.Cursor(1) } } } } };
+            f.CloudJob = new CloudJobResponse { Id = 1, Identifier = "J1", Units = { new CloudUnitResponse { Id = 10, Connection = "U1", Channels = {
+                new CloudChannelResponse { Id = 12, Name = "B", LastProcessed = Fakes.Cursor(5) }, new CloudChannelResponse { Id = 11, Name = "A", LastProcessed = Fakes.Cursor(1) } } } } };
             f.CloudCursor = (Fakes.T0.AddSeconds(3) - DateTimeProvider.GetOffset(Fakes.T0)).ToString("yyyy-MM-dd HH:mm:ss.fff");
             f.PostStatus = n => n == 1 ? HttpStatusCode.UnprocessableEntity : HttpStatusCode.OK;
             await Export();

@@ -85,7 +85,7 @@ namespace dmsCloudService.HostedServices
                                     updatedSuccessfully = await jobService.UpdateCloudJobStopTimeOnCompletion(completedJob.Key, exportMonitor.AccessToken);
                                     await Task.Delay(new TimeSpan(0, 0, 1), cancellationToken);
                                 } while (updatedSuccessfully == false);
-                                // Only the job sent is removed: one completed meanwhile stays for the next pass.
+                                // The job whose stop time the cloud now has leaves the list.
                                 exportMonitor.CompletedJobs.TryRemove(completedJob.Key, out _);
                             }
                         }

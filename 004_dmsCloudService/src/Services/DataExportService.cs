@@ -545,11 +545,12 @@ namespace dmsCloudService.Services
                                                 }
                                             case HttpStatusCode.RequestEntityTooLarge:
                                                 {
-                                                    // Halving the block size doubles the page number,
-                                                    // so the page keeps its offset: with 2500 rows at
-                                                    // block 3 the skip stays 5000 (block 5 of 1250).
-                                                    // Repeated halving can reach zero, and then the
-                                                    // next page is empty and the inner loop ends.
+                                                    // The block size is halved and the page number
+                                                    // set to 2n - 1, so the next page starts at the
+                                                    // same row: 2500 rows at block 3 and 1250 rows at
+                                                    // block 5 both skip 5000. Repeated halving can reach
+                                                    // zero, and then the next page is empty and the
+                                                    // inner loop ends.
                                                     blockNumber = blockNumber * 2 - 1;
                                                     blockSize /= 2;
                                                     continue;

@@ -10,7 +10,7 @@ namespace dmsCloudService.Services.Hubs
     {
     }
 
-    // Export progress and errors.
+    // Served at api/export-updates; nothing sends to it.
     public class ExportHub : Hub
     {
     }
