@@ -23,7 +23,6 @@ namespace RENBEFEN
         public string primaryServer = "";
         public string secondaryServer = "";
         string selectedJob = "";
-        bool limitedAccess = false;
         List<string> serverIpList = new List<string>();
 
         MainData mainData = null;
@@ -100,10 +99,6 @@ namespace RENBEFEN
                         {
                             this.selectedJob = agrument.Remove(0, Constants.SELECTEDJOB.Length);
                         }
-                    }
-                    else if (agrument.StartsWith(Constants.LIMITEDACCESS))
-                    {
-                        this.limitedAccess = true;
                     }
                 }
             }

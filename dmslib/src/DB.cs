@@ -203,7 +203,8 @@ namespace dmslib
         public static string ConvertValue(string s)
         {
             double d;
-            if (ConvertDouble.TryConvertToDouble(s, out d)) return d.ToString("R", CultureInfo.InvariantCulture);
+            // NaN and infinities are no values a data table takes.
+            if (ConvertDouble.TryConvertToDouble(s, out d) && !double.IsNaN(d) && !double.IsInfinity(d)) return d.ToString("R", CultureInfo.InvariantCulture);
             return "null";
         }
 

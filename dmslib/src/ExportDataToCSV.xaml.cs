@@ -77,7 +77,15 @@ namespace dmslib
                     channels = new List<ChannelViewType>();
                     foreach (UnitType unit in db.ReadUnitList(job.identifier, dictionary) ?? new List<UnitType>())
                         foreach (ChannelType ch in db.ReadChannelList(job.identifier, unit.connection, dictionary) ?? new List<ChannelType>())
-                            channels.Add(new ChannelViewType { unitConnection = unit.connection, unitNameUser = unit.nameUser ?? unit.name, channelName = ch.name, channelNameUser = ch.nameUser, channelUnitNameUser = ch.unit });
+                            channels.Add(new ChannelViewType { unitConnection = unit.connection, unitNameUser = string.IsNullOrEmpty(unit.nameUser) ? unit.name : unit.nameUser, channelName = ch.name, channelNameUser = ch.nameUser, channelUnitNameUser = ch.unit });
+                }
+                else
+                {
+                    // Channels the job doesn't have (e.g. named by a viewer window of another job) are left out.
+                    if (job.unitList.Count == 0) job.unitList = db.ReadUnitList(job.identifier, dictionary) ?? new List<UnitType>();
+                    foreach (UnitType unit in job.unitList.Where(u => u.channelList.Count == 0))
+                        unit.channelList = db.ReadChannelList(job.identifier, unit.connection, dictionary) ?? new List<ChannelType>();
+                    channels = channels.Where(c => DB.CheckIfChannelExistInChoosenJob(c, job)).ToList();
                 }
                 var rows = new SortedDictionary<DateTime, double?[]>();
                 foreach (var group in channels.Select((c, i) => new { c, i }).GroupBy(x => x.c.unitConnection))

@@ -137,6 +137,7 @@ namespace dmslib.Tests
             Assert.Equal("20260102_030405_IMP", DB.GetDataTableName("20260102_030405", "IMP"));
             Assert.Equal("1.5", DB.ConvertValue("1,5"));
             Assert.Equal("null", DB.ConvertValue("abc"));
+            Assert.Equal(new[] { "null", "null", "null" }, new[] { "NaN", "Infinity", "-Infinity" }.Select(DB.ConvertValue));
             Assert.Equal("[a],[b]]c]", DB.PrepareChannelNamesString(new List<ChannelListType> { new ChannelListType { name = "a" }, new ChannelListType { name = "b]c" } }));
             var db = new DB(closed, mainData);
             Assert.Equal("INSERT INTO [DMS].dbo.[t] (DateTime,[a]) VALUES ('x',1)", db.PrepareSQLInsertQuery("t", "[a]", "'x',1"));
