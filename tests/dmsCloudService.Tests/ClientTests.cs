@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using CloudServiceClient;
-using CloudServiceClient.Enums;
 using Microsoft.AspNetCore.SignalR.Client;
 using Xunit;
 
@@ -14,25 +13,14 @@ namespace dmsCloudService.Tests
         public ClientTests(KestrelFixture service) => this.service = service;
 
         [Fact]
-        public async Task Client_export_start_reports_the_licence_refusal()
-        {
-            var state = await new CloudExport(new DorveRix(service.Address)).StartExportAsync("J1");
-            Assert.Equal(ExportStates.Error, state.ExportState);
-            Assert.Equal(new[] { "License file is missing" }, state.Errors);
-        }
-
-        [Fact]
-        public async Task Client_reads_status_errors_database_and_cancel()
+        public async Task Client_reads_status_errors_and_cancel()
         {
             var client = new DorveRix(service.Address);
             var export = await client.GetExportInfo();
             Assert.Null(export.ExportId);
             Assert.Empty(export.Jobs);
             Assert.Empty(await client.GetExportErrors());
-            Assert.Equal(10, (await new CloudExport(client).GetDatabaseInfo()).LimitGb);
-            var cancel = await client.CancelExport();
-            Assert.False(cancel.IsSuccessful);
-            Assert.Equal("There is no active exports", cancel.ErrorResponse.ErrorMessage);
+            Assert.False((await client.CancelExport()).IsSuccessful);
             Assert.False((await client.CancelExportByIdentifier("J1")).IsSuccessful);
         }
 

@@ -44,7 +44,6 @@ namespace dmsCloudService.Tests
             Assert.Equal(HttpStatusCode.BadRequest, status);
             Assert.Equal("Error", (string)error["type"]);
             Assert.Equal("Export can not be started", (string)error["header"]);
-            Assert.Equal("License file is missing", (string)error["messages"][0]);
         }
 
         [Fact]

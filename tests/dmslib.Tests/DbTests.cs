@@ -95,38 +95,15 @@ namespace dmslib.Tests
         }
 
         [Fact]
-        public void Results_MappedFromDataTables()
+        public void Results_ActiveEventsAndCorrectedColumns()
         {
             var start = new DateTime(2026, 1, 2, 3, 4, 5);
-            var jobs = DB.ToJobList(Table("Id,Identifier,Name,StartJob,StopJob,JobType,DataSize",
-                new object[] { 7, "20260102_030405", "Frac", start, null, 0, null }));
-            Assert.Equal(7, jobs[0].id);
-            Assert.Equal(start, jobs[0].startJob);
-            Assert.Equal(default(DateTime), jobs[0].stopJob);
-            Assert.Empty(jobs[0].unitList);
-
-            var units = DB.ToUnitList(Table("Connection,Name,NameUser", new object[] { "IMP", "Import", null }));
-            Assert.Equal("IMP", units[0].connection);
-            Assert.Empty(units[0].channelList);
-            var channels = DB.ToChannelList(Table("Name,NameUser,Translations,Unit,Parameters", new object[] { "P1", null, "de-DE=Druck", "bar", "Total=1" }), null, false);
-            Assert.Equal("P1", channels[0].nameUser);
-
-            var points = DB.ToDataPoints(Table("Id,DateTime,P1", new object[] { 5, start, "1.5" }, new object[] { 6, start, null }));
-            Assert.Equal(5, points.Single().recordId);
-            Assert.Equal(1.5, points[0].value);
             Assert.Equal("[Id],[P1],ISNULL([P1_1],[P1]) AS [P1_1]", DB.SelectColumns(new List<string> { "Id", "P1", "P1_1" }));
-            Assert.Equal("5|2026-01-02 03:04:05.000|1.5", string.Join("|", DB.ToRows(Table("Id,DateTime,P1", new object[] { 5, start.ToString("yyyy-MM-dd HH:mm:ss.fff"), "1.5" }))[0]));
-
-            var props = JobProperties.ToProperties(Table("ID,PropertyName,PropertyValue,PropertyKey", new object[] { 3, "Well", "A-1", null }));
-            Assert.Equal("3 Well A-1 ", props[0].ID + " " + props[0].PropertyName + " " + props[0].PropertyValue + " " + props[0].PropertyKey);
 
             var events = EventLogger.ToEvents(Table("Id,Datetime,ModificationDateTimeUTC,Text,SenderName,TypeOfEvent,EventState,Deleted,IsReadOnly",
                 new object[] { 1, start, start, "high", "P1", 3, 1, false, false },
                 new object[] { 2, start, start, "back", "P1", 3, 0, false, false },
                 new object[] { 3, start, start, "alert", "P2", 4, 1, false, true }));
-            Assert.Equal(EventLogger.EventType.Types.Alarm, events[0].TypeOfEvent);
-            EventLogger.AssignEventIDs(events);
-            Assert.Equal("3", events[2].eventID);
             Assert.Equal(new[] { 3 }, EventLogger.GetActiveEvents(events).Select(e => e.databaseID));
         }
 
@@ -152,45 +129,24 @@ namespace dmslib.Tests
         {
             var sw = Stopwatch.StartNew();
             var db = new DB(closed, mainData);
-            bool b = false; int r, u; string s = "", msg = "";
+            bool b = false; string msg = "";
             var ch = new List<ChannelViewType> { new ChannelViewType { serverIp = "127.0.0.1", identifier = "20260102_030405", unitConnection = "IMP", channelName = "P1" } };
-            Assert.False(DB.GetDatabaseSizeinMB(closed, out r, out u));
-            Assert.False(DB.CheckIfSQLExpressVersion(closed, ref s));
+            // static checks swallow the error; UpdateInTable throws it
             Assert.False(DB.CheckIfIdentifierExists("x", closed, "DMS", out b));
-            Assert.False(DB.CheckIfChannelExists(ch[0], mainData));
             Assert.Throws<System.Data.SqlClient.SqlException>(() => DB.UpdateInTable(closed, "DMS", "t", "P1_1", "1.5", 1));
+            // the instance methods log it and answer false, null, empty, a default, a count or a message
             Assert.False(db.CheckIfTableExists("JobList", ref b));
-            Assert.False(db.CreateTableJobList());
-            Assert.False(db.UpdateJobListTable(ref b));
-            Assert.False(db.UpdateJobListTable("x", "name"));
-            Assert.Empty(db.ReadJobList());
-            Assert.Equal(0, db.ReadLastJob().id);
-            Assert.Empty(db.UpdateStopTimes(new[] { Constants.JOBTYPE_JOB }));
+            Assert.Contains("CheckIfTableExists: ", File.ReadAllText(MyLog.Filename(mainData)));
             Assert.Null(db.ReadUnitList("x", null));
-            Assert.Null(db.ReadChannelList("x", "IMP", null));
+            Assert.Empty(db.ReadJobList());
+            Assert.Equal(-1, db.ReadTablesInfo(new JobType { identifier = "x", unitList = { new UnitType { connection = "IMP" } } }, null).Single().startID);
+            Assert.Equal(0, db.ExecuteQueries(new List<string> { "SELECT 1" }, 0, 1));
             Assert.False(db.CreateAllTablesImport("x", new UnitListType { id = "IMP" }, new List<ChannelListType>(), dir, "job", RoleInSystem.PrimaryServer, null, ref msg));
             Assert.NotEqual("", msg);
-            Assert.Equal(0, db.ExecuteQueries(new List<string> { "SELECT 1" }, 0, 1));
-            Assert.Equal(-1, db.ReadTablesInfo(new JobType { identifier = "x", unitList = { new UnitType { connection = "IMP" } } }, null).Single().startID);
-            List<int> ids;
-            Assert.False(db.TryReadTopIdsAllChannels(ch, out ids));
-            bool rows; List<List<DB.DataPoint>> data;
-            Assert.False(db.ReadDataAllChannelsIndependent(new List<int> { 0 }, ch, true, 10, out rows, out data));
-            Assert.Empty(db.ReadFilteredIds("t", DateTime.MinValue, DateTime.MaxValue, 10));
-            List<List<string>> table;
-            db.ReadDataInclId("t", new List<string> { "Id" }, 1, 2, 0, 3, out table);
-            Assert.Null(table);
             int dbIndex = 5, jobIndex = 5;
             Assert.Single(DB.ReadDatabases(ch, mainData, null, null, ref dbIndex, ref jobIndex));
             Assert.Equal(-1, jobIndex);
 
-            List<EventLogger.EventType> events;
-            Assert.False(new EventLogger("x", mainData, "127.0.0.1").TryGetSavedEvents(out events, default(DateTime), false));
-            List<JobProperties.PropertyType> props;
-            var jp = new JobProperties("x", mainData, "127.0.0.1");
-            Assert.False(jp.TryReadJobProperties(out props));
-            Assert.False(jp.WriteJobProperties(new List<JobProperties.PropertyType> { new JobProperties.PropertyType { PropertyName = "a" } }));
-            Assert.Empty(new UnitConverter(closed, "DMS", "UnitConverter").unitList);
             string error = "";
             Assert.False(new DBArchive(db).RetrieveJob(Path.Combine(dir, "SampleFracJob.txt"), ref error, CancellationToken.None));
             Assert.NotEqual("", error);

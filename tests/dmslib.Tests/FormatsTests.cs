@@ -60,6 +60,28 @@ namespace dmslib.Tests
         }
 
         [Fact]
+        public void TimeStamp_SeparatorsElapsedAndTimeOnlyFormats()
+        {
+            DateTime dt; string rest;
+            // tab shown as the text "\t"; the stamp holds the separator of a space-separated file; LAS lines are indented
+            Assert.True(DateTimeFunction.ExcludeDatetime("01.02.2024 10:00:00\t1.5\t20", "dd.MM.yyyy HH:mm:ss\\t", out dt, out rest, true));
+            Assert.Equal("1.5\t20", rest);
+            Assert.True(DateTimeFunction.ExcludeDatetime("  01.02.2024 10:00:05  1.5 20", "dd.MM.yyyy HH:mm:ss ", out dt, out rest, true));
+            Assert.Equal(new DateTime(2024, 2, 1, 10, 0, 5), dt);
+            Assert.Equal("1.5 20", rest);
+            // elapsed seconds (LAS TIME.S) are ticks added to the start
+            Assert.True(DateTimeFunction.ExcludeDatetime("   90.5 10.5", "sss ", out dt, out rest, true));
+            Assert.False(DateTimeFunction.IsFuLLFormat("sss "));
+            Assert.Equal(new DateTime(2024, 2, 1, 8, 1, 30, 500), new DateTime(2024, 2, 1, 8, 0, 0).AddTicks(dt.Ticks));
+            // a clock only takes the start's date
+            Assert.True(DateTimeFunction.ExcludeDatetime("23:59:58;1", "HH:mm:ss;", out dt, out rest, true));
+            Assert.Equal(new DateTime(2024, 2, 1, 23, 59, 58), DateTimeFunction.CombineDateTime(new DateTime(2024, 2, 1, 8, 0, 0), dt));
+            // a line whose stamp doesn't fit is refused
+            Assert.False(DateTimeFunction.ExcludeDatetime("1.2.2024 10:00;1", "dd.MM.yyyy HH:mm:ss;", out dt, out rest, true));
+            Assert.False(DateTimeFunction.ExcludeDatetime("", "dd.MM.yyyy HH:mm:ss;", out dt, out rest, true));
+        }
+
+        [Fact]
         public void CsvExport_UsesSavedOptionsAndAppliesDateAndSampleFilter()
         {
             var mainData = new MainData { mainDirectoryPath = dir, configFolder = "cfg" };
