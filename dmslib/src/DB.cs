@@ -77,6 +77,12 @@ namespace dmslib
             return "[" + identifier.Replace("]", "]]") + "]";
         }
 
+        // A channel's value: where modified, its corrected twin [ch_1] when one is stored.
+        internal static string ValueColumn(string channelName, bool modified)
+        {
+            return modified ? "ISNULL(" + Q(channelName + "_1") + ", " + Q(channelName) + ")" : Q(channelName);
+        }
+
         internal static string T(string databaseName, string table)
         {
             return Q(databaseName) + ".dbo." + Q(table);
@@ -583,8 +589,7 @@ namespace dmslib
             {
                 for (int i = 0; i < channels.Count; i++)
                 {
-                    string col = Q(channels[i].channelName);
-                    if (modified) col = "ISNULL(" + Q(channels[i].channelName + "_1") + ", " + col + ")";
+                    string col = ValueColumn(channels[i].channelName, modified);
                     DataTable dt = Select(ConnectionString, "SELECT Id, DateTime, " + col + " FROM " + T(GetDataTableName(channels[i].identifier, channels[i].unitConnection)) +
                         " WHERE Id > @prev AND Id <= @top ORDER BY Id", "@prev", previousIds[i], "@top", topId);
                     data.Add(ToDataPoints(dt));
@@ -609,9 +614,7 @@ namespace dmslib
             {
                 foreach (ChannelViewType ch in channels)
                 {
-                    string col = Q(ch.channelName);
-                    if (modified) col = "ISNULL(" + Q(ch.channelName + "_1") + ", " + col + ")";
-                    DataTable dt = Select(ConnectionString, "SELECT DateTime, " + col + " FROM " + T(GetDataTableName(ch.identifier, ch.unitConnection)) + " WHERE Id = @id", "@id", id);
+                    DataTable dt = Select(ConnectionString, "SELECT DateTime, " + ValueColumn(ch.channelName, modified) + " FROM " + T(GetDataTableName(ch.identifier, ch.unitConnection)) + " WHERE Id = @id", "@id", id);
                     if (dt.Rows.Count == 0) return false;
                     time = ToDateTime(dt.Rows[0][0]);
                     values.Add(dt.Rows[0][1] is DBNull ? float.NaN : Convert.ToSingle(dt.Rows[0][1], CultureInfo.InvariantCulture));

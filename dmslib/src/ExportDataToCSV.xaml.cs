@@ -90,7 +90,7 @@ namespace dmslib
                 var rows = new SortedDictionary<DateTime, double?[]>();
                 foreach (var group in channels.Select((c, i) => new { c, i }).GroupBy(x => x.c.unitConnection))
                 {
-                    string columns = string.Concat(group.Select(x => ", " + (modified ? "ISNULL(" + DB.Q(x.c.channelName + "_1") + ", " + DB.Q(x.c.channelName) + ")" : DB.Q(x.c.channelName))));
+                    string columns = string.Concat(group.Select(x => ", " + DB.ValueColumn(x.c.channelName, modified)));
                     string sql = "SELECT DateTime" + columns + " FROM " + DB.T(mainData.SQLDatabaseName, DB.GetDataTableName(job.identifier, group.Key));
                     DataTable dt = filter != null && filter.dateTimeEnabled
                         ? DB.Select(connectionString, sql + " WHERE DateTime BETWEEN @s AND @e ORDER BY Id", "@s", filter.startDateTime, "@e", filter.endDateTime)
