@@ -233,7 +233,7 @@ namespace DataViewer
         {
             ChannelFilterType channelInfo = allData[selectedChannel];
             LightningChartLib.WPF.Charting.SeriesXY.PointLineSeries serie = chart.ViewXY.PointLineSeries[selectedChannel];
-            if(serie.PointCount <= 1)
+            if(serie.PointCount <= 1 || channelInfo.listOfPoints == null)
             {
                 DisableModifying();
                 return;
@@ -834,7 +834,7 @@ namespace DataViewer
                 }
                 else
                 {
-                    btnOkPressed = true;
+                    btnOkPressed = false;
                     Close();
                     return;
                 }
