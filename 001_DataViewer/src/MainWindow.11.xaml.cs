@@ -348,7 +348,7 @@ namespace DataViewer
             }
             // When snapping is off, a cross marker being dragged follows the mouse. The mouse Y
             // therefore takes precedence over the series value for the end under the pointer.
-            if (opt.cbSnapToLine.IsChecked == false)
+            if (opt != null && opt.cbSnapToLine.IsChecked == false)
             {
                 System.Windows.Point mousePos = System.Windows.Input.Mouse.GetPosition(this.canvas);
                 if (chart.ViewXY.IsPositionOverGraphArea((int)mousePos.X, (int)mousePos.Y))
