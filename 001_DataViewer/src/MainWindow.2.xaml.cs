@@ -195,8 +195,8 @@ namespace DataViewer
             {
                 myLog.Save("Reading settings from " + currentSettingsFilepath);
                 ldData = LoadSettings(currentSettingsFilepath);
-                databaseList = ReadDatabases(ldData.channelList);
-                // A null list means none of the saved channels were found; the management program
+                databaseList = ldData is object ? ReadDatabases(ldData.channelList) : null;
+                // A null list means the settings could not be read or none of the saved channels were found; the management program
                 // is still told the window loaded, so it does not wait for it, and the window
                 // closes.
                 if (databaseList == null) //no channels found
@@ -602,7 +602,7 @@ namespace DataViewer
                     string jobIdentifier = message.Remove(0, Constants.NP_TRANSLATION_CHANGED.Length);
                     if (!string.IsNullOrWhiteSpace(jobIdentifier))
                     {
-                        if (currentDbIndex != -1 && currentJobIndex != -1 && ldData is object)
+                        if (currentDbIndex != -1 && currentJobIndex != -1 && ldData is object && ldData.channelList is object && ldData.channelList.Count > 0)
                         {
                             if (jobIdentifier == databaseList[currentDbIndex].jobList[currentJobIndex].identifier)
                             {
