@@ -318,7 +318,7 @@ namespace DataViewer
                 }
                 else
                 {
-                    ldData.chartViewSettings.axisX.startPointOffset = currentAxesState.XMin;
+                    ldData.chartViewSettings.axisX.startPointOffset = 0;
                     durationTime = e.XRanges[0].NewMax - currentAxesState.XMin;
                 }
 
@@ -358,7 +358,7 @@ namespace DataViewer
                 }
                 else
                 {
-                    ldData.chartViewSettings.axisX.startPointOffset = currentAxesState.XMin;
+                    ldData.chartViewSettings.axisX.startPointOffset = 0;
                     durationTime = e.XRanges[0].NewMax - currentAxesState.XMin;
                 }
 
