@@ -17,6 +17,16 @@ namespace DataViewer
     public partial class MainWindow : Window
     {
         /// <summary>
+        /// The given tag, or the first one above it that no annotation holds.
+        /// </summary>
+        private int FreeAnnotationTag(int tag)
+        {
+            while (chart.ViewXY.Annotations.Exists(a => Convert.ToInt32(a.Tag) == tag))
+                tag++;
+            return tag;
+        }
+
+        /// <summary>
         /// add a value annotation - a cursor with value readout and an options dialog
         /// </summary>
         private void AddValueAnnotation()
@@ -31,8 +41,10 @@ namespace DataViewer
 
             foreach (PointLineSeries ps in chart.ViewXY.PointLineSeries)
             {
-                if (ps.PointCount > 0)
-                    drawAnnotation = true;
+                if (ps.PointCount == 0)
+                    continue;
+
+                drawAnnotation = true;
 
                 if (ps.Points[0].X > xmaximum)
                     return;
@@ -76,10 +88,10 @@ namespace DataViewer
             annotation.MouseOverOn += annotation_MouseOverOn;
             annotation.MouseOverOff += annotation_MouseOverOff;
 
-            // Tag equals the annotation count before the add, so value annotations take tags from
+            // Tag is the lowest value not held by any annotation, so value annotations take tags from
             // 0 upward. The close-symbol and update code treat tags below 1000 as this kind, and
             // the cursor and options panel reuse the same tag to find their annotation.
-            annotation.Tag = chart.ViewXY.Annotations.Count;
+            annotation.Tag = FreeAnnotationTag(0);
             annotation.ClipInsideGraph = true;
 
             annotation.AllowResize = false;
@@ -280,7 +292,7 @@ namespace DataViewer
 
             // Both cursors, the line, the two cross symbols and the options panel share this tag
             // so each handler can find the whole group.
-            annotation.Tag = chart.ViewXY.Annotations.Count + 2000 + serieIndex * 100;
+            annotation.Tag = FreeAnnotationTag(chart.ViewXY.Annotations.Count + 2000 + serieIndex * 100);
             annotation.ClipInsideGraph = true;
             annotation.AllowResize = false;
             chart.ViewXY.Annotations.Add(annotation);
