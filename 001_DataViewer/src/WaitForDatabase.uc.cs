@@ -18,12 +18,14 @@ namespace DataViewer
         private JobType lastJob = new JobType();
         private JobType previousJob;
         private string server = "";
+        private volatile bool windowClosed = false;
 
         public WaitForDatabase(string server, double parentCenterX, double parentCenterY)
         {
             InitializeComponent();
 
             this.server = server;
+            Closed += (s, e) => windowClosed = true;
             // Centers the window on the given point. A center x of 800 with width 350 gives Left
             // 625.
             Left = parentCenterX - Width / 2;
@@ -71,12 +73,12 @@ namespace DataViewer
 
                     // Polls once a second. If the first read gives id 0 (no job, or a failed
                     // read), no polling happens and only the user can close the window.
-                    while (previousJob.id != 0)
+                    while (previousJob.id != 0 && !windowClosed)
                     {
                         Thread.Sleep(1000);
 
                         JobType listedJob = ReadLastJob(server);
-                        if (listedJob.id > previousJob.id)
+                        if (listedJob.id > previousJob.id && !windowClosed)
                         {
                             lastJob = listedJob;
                             // Close has to run on the UI thread. The return ends the thread, so it
