@@ -39,7 +39,15 @@ namespace DataViewer
             DateTime to = job.stopJob != default(DateTime) ? job.stopJob : DateTime.Now;
             List<int> ids = db.ReadFilteredIds(DB.GetDataTableName(channel.identifier, channel.unitConnection), from, to);
             if (ids.Count == 0) return;
-            MainWindow.ModifyData(channel, newValue, ids[0], ids[ids.Count - 1]);
+            try
+            {
+                MainWindow.WriteData(channel, newValue, ids[0], ids[ids.Count - 1]);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             RefreshChartViews();
         }
 

@@ -246,9 +246,10 @@ namespace DataViewer
             double newValue;
             if (setNewValue.ShowWindow(out newValue))
             {
-                // Collects each channel affected once, together with the lowest and highest row ID
-                // across the whole selection. -1 means not set yet.
+                // Collects each channel affected once, and each selected row with its channel.
+                // minId and maxId stay -1 while no value cell was found.
                 List<dmslib.ChannelViewType> tempList = new List<dmslib.ChannelViewType>();
+                List<KeyValuePair<dmslib.ChannelViewType, int>> selectedRows = new List<KeyValuePair<dmslib.ChannelViewType, int>>();
                 int minId = -1;
                 int maxId = -1;
                 foreach (System.Windows.Controls.DataGridCellInfo dgci in dgTable.SelectedCells)
@@ -262,7 +263,7 @@ namespace DataViewer
                             System.Data.DataRow dataRow = dataRowView.Row;
                             // Updates only the shown table, formatted by ConvertDouble.ToString
                             // with 10 as its second argument. The stored value is written by
-                            // ModifyData below.
+                            // WriteData below.
                             dataRow[columnDisplayIndex] = dmslib.ConvertDouble.ToString(newValue, 10);
 
                             dmslib.ChannelViewType channelViewType = this.ldData.channelList[columnDisplayIndex - 2];
@@ -271,11 +272,9 @@ namespace DataViewer
                             int idValue = int.Parse((string)dataRowView.Row[0]);//get id of row
                             if (!tempList.Contains(channelViewType))
                                 tempList.Add(channelViewType);
-                            // The range runs over every selected row, not per channel. If rows 5
-                            // and 9 are selected in one channel and row 7 in another, each of
-                            // those channels is updated for IDs 5 to 9. The update therefore
-                            // covers every row between the extremes, including rows that were not
-                            // selected.
+                            // Each selected row is remembered with its channel, so only the rows
+                            // that were selected are written for that channel.
+                            selectedRows.Add(new KeyValuePair<dmslib.ChannelViewType, int>(channelViewType, idValue));
                             if (idValue < minId || minId == -1) minId = idValue;
                             if (idValue > maxId || maxId == -1) maxId = idValue;
                         }
@@ -284,15 +283,26 @@ namespace DataViewer
 
                 if (tempList.Any() && minId != -1 && maxId != -1)
                 {
-                    foreach (dmslib.ChannelViewType virtualChannel in tempList)
+                    try
                     {
-                        // The value is narrowed to float before it is stored, so a value such as
-                        // 0.1 reaches the database as the nearest float and not the double that
-                        // was entered.
-                        ModifyData(virtualChannel, (float)newValue, minId, maxId);
-                    }                    
-                    // Redraws the chart views so they show the changed database values.
-                    SetVirtualChannels.RefreshChartViews();
+                        foreach (dmslib.ChannelViewType virtualChannel in tempList)
+                        {
+                            // The value is narrowed to float before it is stored, so a value such as
+                            // 0.1 reaches the database as the nearest float and not the double that
+                            // was entered.
+                            foreach (KeyValuePair<dmslib.ChannelViewType, int> row in selectedRows)
+                                if (row.Key == virtualChannel)
+                                    WriteData(virtualChannel, (float)newValue, row.Value, row.Value);
+                        }                    
+                        // Redraws the chart views so they show the changed database values.
+                        SetVirtualChannels.RefreshChartViews();
+                    }
+                    catch (Exception ex)
+                    {
+                        Debug.WriteLine(ex.ToString());
+                        MessageBox.Show(ex.Message);
+                        RunDataTableView();
+                    }
                 }
 
             }
@@ -308,6 +318,17 @@ namespace DataViewer
         {
             try
             {
+                WriteData(channel, newValue, from, to);
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteLine(ex.ToString());
+            }
+        }
+
+        public static void WriteData(dmslib.ChannelViewType channel, float newValue, int from, int to)
+        {
+            {
                 string dataTableName = dmslib.DB.GetDataTableName(channel.identifier, channel.unitConnection);
                 // Integrated Security=False makes the connection use the User and Password given
                 // here instead of the Windows account.
@@ -315,10 +336,6 @@ namespace DataViewer
                 // float.ToString() follows the current culture. Replacing "," with "." keeps the
                 // decimal separator valid in SQL on locales such as German, where 1,5 becomes 1.5.
                 dmslib.DB.UpdateInTable(server, Instance.mainData.SQLDatabaseName, dataTableName, channel.channelName + "_1", newValue.ToString().Replace(",", "."), from, to);
-            }
-            catch (Exception ex)
-            {
-                Debug.WriteLine(ex.ToString());
             }
         }
 
