@@ -102,6 +102,7 @@ namespace DataViewer
                     gdMainGrid.Children.Add(ucvb as ucValueBoxStyle1);
                 }
                 ucValueBoxStyle1 uc = gdMainGrid.Children[0] as ucValueBoxStyle1;
+                uc.ValueIsValid = valueIsValid;
                 // Cached settings are pushed before InitBox so a newly created child starts with
                 // them.
                 uc.ValueDecimals = valueDecimals;
@@ -134,6 +135,7 @@ namespace DataViewer
                 }
                 ucvb = gdMainGrid.Children[0] as ucValueBoxStyle2;
                 ucValueBoxStyle2 uc = gdMainGrid.Children[0] as ucValueBoxStyle2;
+                uc.ValueIsValid = valueIsValid;
                 uc.ValueDecimals = valueDecimals;
                 uc.Value = CurrentValue;
                 uc.AlarmSettings = alarmSettings;
@@ -162,6 +164,7 @@ namespace DataViewer
                 }
                 ucvb = gdMainGrid.Children[0] as ucValueBoxGauge;
                 ucValueBoxGauge uc = gdMainGrid.Children[0] as ucValueBoxGauge;
+                uc.ValueIsValid = valueIsValid;
                 uc.ValueDecimals = valueDecimals;
                 uc.Value = CurrentValue;
                 uc.AlarmSettings = alarmSettings;
