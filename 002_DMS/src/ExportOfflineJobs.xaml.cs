@@ -39,10 +39,23 @@ namespace DMS
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // StartNew with an async lambda gives a Task<Task> whose outer task ends at the first
-            // await, and neither is waited on. The work runs off the UI thread, so every UI update
-            // goes through Dispatcher.
-            Task.Factory.StartNew(async () => await SendOfflineJobsTask(cts.Token), cts.Token);
+            // The work runs off the UI thread, so every UI update goes through Dispatcher. An
+            // error is logged and shown unless the window was closed.
+            Task.Run(async () =>
+            {
+                try
+                {
+                    await SendOfflineJobsTask(cts.Token);
+                }
+                catch (Exception ex)
+                {
+                    if (!cts.IsCancellationRequested)
+                    {
+                        MyLog.Write(mainData, "Exporting error: " + ex.Message);
+                        ShowMessage(dictionary.Translate("error"));
+                    }
+                }
+            });
         }
 
         private async Task SendOfflineJobsTask(CancellationToken token)
@@ -68,6 +81,7 @@ namespace DMS
 
                     // A job already reported Completed skips the polling loop, so no completion message
                     // is logged or shown for it.
+                    exportingJobId = Convert.ToString(jobsToExport[job].Identifier);
                     response = await cloudExport.StartExportAsync(jobsToExport[job].Identifier);
 
                     while (response.ExportState != ExportStates.Completed)
@@ -101,6 +115,8 @@ namespace DMS
                             break;
                         }
                     }
+                    if (!token.IsCancellationRequested)
+                        exportingJobId = "";
                     // Up to 100 checks 3 seconds apart, about 5 minutes. The counter reaches 0
                     // only if every check finds the connection down, and then the remaining jobs
                     // are skipped.
