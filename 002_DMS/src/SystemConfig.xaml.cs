@@ -975,7 +975,8 @@ namespace DMS
 
         private void btnDatabaseManagementApply_Click(object sender, RoutedEventArgs e)
         {
-            mainData.SQLMaxDatabaseSize = Convert.ToInt32(tbMaxDatabaseSize.Text);
+            if (int.TryParse(tbMaxDatabaseSize.Text, out int maxDatabaseSize))
+                mainData.SQLMaxDatabaseSize = maxDatabaseSize;
             mainData.DeleteOldJobsThreshold = (int)CbRemoveOldestJobThreshold.SelectedItem;
             mainData.AutoDeleteOldJobs = CbRemoveOldestJobEnabled.IsChecked.GetValueOrDefault();
             mainData.ArchiveJobsBeforeDeleting = CbArchiveBeforeDeleting.IsChecked.GetValueOrDefault();
