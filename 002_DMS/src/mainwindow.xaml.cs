@@ -2382,7 +2382,7 @@ namespace DMS {
                 argument = argument + " " + Constants.CONNECTEDSERVER + ip;
             }
 
-            runningApps.Add(new ProcessType() { app = new Process(), name = dmslib.Constants.DATACREATOR });
+            runningApps.Add(new ProcessType() { app = new Process(), name = dmslib.Globals.dataSenderName });
             if (!string.IsNullOrEmpty(settingsFile)) argument = argument + " " + Constants.CURRENTSETTINGS + "\"" + settingsFile + "\"";
             if (!string.IsNullOrEmpty(selectedJob)) argument = argument + " " + Constants.SELECTEDJOB + "\"" + selectedJob + "\"";
             string filepath = Path.Combine(appDirectory, dmslib.Globals.dataCreatorName);
@@ -2585,6 +2585,7 @@ namespace DMS {
             // being opened.
             Task loadTask = new Task(() => {
                 loadingTemplate = true;
+                try {
                 string[] orderedFilepathList;
                 // RunServer is started only on a primary server and only when no Data Reader is
                 // tracked yet. On other roles selectedJob stays what the picker returned.
@@ -2619,8 +2620,8 @@ namespace DMS {
                 } else selectedJob = Environment.MachineName + ";" + actualJobIdentifier;
 
                 // Without a Data Reader job and without a job chosen by the user there is nothing
-                // to attach viewers to, so the load stops here. If a path returns early,
-                // loadingTemplate stays true.
+                // to attach viewers to, so the load stops here. An early return still clears
+                // loadingTemplate.
                 if (string.IsNullOrEmpty(selectedJob) && string.IsNullOrWhiteSpace(actualJobIdentifier)) return;
 
                 // The load order is fixed: the Data Creator first, so data exists before any
@@ -2726,7 +2727,9 @@ namespace DMS {
                     System.Threading.Thread.Sleep(10);
                 }
 
-                loadingTemplate = false;
+                } finally {
+                    loadingTemplate = false;
+                }
             });
             loadTask.Start();
 
