@@ -68,6 +68,7 @@ namespace dmsCloudService.Tests
             var (jobStatus, job) = await Call(HttpMethod.Get, "api/jobs/J1/with-statuses");
             Assert.Equal(HttpStatusCode.OK, jobStatus);
             Assert.Equal("Job 1", (string)job["name"]);
+            Assert.Equal(HttpStatusCode.NoContent, (await Call(HttpMethod.Get, "api/jobs/J9/with-statuses")).Item1);
         }
 
         [Fact]

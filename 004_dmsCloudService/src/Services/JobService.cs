@@ -150,12 +150,15 @@ namespace dmsCloudService.Services
         public async Task<JobResponse> GetByIdentifierWithStatuses(string jobIdentifier)
         {
             var job = await this.jobRepository.GetJobByIdentifier(jobIdentifier);
+            if (job == null)
+            {
+                return null;
+            }
             return this.GetJobWithStatuses(this.mapper.Map<JobResponse>(job));
         }
 
         /// <summary>
-        /// Mutates and returns the same JobResponse. A null job, for example an unknown identifier
-        /// in GetByIdentifierWithStatuses, fails on the first property read.
+        /// Mutates and returns the same JobResponse. A null job fails on the first property read.
         /// </summary>
         private JobResponse GetJobWithStatuses(JobResponse job)
         {
