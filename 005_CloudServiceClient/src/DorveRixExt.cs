@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace CloudServiceClient
 {
@@ -28,7 +29,7 @@ namespace CloudServiceClient
             {
                 // Result blocks the caller until the request finishes; a failed task surfaces here
                 // as an AggregateException and is caught below.
-                var jobsToExportTask = GetJobsWithStatuses().Result;
+                var jobsToExportTask = Task.Run(() => GetJobsWithStatuses()).Result;
                 if (jobsToExportTask == null)
                 {
                     return false;
@@ -54,7 +55,7 @@ namespace CloudServiceClient
             try
             {
                 // Perform the request
-                var exportResponse = this.StartExport(new string[] { jobIdentifier }).Result;
+                var exportResponse = Task.Run(() => this.StartExport(new string[] { jobIdentifier })).Result;
                 // A null response counts as failure with no error messages.
                 if (exportResponse == null) return false;
                 if (exportResponse.IsSuccessful)
@@ -101,7 +102,7 @@ namespace CloudServiceClient
             {
                 // A job already marked completed needs no service call.
                 if (job.IsCompleted) return ExportStates.Completed;
-                var exportInfo = this.GetExportInfo().Result;
+                var exportInfo = Task.Run(() => this.GetExportInfo()).Result;
                 if (exportInfo?.ExportId!=null)
                 {
                     // A job missing from the current export's job map falls through to Error.
@@ -149,7 +150,7 @@ namespace CloudServiceClient
                 }
                 else // lets retrieve job from the service: job can be already completed.
                 {
-                    var serviceJobInfo = this.GetJobByIdentifierWithStatuses(job.Identifier).Result;
+                    var serviceJobInfo = Task.Run(() => this.GetJobByIdentifierWithStatuses(job.Identifier)).Result;
                     if (serviceJobInfo != null?serviceJobInfo.IsCompleted:false) return ExportStates.Completed;
                 }
                 return ExportStates.Error;
@@ -166,7 +167,7 @@ namespace CloudServiceClient
             exportJobInfo = null;
             try
             {
-                var exportInfo = this.GetExportInfo().Result;
+                var exportInfo = Task.Run(() => this.GetExportInfo()).Result;
                 if (exportInfo!=null)
                 {
                     if (exportInfo.ExportId != null)
@@ -198,7 +199,7 @@ namespace CloudServiceClient
             try
             {
                 // A null result still returns true, so callers must check dbInfo.
-                dbInfo = GetDatabaseInfo().Result;
+                dbInfo = Task.Run(() => GetDatabaseInfo()).Result;
                 return true;
             }
             catch (Exception e)
@@ -219,7 +220,7 @@ namespace CloudServiceClient
             if (string.IsNullOrWhiteSpace(jobId)) return false;
             try
             {
-                var errors = this.GetExportErrors().Result;
+                var errors = Task.Run(() => this.GetExportErrors()).Result;
                 if (errors == null ) return false;
                 if (!errors.ContainsKey(jobId))
                 {
