@@ -51,13 +51,13 @@ namespace WITSML
         }
 
         /// <summary>
-        /// The result of the file write is not passed on. The caller cannot tell whether the file
-        /// was saved.
+        /// A failed file write throws the exception raised by the file writer, so the caller can
+        /// tell whether the file was saved.
         /// </summary>
         public static void ConvertToStimJob(List<PumpingScheduleType.PumpingStageType> pumpingSchedule, Units units, string filepath)
         {
             StimJob stimJob = ConvertToStimJobStage(pumpingSchedule, units);
-            WriteToFile(filepath, stimJob);
+            Ralviria.DataAccess.RalviriaFile.WriteFile(filepath, stimJob, true);
         }
 
         /// <summary>

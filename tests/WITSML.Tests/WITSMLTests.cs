@@ -61,6 +61,7 @@ namespace WITSML.Tests
             Assert.Equal("Sand 2.65 1600 kg/m3", One(agent, "Name").Value + " " + One(agent, "SpecificGravity").Value + " " + M(One(agent, "BulkDensity")));
             var additives = All(catalog, "Additives").Single();  // only step 1 fills the catalogue
             Assert.Equal("A1 FR-1 FCU Liquid Additive", (string)additives.Attribute("uid") + " " + One(additives, "Name").Value + " " + One(additives, "SupplierCode").Value + " " + One(additives, "Type").Value);
+            Assert.ThrowsAny<IOException>(() => Convert.ConvertToStimJob(schedule, units, Path.Combine(dir, "missing", "stimjob.xml")));
         }
 
         [Fact]
