@@ -208,6 +208,8 @@ namespace JobReport
                 // The template keeps its original file name and extension inside the templates
                 // folder.
                 string newtemplatePath = Path.Combine(templatesDirectoryPath, Path.GetFileName(templateFilepath));
+                try
+                {
                 if (File.Exists(newtemplatePath))
                 {
                     if (MyMessageBox.ShowWindow(this,
@@ -221,6 +223,11 @@ namespace JobReport
                 }
                 else
                     File.Copy(templateFilepath, newtemplatePath, true);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
                 RefreshComboBoxes();
             }
         }
@@ -309,7 +316,7 @@ namespace JobReport
         private void lvReports_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // This also runs when the selection is cleared, so Remove, Save and Send can be
-            // enabled with nothing selected; Save and Send check SelectedIndex for that case.
+            // enabled with nothing selected; each of them checks SelectedIndex for that case.
             btnRemoveReport.IsEnabled = true;
             btnSave.IsEnabled = true;
             btnSendEmail.IsEnabled = true;
@@ -317,6 +324,7 @@ namespace JobReport
 
         private void btnRemoveReport_Click(object sender, RoutedEventArgs e)
         {
+            if (lvReports.SelectedIndex == -1) return;
             var uc = lvReports.SelectedItem as ucJobReportHistoryField;
             var directoryPath = uc.reportFolder;
             try
