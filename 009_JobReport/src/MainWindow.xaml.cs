@@ -213,6 +213,7 @@ namespace JobReport
             if (!RemoveTemporaryFolder())
             {
                 Close();
+                return;
             }
 
             //###########################################################################################
@@ -1439,6 +1440,7 @@ namespace JobReport
             if (selectedDbIndex != -1 && selectedJobIndex != -1)
             {
                 ucChartViewJobName.tbBox.Text = dbList[selectedDbIndex].jobList[selectedJobIndex].name;
+                db = new DB(DB.GetConnectionString(dbList[selectedDbIndex].ip, mainData), mainData);
             }
             else
             {
