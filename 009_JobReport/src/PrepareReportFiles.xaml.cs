@@ -134,7 +134,7 @@ namespace JobReport
             // Options
             cbJobReport_doc.IsChecked = lddata.jobReportSettings.AddDocFile;
             cbJobReport_pdf.IsChecked = lddata.jobReportSettings.AddPDFFile;
-            cbJobData.IsChecked = lddata.jobReportSettings.AddCSVFile;
+            cbJobData.IsChecked = job != null && lddata.jobReportSettings.AddCSVFile;
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -246,7 +246,7 @@ namespace JobReport
                     attachments.Add(Filepath_doc);
                 }
 
-                if (addPDFFile)
+                if (addPDFFile && job != null)
                 {
                     Dispatcher.Invoke(() =>
                     {
@@ -386,6 +386,11 @@ namespace JobReport
 
                 ShowProgress(mode);
             });
+            task.ContinueWith(t => Dispatcher.Invoke(() =>
+            {
+                spProgress.Visibility = Visibility.Collapsed;
+                System.Windows.MessageBox.Show(t.Exception.GetBaseException().Message, dictionary.Translate("Error"));
+            }), TaskContinuationOptions.OnlyOnFaulted);
             task.Start();
         }
 
@@ -473,13 +478,13 @@ namespace JobReport
                 }
 
                 // PDF file
-                if (File.Exists(Filepath_pdf) & copyPdfFile)
+                if (copyPdfFile && File.Exists(Filepath_pdf))
                 {
                     File.Copy(Filepath_pdf, Path.Combine(directory, Path.GetFileName(Filepath_pdf)), true);
                 }
 
                 // Job data
-                if (File.Exists(Filepath_csv) & copyCsvFile)
+                if (copyCsvFile && File.Exists(Filepath_csv))
                 {
                     File.Copy(Filepath_csv, Path.Combine(directory, Path.GetFileName(Filepath_csv)), true);
                 }
@@ -560,7 +565,15 @@ namespace JobReport
                         {
                             if (File.Exists(attachment))
                             {
-                                File.Copy(attachment, Path.Combine(folder, Path.GetFileName(attachment)), true);
+                                try
+                                {
+                                    File.Copy(attachment, Path.Combine(folder, Path.GetFileName(attachment)), true);
+                                }
+                                catch (Exception ex)
+                                {
+                                    System.Windows.MessageBox.Show(ex.Message, dictionary.Translate("Error"));
+                                    break;
+                                }
 
                                 // Dispatch
                                 Dispatcher.Invoke(() =>
@@ -600,7 +613,7 @@ namespace JobReport
             {
                 attachfiles.Add(Filepath_doc);
             }
-            if (cbJobReport_pdf.IsChecked.GetValueOrDefault())
+            if (cbJobReport_pdf.IsChecked.GetValueOrDefault() && job != null)
             {
                 attachfiles.Add(Filepath_pdf);
             }
@@ -613,7 +626,7 @@ namespace JobReport
             dlg.Owner = this;
 
             // Default Email subject
-            var subject = "DMS " + dictionary.Translate("JobReport") + ". " + job.name;
+            var subject = "DMS " + dictionary.Translate("JobReport") + ". " + (job != null ? job.name : FolderName);
 
             return dlg.ShowWindow(customer, subject, attachfiles);
         }
