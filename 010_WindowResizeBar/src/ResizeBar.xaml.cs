@@ -582,20 +582,21 @@ namespace WindowResizeBar
 
             // Figure out the nearest to the current screen:
             Point windowCenter = new Point(windowLeft + (windowWidth / 2), windowTop + (windowHeight / 2));
+            Vector scale = ResizeWindow.PixelsPerUnit();
 
             for (int screenIndex = 0; screenIndex < System.Windows.Forms.Screen.AllScreens.Length; screenIndex++)
             {
-                double left = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Left;
-                double right = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Right;
-                double top = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Top;
-                double bottom = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Bottom;
+                double left = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Left / scale.X;
+                double right = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Right / scale.X;
+                double top = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Top / scale.Y;
+                double bottom = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Bottom / scale.Y;
 
                 // Saved bounds equal to a screen's working area count as maximized; the loop stops
                 // at the first screen holding the center, so screens after it are never compared.
-                if (windowHeight == System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Height
-                 && windowWidth == System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Width
-                 && windowLeft == System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Left
-                 && windowTop == System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Top)
+                if (windowHeight == System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Height / scale.Y
+                 && windowWidth == System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Width / scale.X
+                 && windowLeft == left
+                 && windowTop == top)
                     isMaximized = true;
 
                 // Right and bottom edges are exclusive, so a center exactly on a screen's edge
@@ -653,20 +654,21 @@ namespace WindowResizeBar
                 // Uses Left, Top, Width and Height, which hold the restore bounds while maximized,
                 // so the screen is the one the restored window sits on.
                 Point windowCenter = new Point(window.Left + window.Width / 2, window.Top + window.Height / 2);
+                Vector scale = ResizeWindow.PixelsPerUnit();
 
                 for (int screenIndex = 0; screenIndex < System.Windows.Forms.Screen.AllScreens.Length; screenIndex++)
                 {
-                    double left = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Left;
-                    double right = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Right;
-                    double top = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Top;
-                    double bottom = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Bottom;
+                    double left = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Left / scale.X;
+                    double right = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Right / scale.X;
+                    double top = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Top / scale.Y;
+                    double bottom = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Bottom / scale.Y;
 
                     if (windowCenter.X >= left && windowCenter.X < right && windowCenter.Y >= top && windowCenter.Y < bottom)
                     {
-                        windowHeight = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Height;
-                        windowWidth = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Width;
-                        windowLeft = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Left;
-                        windowTop = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Top;
+                        windowHeight = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Height / scale.Y;
+                        windowWidth = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Width / scale.X;
+                        windowLeft = left;
+                        windowTop = top;
                         break;
                     }
                 }

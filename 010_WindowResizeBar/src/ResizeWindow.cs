@@ -64,23 +64,24 @@ namespace WindowResizeBar
             Point p = new Point(o.Left, o.Top);
             if (o.WindowState == WindowState.Maximized)
             {
+                Vector scale = PixelsPerUnit();
                 // we know do to calc as window is on different monitor 
                 for (int i = 0; i < Screen.AllScreens.Length; i++)
                 {
-                    double lfwh = Screen.AllScreens[i].WorkingArea.Left;
-                    double tpwh = Screen.AllScreens[i].WorkingArea.Right;
-                    double tpwhf = Screen.AllScreens[i].WorkingArea.Top;
-                    double blwh = Screen.AllScreens[i].WorkingArea.Bottom;
+                    double lfwh = Screen.AllScreens[i].WorkingArea.Left / scale.X;
+                    double tpwh = Screen.AllScreens[i].WorkingArea.Right / scale.X;
+                    double tpwhf = Screen.AllScreens[i].WorkingArea.Top / scale.Y;
+                    double blwh = Screen.AllScreens[i].WorkingArea.Bottom / scale.Y;
 
 
                     // Right and Bottom are exclusive, so a corner on the edge shared by two
                     // screens matches only the one to the right or below.
                     if (p.X >= lfwh && p.X < tpwh && p.Y >= tpwhf && p.Y < blwh)
                     {
-                        sizeandpos.Height = Screen.AllScreens[i].WorkingArea.Height;
-                        sizeandpos.Width = Screen.AllScreens[i].WorkingArea.Width;
-                        sizeandpos.Left = Screen.AllScreens[i].WorkingArea.Left;
-                        sizeandpos.Top = Screen.AllScreens[i].WorkingArea.Top;
+                        sizeandpos.Height = Screen.AllScreens[i].WorkingArea.Height / scale.Y;
+                        sizeandpos.Width = Screen.AllScreens[i].WorkingArea.Width / scale.X;
+                        sizeandpos.Left = lfwh;
+                        sizeandpos.Top = tpwhf;
                         return sizeandpos;
                     }
                 }
@@ -96,6 +97,16 @@ namespace WindowResizeBar
 
         }
         /// <summary>
+        /// Screen working areas are in pixels and WPF coordinates in device-independent units
+        /// (1/96 inch); this gives the pixels per unit along X and Y.
+        /// </summary>
+        internal static Vector PixelsPerUnit()
+        {
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(System.IntPtr.Zero))
+                return new Vector(g.DpiX / 96.0, g.DpiY / 96.0);
+        }
+
+        /// <summary>
         /// Returns the working area of the first screen containing the point, using the same
         /// exclusive edge rule. With no match, for example a centre left off every screen, all four
         /// fields stay zero.
@@ -104,21 +115,23 @@ namespace WindowResizeBar
         {
             WindowCoordinates sizeandpos = new WindowCoordinates();
 
+            Vector scale = PixelsPerUnit();
+
             // we know do to calc as window is on different monitor
             for (int i = 0; i < Screen.AllScreens.Length; i++)
             {
-                double lfwh = Screen.AllScreens[i].WorkingArea.Left;
-                double tpwh = Screen.AllScreens[i].WorkingArea.Right;
-                double tpwhf = Screen.AllScreens[i].WorkingArea.Top;
-                double blwh = Screen.AllScreens[i].WorkingArea.Bottom;
+                double lfwh = Screen.AllScreens[i].WorkingArea.Left / scale.X;
+                double tpwh = Screen.AllScreens[i].WorkingArea.Right / scale.X;
+                double tpwhf = Screen.AllScreens[i].WorkingArea.Top / scale.Y;
+                double blwh = Screen.AllScreens[i].WorkingArea.Bottom / scale.Y;
 
 
                 if (point.X >= lfwh && point.X < tpwh && point.Y >= tpwhf && point.Y < blwh)
                 {
-                    sizeandpos.Height = Screen.AllScreens[i].WorkingArea.Height;
-                    sizeandpos.Width = Screen.AllScreens[i].WorkingArea.Width;
-                    sizeandpos.Left = Screen.AllScreens[i].WorkingArea.Left;
-                    sizeandpos.Top = Screen.AllScreens[i].WorkingArea.Top;
+                    sizeandpos.Height = Screen.AllScreens[i].WorkingArea.Height / scale.Y;
+                    sizeandpos.Width = Screen.AllScreens[i].WorkingArea.Width / scale.X;
+                    sizeandpos.Left = lfwh;
+                    sizeandpos.Top = tpwhf;
                     return sizeandpos;
                 }
             }
