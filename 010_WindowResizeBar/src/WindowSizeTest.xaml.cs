@@ -45,8 +45,9 @@ namespace WindowResizeBar
             this.Opacity = 0.010; // window is not visible
             this.Visibility = Visibility.Hidden;
             this.WindowState = WindowState.Maximized;
+            this.UpdateLayout();
 
-            // Sizes are read straight after switching to Maximized inside Loaded; sizes[0] is
+            // Sizes are read after switching to Maximized and running a layout pass inside Loaded; sizes[0] is
             // height, sizes[1] is width.
             sizes[0] = this.ActualHeight;
             sizes[1] = this.ActualWidth;
