@@ -38,6 +38,7 @@ namespace Imex
         DateTime lastDateTime;
         dmslib.MainData mainData = null;
         List<dmslib.JobProperties.PropertyType> propertiesToSave = null;
+        volatile bool abortRequested = false;
 
         /// <summary>
         /// Runs before InitializeComponent, so every field is set before Loaded can start the
@@ -99,6 +100,7 @@ namespace Imex
         }
         private void btnAbortClose_Click(object sender, RoutedEventArgs e)
         {
+            abortRequested = true;
             this.Close();
         }
 
@@ -197,6 +199,11 @@ namespace Imex
 
                     while ((dataLineIn = sr.ReadLine()) != null)
                     {
+                        if (abortRequested)
+                        {
+                            everythingIsOk = false;
+                            break;
+                        }
 
                         // i stops counting at startIndex, and the line that reaches it is already
                         // processed. So 0 and 1 both start at the first line, and 3 skips two
@@ -264,9 +271,10 @@ namespace Imex
                     }
 
                     // Flushes the last batch of fewer than 100 queries.
-                    if (queries.Count > 0)
+                    if (queries.Count > 0 && !abortRequested)
                     {
-                        db.ExecuteQueries(queries, 0, queries.Count);
+                        if (db.ExecuteQueries(queries, 0, queries.Count) < queries.Count)
+                            everythingIsOk = false;
                     }
                 }
 
@@ -305,7 +313,7 @@ namespace Imex
                     btnClose.IsEnabled = true;
                 }));
             }
-            else
+            else if (!abortRequested)
             {
                 spProgress.Dispatcher.Invoke(new Action(() =>
                 {
