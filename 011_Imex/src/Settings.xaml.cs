@@ -139,9 +139,9 @@ namespace Imex
         {
              
             filter.dateTimeEnabled = this.cbDateTimeFilter.IsChecked.Value;
-            if (filter.dateTimeEnabled)
+            if (filter.dateTimeEnabled && this.dpStartDateTime.Value.HasValue && this.dpEndDateTime.Value.HasValue)
             {
-                // Both pickers must hold a value when the date filter is checked.
+                // The date range is taken only when both pickers hold a value.
                 filter.startDateTime = this.dpStartDateTime.Value.Value;
                 filter.endDateTime = this.dpEndDateTime.Value.Value;
             }
