@@ -27,7 +27,7 @@ using System.Net.Sockets;
 namespace DataViewer
 {
     /// <summary>
-    /// Interaction logic for Window_1.xaml
+    /// Event notes and the event list note on the chart
     /// </summary>
     public partial class MainWindow : Window
     {
