@@ -326,17 +326,18 @@ namespace DataViewer
             }
         }
 
+        /// <summary>
+        /// The write that ModifyData makes; an exception reaches the caller.
+        /// </summary>
         public static void WriteData(dmslib.ChannelViewType channel, float newValue, int from, int to)
         {
-            {
-                string dataTableName = dmslib.DB.GetDataTableName(channel.identifier, channel.unitConnection);
-                // Integrated Security=False makes the connection use the User and Password given
-                // here instead of the Windows account.
-                string server = string.Format(@"Server={0}\{1};User={2};Password={3};Integrated Security=False", channel.serverIp, Instance.mainData.SQLServerName, Instance.mainData.SQLAdminName, Instance.mainData.SQLAdminPassword); 
-                // float.ToString() follows the current culture. Replacing "," with "." keeps the
-                // decimal separator valid in SQL on locales such as German, where 1,5 becomes 1.5.
-                dmslib.DB.UpdateInTable(server, Instance.mainData.SQLDatabaseName, dataTableName, channel.channelName + "_1", newValue.ToString().Replace(",", "."), from, to);
-            }
+            string dataTableName = dmslib.DB.GetDataTableName(channel.identifier, channel.unitConnection);
+            // Integrated Security=False makes the connection use the User and Password given
+            // here instead of the Windows account.
+            string server = string.Format(@"Server={0}\{1};User={2};Password={3};Integrated Security=False", channel.serverIp, Instance.mainData.SQLServerName, Instance.mainData.SQLAdminName, Instance.mainData.SQLAdminPassword); 
+            // float.ToString() follows the current culture. Replacing "," with "." keeps the
+            // decimal separator valid in SQL on locales such as German, where 1,5 becomes 1.5.
+            dmslib.DB.UpdateInTable(server, Instance.mainData.SQLDatabaseName, dataTableName, channel.channelName + "_1", newValue.ToString().Replace(",", "."), from, to);
         }
 
         /// <summary>
