@@ -75,7 +75,7 @@ namespace DataViewer
                 // series instead of reordering.
                 if (mousePos.X > (valueBoxPos.X - 0.5* _ucValueBox.Width) && mousePos.X < (valueBoxPos.X + 1.5 * _ucValueBox.Width) && mousePos.Y > valueBoxPos.Y && mousePos.Y < valueBoxPos.Y + _ucValueBox.Height)
                 {
-                    ShowOrHideSerie2(_ucValueBox);
+                    ToggleSerieFromValueBox(_ucValueBox);
                     return;
                 }
             }

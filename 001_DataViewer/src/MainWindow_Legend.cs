@@ -344,7 +344,7 @@ namespace DataViewer
         /// Toggles a series from a value box whose Tag holds the channel key. It only does so in
         /// chart view.
         /// </summary>
-        private void ShowOrHideSerie2(object sender)
+        private void ToggleSerieFromValueBox(object sender)
 	    {
 		    if (dataViewerOption != Constants.CHARTVIEW) return;
 		    if (chart == null) return;
