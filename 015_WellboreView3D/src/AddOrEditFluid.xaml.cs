@@ -381,12 +381,12 @@ namespace WellboreView3D
             if (fluidTemp.Description == FluidDescriptions.RHEOLOGY_DATA)
             {
                 dgRheologyData.Items.Refresh();
-                DisplayParametersOnChart0();
+                DisplayRheologyParametersOnChart();
             }
             else
             {
                 dgFrictionData.Items.Refresh();
-                DisplayParametersOnChart();
+                DisplayFrictionParametersOnChart();
             }
 
             EnableDisableButtons();
@@ -630,7 +630,7 @@ namespace WellboreView3D
                 {
                     fluidTemp.RheologyData.Remove(rh);
                     dgRheologyData.Items.Refresh();
-                    DisplayParametersOnChart0();
+                    DisplayRheologyParametersOnChart();
                 }
             }
             EnableDisableButtons();
@@ -640,36 +640,36 @@ namespace WellboreView3D
         private void dgRheologyData_KeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return || e.Key == Key.Return)
-                DisplayParametersOnChart0();
+                DisplayRheologyParametersOnChart();
         }
 
         private void dgRheologyData_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            DisplayParametersOnChart0();
+            DisplayRheologyParametersOnChart();
         }
         private void tbDiameter_KeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
-                DisplayParametersOnChart0();
+                DisplayRheologyParametersOnChart();
         }
 
         private void cbDiameterUnit_DropDownClosed(object sender, EventArgs e)
         {
-            DisplayParametersOnChart0();
+            DisplayRheologyParametersOnChart();
         }
 
         private void cbFrictionUnit_DropDownClosed(object sender, EventArgs e)
         {
-            DisplayParametersOnChart0();
+            DisplayRheologyParametersOnChart();
         }
 
         private void cbRateUnit_DropDownClosed(object sender, EventArgs e)
         {
-            DisplayParametersOnChart0();
+            DisplayRheologyParametersOnChart();
         }
         private void lcuFrictionCurves0_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            DisplayParametersOnChart0();
+            DisplayRheologyParametersOnChart();
         }
 
         private bool CheckParameters(RheologyDataType rd, out string errorMsg)
@@ -687,7 +687,7 @@ namespace WellboreView3D
             }
             return true;
         }
-        private void DisplayParametersOnChart0()
+        private void DisplayRheologyParametersOnChart()
         {
             lcuFrictionCurves0.ViewXY.PointLineSeries.Clear();
             lcuFrictionCurves0.Title.Text = tbFluidName.Text;
@@ -840,7 +840,7 @@ namespace WellboreView3D
 
         private void lcuFrictionCurves_MouseDoubleClick0(object sender, MouseButtonEventArgs e)
         {
-            DisplayParametersOnChart0();
+            DisplayRheologyParametersOnChart();
         }
 
 
@@ -859,7 +859,7 @@ namespace WellboreView3D
                 fluidTemp.FrictionData.Remove(fr);
                 RefreshList();
                 EnableDisableButtons();
-                DisplayParametersOnChart();
+                DisplayFrictionParametersOnChart();
             }
         }
 
@@ -912,17 +912,17 @@ namespace WellboreView3D
 
         private void dgFrictionData_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            DisplayParametersOnChart();
+            DisplayFrictionParametersOnChart();
         }
         private void dgFrictionData_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
-                DisplayParametersOnChart();
+                DisplayFrictionParametersOnChart();
         }
 
         private void dgFrictionData_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            DisplayParametersOnChart();
+            DisplayFrictionParametersOnChart();
         }
         private bool CheckParameters(FrictionDataType fr, out string errorMsg)
         {
@@ -970,7 +970,7 @@ namespace WellboreView3D
 
             return true;
         }
-        private void DisplayParametersOnChart()
+        private void DisplayFrictionParametersOnChart()
         {
             lcuFrictionCurves.ViewXY.PointLineSeries.Clear();
             lcuFrictionCurves.Title.Text = tbFluidName.Text;
@@ -1047,7 +1047,7 @@ namespace WellboreView3D
 
         private void lcuFrictionCurves_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            DisplayParametersOnChart();
+            DisplayFrictionParametersOnChart();
         }
 
 
