@@ -307,7 +307,7 @@ namespace WindowResizeBar
                 idleTimeRightPanel = ChartIdleTime_rightPanel;
         }
 
-        private void ResizeToFullScren_Click_1(object sender, RoutedEventArgs e)
+        private void ResizeToFull_Click(object sender, RoutedEventArgs e)
         {
             ResizeWindow _rs = new ResizeWindow(WindowOffsetWight, WindowOffsetHeight);
             _rs.ResizeToFull(oOwner);
