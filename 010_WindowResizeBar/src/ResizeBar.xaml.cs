@@ -403,18 +403,18 @@ namespace WindowResizeBar
             _rs.ResizeToRight(oOwner); // screen 2/2
         }
 
-        private void ResizeTo2f3b_Click(object sender, MouseButtonEventArgs e)
+        private void ResizeToLower2f3_Click(object sender, MouseButtonEventArgs e)
         {
             ResizeWindow _rs = new ResizeWindow(WindowOffsetWight, WindowOffsetHeight);
 
-            _rs.ResizeTo2f3b(oOwner);
+            _rs.ResizeToLower2f3(oOwner);
         }
 
-        private void ResizeTo2f3b2_Click(object sender, MouseButtonEventArgs e)
+        private void ResizeToUpper2f3_Click(object sender, MouseButtonEventArgs e)
         {
             ResizeWindow _rs = new ResizeWindow(WindowOffsetWight, WindowOffsetHeight);
 
-            _rs.ResizeTo2f3b2(oOwner);
+            _rs.ResizeToUpper2f3(oOwner);
         }
 
 

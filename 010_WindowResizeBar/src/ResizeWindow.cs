@@ -270,7 +270,7 @@ namespace WindowResizeBar
             Resize(o, actHeight / 3, actWidth, actLeft, actTop + ((2 * actHeight) / 3), new WindowState());
         }
 
-        public void ResizeTo2f3b(Window o)
+        public void ResizeToLower2f3(Window o)
         {
             //Get the current screen coordinates, these could not be the same screen as the main window is running in
             WindowCoordinates screinfo = GetScreenCoordinates(new Point(o.Left + (o.Width / 2), o.Top + (o.Height / 2)));
@@ -286,7 +286,7 @@ namespace WindowResizeBar
             Resize(o, (2 * actHeight) / 3, actWidth, actLeft, actTop + ((1 * actHeight) / 3), new WindowState());
         }
 
-        public void ResizeTo2f3b2(Window o)
+        public void ResizeToUpper2f3(Window o)
         {
             //Get the current screen coordinates, these could not be the same screen as the main window is running in
             WindowCoordinates screinfo = GetScreenCoordinates(new Point(o.Left + (o.Width / 2), o.Top + (o.Height / 2)));
