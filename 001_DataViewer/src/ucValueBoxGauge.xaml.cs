@@ -118,12 +118,12 @@ namespace DataViewer
                 elAlarm.Visibility = Visibility.Hidden;
         }
 
-        private void tbChannelName2_Loaded_1(object sender, RoutedEventArgs e)
+        private void tbChannelName2_Loaded(object sender, RoutedEventArgs e)
         {
             CheckNameLength(sender as TextBox, 10);
         }
 
-        private void tbChannelUnit2_Loaded_1(object sender, RoutedEventArgs e)
+        private void tbChannelUnit2_Loaded(object sender, RoutedEventArgs e)
         {
             CheckNameLength(sender as TextBox, 9);
         }

@@ -130,7 +130,7 @@ namespace DataViewer
                 tbValue3.Opacity = 0.2;
         }
 
-        private void tbChannelName_Loaded_3(object sender, RoutedEventArgs e)
+        private void tbChannelName3_Loaded(object sender, RoutedEventArgs e)
         {
             CheckNameLength(sender as TextBox, baseSize: 11);
         }
