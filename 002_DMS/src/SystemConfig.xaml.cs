@@ -944,12 +944,12 @@ namespace DMS
 
                 if (lblDatabaseSizeUsed != null)
                 {
-                    double percentu = (double)currentSizeUsedMB / maxSizeMB * 100;
+                    double percentUsed = (double)currentSizeUsedMB / maxSizeMB * 100;
                     lblDatabaseSizeUsed.Content = string.Format("{0:0.0}%",
-                        percentu);
+                        percentUsed);
                     // The threshold is strictly above 90 percent of the configured maximum. This
                     // method only ever sets the red background.
-                    if (percentu > 90)
+                    if (percentUsed > 90)
                     {
                         lblDatabaseSizeUsed.Background = Brushes.Red;
                     }
