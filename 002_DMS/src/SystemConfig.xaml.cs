@@ -938,13 +938,13 @@ namespace DMS
                 // Reserved space is shown in GB alongside its share of the limit. For example,
                 // 2500 MB reserved against 10000 MB reads "2.5 GigaBytes (25.00%)".
                 if (lblDatabaseSizeReserved != null) lblDatabaseSizeReserved.Content = string.Format("{0} {1}  ({2:0.00}%)",
-                    (double)currentSizeReservedMB / 1000,
+                    currentSizeReservedMB / 1000,
                     dictionary.Translate("GigaBytes"),
-                    (double)currentSizeReservedMB / maxSizeMB * 100);
+                    currentSizeReservedMB / maxSizeMB * 100);
 
                 if (lblDatabaseSizeUsed != null)
                 {
-                    double percentUsed = (double)currentSizeUsedMB / maxSizeMB * 100;
+                    double percentUsed = currentSizeUsedMB / maxSizeMB * 100;
                     lblDatabaseSizeUsed.Content = string.Format("{0:0.0}%",
                         percentUsed);
                     // The threshold is strictly above 90 percent of the configured maximum. This
