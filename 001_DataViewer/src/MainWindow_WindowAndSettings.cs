@@ -161,7 +161,7 @@ namespace DataViewer
             // is checked. Every check below therefore runs against the chosen job, not the one the
             // settings were saved with.
             DB.RenameServerAndJobIdInChannelList(channels, existingServer, mainData.SQLServerName, job.identifier);
-            int numberOfChannels2 = 0;
+            int existingChannelCount = 0;
             foreach (ChannelViewType channel in channels)
             {
                 // The first count skips channels whose unitConnection is "DC"; those are only
@@ -169,9 +169,9 @@ namespace DataViewer
                 // gives up and returns null.
                 if (channel.unitConnection != "DC")
                     if (DB.CheckIfChannelExists(channel, mainData))
-                        numberOfChannels2++;
+                        existingChannelCount++;
             }
-            if (numberOfChannels2 == 0)
+            if (existingChannelCount == 0)
             {
                 MessageBox.Show(this, dictionary.Translate("CannotFindLoadedChannelsInChosenJob!"), dictionary.Translate("Warning!"));
                 return null;

@@ -394,10 +394,10 @@ namespace DataViewer
                     while (true)
                     {
                         // alarmOn means an alarm with sound enabled is active and a sound should
-                        // play. alarmOn2 means any alarm is active and something should flash,
+                        // play. anyAlarmOn means any alarm is active and something should flash,
                         // with or without sound.
                         bool alarmOn = false;
-                        bool alarmOn2 = false;
+                        bool anyAlarmOn = false;
                         
                         List<LightningChartLib.WPF.Charting.SeriesXY.PointLineSeries> seriesToHighlight = new List<LightningChartLib.WPF.Charting.SeriesXY.PointLineSeries>();
                         List<ucHorizontalLine> linesToHighlight = new List<ucHorizontalLine>();
@@ -448,7 +448,7 @@ namespace DataViewer
                                                                             valueBoxesToHighlight.Add(vb);
                                                                             if(ldData.alarms[index].minSoundEnabled)
                                                                                 soundEnabled = true;
-                                                                            alarmOn2 = true;
+                                                                            anyAlarmOn = true;
                                                                         }
                                                                     }
                                                                 }
@@ -461,7 +461,7 @@ namespace DataViewer
                                                                             valueBoxesToHighlight.Add(vb);
                                                                             if (ldData.alarms[index].maxSoundEnabled)
                                                                                 soundEnabled = true;
-                                                                            alarmOn2 = true;
+                                                                            anyAlarmOn = true;
                                                                         }
                                                                     }
                                                                 }
@@ -559,7 +559,7 @@ namespace DataViewer
                                                                     }
                                                                     if (alarmActive)
                                                                     {
-                                                                        alarmOn2 = true;
+                                                                        anyAlarmOn = true;
                                                                         seriesToHighlight.Add(series);
                                                                         if (lineToHighlight != null)
                                                                             linesToHighlight.Add(lineToHighlight);
@@ -578,7 +578,7 @@ namespace DataViewer
                         // One alarm cycle flashes on, off, on, off at 100 ms, 50 ms and 100 ms,
                         // then waits 3 s before the next check. The default player sound plays
                         // once at the start of the cycle.
-                        if (alarmOn || alarmOn2)
+                        if (alarmOn || anyAlarmOn)
                         {
                             bool defaultSoundNotAvaiable = false;
                             // The sound file is checked on every cycle, so a file added or removed
