@@ -478,7 +478,7 @@ namespace DataViewer
             sVCh.ShowDialog();
         }
 
-        internal System.Windows.Controls.Grid gdMainWindow, gdDigitalView, gdDigitalWiev, gdChartView, gdChart, gdDataTableView, gdDemo;
+        internal System.Windows.Controls.Grid gdMainWindow, gdDigitalView, gdDigitalViewContent, gdChartView, gdChart, gdDataTableView, gdDemo;
         internal System.Windows.Controls.Border bdChartView, brdrDgTable;
         internal System.Windows.Controls.Label lblTitle, lblCurrentDataTime, lblTitle2, lblConnectingToServer, lblDemo;
         internal System.Windows.Controls.WrapPanel wpLegendOutside1, wpLegendOutside2, wpLegendInside;
@@ -544,17 +544,17 @@ namespace DataViewer
             svDigitalView.MouseLeftButtonUp += svDigitalView_MouseLeftButtonUp;
             gdDigitalView.Children.Add(svDigitalView);
 
-            gdDigitalWiev = new System.Windows.Controls.Grid();
-            svDigitalView.Content = gdDigitalWiev;
+            gdDigitalViewContent = new System.Windows.Controls.Grid();
+            svDigitalView.Content = gdDigitalViewContent;
 
             lblCurrentDataTime = new System.Windows.Controls.Label();
-            gdDigitalWiev.Children.Add(lblCurrentDataTime);
+            gdDigitalViewContent.Children.Add(lblCurrentDataTime);
 
             spDigitalView = new System.Windows.Controls.StackPanel();
-            gdDigitalWiev.Children.Add(spDigitalView);
+            gdDigitalViewContent.Children.Add(spDigitalView);
 
             csRect = new System.Windows.Controls.Canvas();
-            gdDigitalWiev.Children.Add(csRect);
+            gdDigitalViewContent.Children.Add(csRect);
 
             imageValueBox = new System.Windows.Controls.Image();
             imageValueBox.Visibility = Visibility.Collapsed;

@@ -51,7 +51,7 @@ namespace DataViewer
 
             string beforeElementTag = "null";
             string beforeElementTag1 = "null";
-            Point mousePos = Mouse.GetPosition(gdDigitalWiev);
+            Point mousePos = Mouse.GetPosition(gdDigitalViewContent);
 
             //he press on the same box
             ucValueBox _ucValueBox = null;
@@ -69,7 +69,7 @@ namespace DataViewer
             }
             if (_ucValueBox != null)
             {
-                Point valueBoxPos = _ucValueBox.TranslatePoint(new Point(0, 0), gdDigitalWiev);
+                Point valueBoxPos = _ucValueBox.TranslatePoint(new Point(0, 0), gdDigitalViewContent);
                 // The hit area is widened by half a box on the left and half a box on the right. A
                 // release near the dragged box's own position counts as a click and toggles its
                 // series instead of reordering.
@@ -89,7 +89,7 @@ namespace DataViewer
                     {
                         // Position relative to the panel container                       
                         ucValueBox valueBox = wr.Children[i] as ucValueBox;
-                        Point valueBoxPos = valueBox.TranslatePoint(new Point(0, 0), gdDigitalWiev);
+                        Point valueBoxPos = valueBox.TranslatePoint(new Point(0, 0), gdDigitalViewContent);
 
                         // Holds the tag of the box before the current one; the initial "null"
                         // means the drop lands before every box.

@@ -194,13 +194,13 @@ namespace DataViewer
         /// </summary>
         public static string FindTextShort(string text)
         {
-	        string strans = "";
+	        string initials = "";
 	        bool first = true;
 	        foreach (var ch in text)
 	        {
 				if (first)
 				{
-					strans += ch + ".";
+					initials += ch + ".";
 					first = false;
 				}
 				if (ch == ' ' )
@@ -208,8 +208,8 @@ namespace DataViewer
 					first = true;
 				}
 	        }
-	        strans = strans.ToUpper();
-	        return strans;
+	        initials = initials.ToUpper();
+	        return initials;
         }
 
         private double FindTextLength(string text, int fontSize)

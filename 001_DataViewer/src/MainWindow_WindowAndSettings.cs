@@ -865,7 +865,7 @@ namespace DataViewer
             imageValueBox.Source = renderBitmap;
             imageValueBox.Visibility = Visibility.Visible;
             #endregion
-            Point mousePoint = Mouse.GetPosition(gdDigitalWiev);
+            Point mousePoint = Mouse.GetPosition(gdDigitalViewContent);
             GeneralTransform gt = vb.TransformToAncestor(gdDigitalView);
             Point transformedPoint = gt.Transform(new Point(0, 0));
             System.Windows.Controls.Canvas.SetLeft(imageValueBox, transformedPoint.X);
@@ -881,7 +881,7 @@ namespace DataViewer
                 return;
             if (imageValueBox.Visibility != System.Windows.Visibility.Visible)
                 return;
-            Point mousePoint = Mouse.GetPosition(gdDigitalWiev);
+            Point mousePoint = Mouse.GetPosition(gdDigitalViewContent);
             // The copy only starts to follow the mouse after it moves more than the system drag
             // distance from the press point. Once moving, the image is centred on the pointer.
             if (Math.Abs(mousePoint.X - previousMousePoint.X) > SystemParameters.MinimumHorizontalDragDistance ||
