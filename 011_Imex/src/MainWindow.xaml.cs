@@ -1665,9 +1665,9 @@ namespace Imex
             dmslib.SelectingChannels s1 = new dmslib.SelectingChannels(dbl, true, exportModifiedData, false, false, ldData, mainData, currentDbIndex, currentJobIndex,
                 primaryServer, serverList, "", dictionary, null);
             bool addChannels = false;
-            bool appsutdown = false;
-            s1.ShowWindow(this, ref currentDbIndex, ref currentJobIndex, ref exportModifiedData, ref addChannels, ref appsutdown);
-            if(appsutdown)
+            bool exitPressed = false;
+            s1.ShowWindow(this, ref currentDbIndex, ref currentJobIndex, ref exportModifiedData, ref addChannels, ref exitPressed);
+            if(exitPressed)
             {
                 this.Close();
             }
