@@ -58,7 +58,7 @@ namespace JobReport
         int selectedDbIndex = -1;
         int selectedJobIndex = -1;
 
-        bool waitUnitilChartIsReady = false;
+        bool viewerExited = false;
 
         LDData lddata = null;
 
@@ -922,7 +922,7 @@ namespace JobReport
             if (index != -1) processes.RemoveAt(index);
             // This is the signal the worker loops poll on. It is raised for whichever tracked
             // viewer exits, after that process is dropped from the list.
-            waitUnitilChartIsReady = true;
+            viewerExited = true;
         }
 
         private void btnNext_Click(object sender, RoutedEventArgs e)
@@ -1298,7 +1298,7 @@ namespace JobReport
 
                 for (int part = 0; part < splitCount; part++)
                 {
-                    waitUnitilChartIsReady = false;
+                    viewerExited = false;
                     if (splitCount > 1)
                     {
                         // Part boundaries are computed from jobStart each time, so the last slice
@@ -1309,7 +1309,7 @@ namespace JobReport
 
                     // Each part blocks until runningApp_Exited sets the flag. The flag was cleared
                     // just before the viewer started, so an earlier exit cannot release this wait.
-                    while (!waitUnitilChartIsReady)
+                    while (!viewerExited)
                     {
                         Thread.Sleep(10);
                     }
@@ -1324,14 +1324,14 @@ namespace JobReport
             }
             else if (filename.StartsWith("dgv") || filename.StartsWith("bhc"))
             {
-                waitUnitilChartIsReady = false;
+                viewerExited = false;
                 // Viewers are started on the UI thread. The wait below stays on the worker thread.
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     if (filename.StartsWith("dgv")) RunDigitalView(file, outputFileName, quick);
                     else if (filename.StartsWith("bhc")) RunWellboreView(file, outputFileName, quick);
                 }));
-                while (!waitUnitilChartIsReady)
+                while (!viewerExited)
                 {
                     Thread.Sleep(10);
                 }
@@ -1343,14 +1343,14 @@ namespace JobReport
             }
             else if (filename.StartsWith("dtv") || filename.StartsWith("elv") || filename.StartsWith("psc"))
             {
-                waitUnitilChartIsReady = false;
+                viewerExited = false;
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     if (filename.StartsWith("dtv")) RunDataTableView(file, outputFileName, quick);
                     else if (filename.StartsWith("elv")) RunEventLogger(file, outputFileName, quick);
                     else if (filename.StartsWith("psc")) RunPumpingSchedule(file, outputFileName, quick);
                 }));
-                while (!waitUnitilChartIsReady)
+                while (!viewerExited)
                 {
                     Thread.Sleep(10);
                 }
@@ -1636,7 +1636,7 @@ namespace JobReport
                             if (filename.StartsWith("chv") || filename.StartsWith("dgv") || filename.StartsWith("dtv") || filename.StartsWith("elv") || filename.StartsWith("bhc") || filename.StartsWith("psc"))
                             {
                                 LDData lddataTmp = Serialization.DeserializeObject<LDData>(file);
-                                waitUnitilChartIsReady = false;
+                                viewerExited = false;
                                 string outputFileName = Path.GetFileNameWithoutExtension(file);
                                 string outputFilepath_png = Path.Combine(lddata.jobReportSettings.CurrentReportDirectoryPath, outputFileName + ".png");
                                 string outputFilepath_cfg = Path.Combine(lddata.jobReportSettings.CurrentReportDirectoryPath, outputFileName + ".cfg");
@@ -2077,7 +2077,7 @@ namespace JobReport
 
                             if (channelFound)
                             {
-                                waitUnitilChartIsReady = false;
+                                viewerExited = false;
                                 string outputFileName = Path.GetFileNameWithoutExtension(file);
                                 string outputFilepath_png = Path.Combine(lddata.jobReportSettings.CurrentReportDirectoryPath, outputFileName + ".png");
                                 string outputFilepath_cfg = Path.Combine(lddata.jobReportSettings.CurrentReportDirectoryPath, outputFileName + ".cfg");
@@ -2152,7 +2152,7 @@ namespace JobReport
                     lblProgress.Content = filename;
                 }));
 
-                waitUnitilChartIsReady = false;
+                viewerExited = false;
                 string outputFileName = filename;
                 string outputFilepath_png = Path.Combine(lddata.jobReportSettings.CurrentReportDirectoryPath, outputFileName + ".png");
                 string outputFilepath_cfg = Path.Combine(lddata.jobReportSettings.CurrentReportDirectoryPath, outputFileName + ".cfg");
@@ -2180,7 +2180,7 @@ namespace JobReport
                         break;
                 }
 
-                while (!waitUnitilChartIsReady)
+                while (!viewerExited)
                 {
                     Thread.Sleep(10);
                 }
