@@ -67,7 +67,7 @@ namespace RENBEFEN
             pbProgress.Value = 0;
             gdProgress.Visibility = Visibility.Visible;
 
-            Thread thready = new Thread(delegate ()
+            Thread worker = new Thread(delegate ()
             {
 
                 var sb = new SpecialBookmarks(dictionary);
@@ -184,7 +184,7 @@ namespace RENBEFEN
                 Thread.Sleep(50);
             });
 
-            thready.Start();
+            worker.Start();
         }
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
