@@ -24,7 +24,7 @@ namespace dmslib
         string connectionString, path;
         bool modified, hideGUI, result;
 
-        // 009: the job between start and end (end default: up to now)
+        // JobReport: the job between start and end (end default: up to now)
         public ExportDataToCSV(LngDictionary dictionary, MainData mainData, JobType job, DateTime start, DateTime end, string ip, string port, string path,
             bool automatic, bool hideGUI, DataExportOptionsType.SettingsType type, bool allChannels, List<ChannelViewType> channels = null)
             : this(dictionary, DB.CreateConnectionString(ip, port, mainData.SQLAdminName, mainData.SQLAdminPassword), mainData, job, channels,

@@ -1,4 +1,4 @@
-// 015 example (Windows): a window whose button opens AddOrEditFluid for a new rheology fluid.
+// WellboreView3D example (Windows): a window whose button opens AddOrEditFluid for a new rheology fluid.
 // Argument: the DMS config file (its SQL settings name the server holding the UnitConverter table).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// 007 example: the company, licence ids and module counts of a licence file (read only; no check is made or passed).
+// DMSLExtensions example: the company, licence ids and module counts of a licence file (read only; no check is made or passed).
 using System;
 using System.IO;
 using System.Linq;

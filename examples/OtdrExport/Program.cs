@@ -1,4 +1,4 @@
-// 012 example: one OTDR run (WITSML 1.3.1 component cs_otdr) and one pump activity with two log rows
+// Ralviria.DataAccess.WITSML131.ComponentSchemas example: one OTDR run (WITSML 1.3.1 component cs_otdr) and one pump activity with two log rows
 // (cs_pumpActivity) written as XML files.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// 008 example: a pumping schedule of one stage with two steps, pad and slurry (calculation units), written as a WITSML 2.0 StimJob file.
+// WITSML example: a pumping schedule of one stage with two steps, pad and slurry (calculation units), written as a WITSML 2.0 StimJob file.
 using System;
 using System.Collections.Generic;
 using System.IO;

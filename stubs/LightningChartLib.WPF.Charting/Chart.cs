@@ -25,7 +25,7 @@ namespace LightningChartLib.WPF.Charting
     public class Fill { public Color Color { get; set; } public Color GradientColor { get; set; } public GradientFill GradientFill { get; set; } }
     public enum GradientFill { Solid, Linear }
     public class ChartRenderOptions { public RendererDeviceType DeviceType { get; set; } }
-    // 002 lists every value by index and 001/015 cast the index back: declaration order matters.
+    // DMS lists every value by index and DataViewer/WellboreView3D cast the index back: declaration order matters.
     public enum RendererDeviceType { Auto, HardwareOnlyD11, SoftwareOnlyD11, HardwareWithSoftwareFallback }
     public enum ColorTheme { Default, Grey, White, Light, Material, BlackOnWhite }
     public class TextShadow { public TextShadowStyle Style { get; set; } public bool Visible { get; set; } }
@@ -60,7 +60,7 @@ namespace LightningChartLib.WPF.Charting
     public struct PointFloat { public float X { get; set; } public float Y { get; set; } }
     public class SizeFloatXY { public float Width { get; set; } public float Height { get; set; } }
     public class SizeDoubleXY { public double Width { get; set; } public double Height { get; set; } }
-    // A struct: 015 assigns sp[i].X on array elements.
+    // A struct: WellboreView3D assigns sp[i].X on array elements.
     public struct SeriesPoint { public double X { get; set; } public double Y { get; set; } public object Tag { get; set; } }
     public class LineStyle { public Color Color { get; set; } public double Width { get; set; } = 1; public LinePattern Pattern { get; set; } }
     public enum AnnotationStyle { Arrow, Callout, Ellipse, EllipseArrow, Rectangle, RectangleArrow, RectangleUp, RoundedCallout, RoundedRectangle, RoundedRectangleArrow, TextOnly, Triangle, TriangleArrow }

@@ -126,7 +126,7 @@ namespace LightningChartLib.WPF.Charting.Views.ViewXY
         }
     }
     public class PositionChangedEventArgs : EventArgs { public bool CancelRendering { get; set; } public double NewValue { get; set; } }
-    // A class: 015 sets Offset.X/.Y in place.
+    // A class: WellboreView3D sets Offset.X/.Y in place.
     public class PointIntXY { public int X { get; set; } public int Y { get; set; } }
     public class LegendBoxXY
     {

@@ -1,5 +1,5 @@
 // Stand-in for the third-party WITSML data-object library Ralviria.DataAccess: the WITSML 1.3.1 support
-// types (time stamp, name reference, measures, OTDR reason) that the generated 012 classes use.
+// types (time stamp, name reference, measures, OTDR reason) that the generated ComponentSchemas classes use.
 using System;
 using System.Globalization;
 using System.Xml;

@@ -1,5 +1,5 @@
 // Stand-in for the third-party WITSML data-object library Ralviria.DataAccess: the WITSML 2.0 data objects,
-// components, measures and unit enums that 008_WITSML uses. Plain XmlSerializer data classes.
+// components, measures and unit enums that WITSML uses. Plain XmlSerializer data classes.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CloudServiceClient.Tests
 {
-    /// <summary>005's calls as DMS makes them (CloudExport over DorveRix), against a service on 127.0.0.1.</summary>
+    /// <summary>CloudServiceClient's calls as DMS makes them (CloudExport over DorveRix), against a service on 127.0.0.1.</summary>
     public class CloudExportTests
     {
         private const string Job = "20240101_120000";

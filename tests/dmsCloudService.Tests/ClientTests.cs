@@ -5,7 +5,7 @@ using Xunit;
 
 namespace dmsCloudService.Tests
 {
-    // 005's client (compiled from its files) against the service listening on 127.0.0.1.
+    // CloudServiceClient (compiled from its files) against the service listening on 127.0.0.1.
     public class ClientTests : IClassFixture<KestrelFixture>
     {
         private readonly KestrelFixture service;

@@ -17,7 +17,7 @@ namespace dmsCloudService.Services.Extensions
 {
     public static class ServiceCollectionExtensions
     {
-        // Everything of 004. Singletons: the hosted services and UnitsCache hold them, and JobService's
+        // Every service of src/Services. Singletons: the hosted services and UnitsCache hold them, and JobService's
         // event must reach the one JobNotificationsService.
         public static void ConfigureServices(this IServiceCollection services, string connectionString, Uri cloudUrl, Uri authUrl)
         {
