@@ -985,7 +985,7 @@ namespace DataViewer
         /// <summary>
         /// Shared digit-only filter for the integer boxes. Backspace, Delete and Left are always
         /// passed through; any other key is blocked once the text has 5 characters, which caps the
-        /// value at 99999 and keeps int.Parse inside the int range. Paste is not filtered here.
+        /// value at 99999 and keeps it inside the int range. Paste is not filtered here.
         /// </summary>
         private void tbIntBox_KeyDown(object sender, KeyEventArgs e)
         {
@@ -1045,11 +1045,12 @@ namespace DataViewer
             bool updateChart = false;
             // This is compared before the new values are written. If duration mode, start point or
             // start offset changed, the chart view is rebuilt with RunChartView; otherwise the
-            // cheaper UpdateChart is enough. int.Parse throws on an empty start point box, because
-            // the key filter allows deleting every digit.
+            // cheaper UpdateChart is enough. An empty start point box, which the key filter allows,
+            // counts as offset 0, as in SetDTPickersAndTBs.
+            int.TryParse(tbStartPoint.Text, out int startPointOffset);
             if (chartViewSettings.axisX.durationMode != cbDurationMode.IsChecked.Value ||
                 chartViewSettings.axisX.startPoint != cbStartPoint.IsChecked.Value ||
-                chartViewSettings.axisX.startPointOffset != int.Parse(tbStartPoint.Text))
+                chartViewSettings.axisX.startPointOffset != startPointOffset)
                 updateChart = true;
             chartViewSettings.showAxisXName = cbShowAxisXName.IsChecked.Value;
             chartViewSettings.axisXTitleColor = ((SolidColorBrush)rctAxisXTitleColor.Fill).Color;
@@ -1062,7 +1063,7 @@ namespace DataViewer
             chartViewSettings.axisX.durationMode = cbDurationMode.IsChecked.Value;
             chartViewSettings.axisXFormat = cbAxisXFormat.SelectedIndex;
             chartViewSettings.axisX.startPoint = cbStartPoint.IsChecked.Value;
-            chartViewSettings.axisX.startPointOffset = int.Parse(tbStartPoint.Text);
+            chartViewSettings.axisX.startPointOffset = startPointOffset;
             chartViewSettings.axisX.axisXAutoScaling = cbAutoScaling.IsChecked.Value;
             // The "show last" window only takes effect together with auto scaling; with auto
             // scaling off it is always stored as disabled. The count itself is still saved either
@@ -1078,7 +1079,9 @@ namespace DataViewer
             {
                 chartViewSettings.axisX.axisXShowLastEnable = false;
             }
-            chartViewSettings.axisX.axisXShowLast = int.Parse(tbShowLast.Text);
+            // An empty show-last box keeps the stored count.
+            if (int.TryParse(tbShowLast.Text, out int showLast))
+                chartViewSettings.axisX.axisXShowLast = showLast;
 
             if (cbAutoScaling.IsChecked.Value)
             {
@@ -1090,8 +1093,11 @@ namespace DataViewer
                 // format uses the date pickers, converted through the main window's axis mapping.
                 if (tbAxisXMinValue.Visibility == Visibility.Visible)
                 {
-                    chartViewSettings.axisX.scaleRangeMin = Int32.Parse(tbAxisXMinValue.Text);
-                    chartViewSettings.axisX.scaleRangeMax = Int32.Parse(tbAxisXMaxValue.Text);
+                    // An empty range box keeps the stored value.
+                    if (Int32.TryParse(tbAxisXMinValue.Text, out int rangeMin))
+                        chartViewSettings.axisX.scaleRangeMin = rangeMin;
+                    if (Int32.TryParse(tbAxisXMaxValue.Text, out int rangeMax))
+                        chartViewSettings.axisX.scaleRangeMax = rangeMax;
 
                 }
                 else
@@ -1215,7 +1221,7 @@ namespace DataViewer
             MainWindow.Instance.UpdateChart(allSettings, true);
         }
 
-        private void TabYAxesApply()
+        private bool TabYAxesApply()
         {
             chartViewSettings.axesAutoPlacementMode = cbAxesYAutoPlacementMode.SelectedIndex;
             chartViewSettings.axesYTitleColor = ((SolidColorBrush)rctAxesYTitleColor.Fill).Color;
@@ -1241,7 +1247,7 @@ namespace DataViewer
                     ucAxis.tbScaleRangeMin.Foreground = Brushes.Red;
                     ucAxis.tbScaleRangeMax.Foreground = Brushes.Red;
                     ucAxis.tbMajorUnit.Foreground = Brushes.Red;
-                    return;
+                    return false;
                 }
                 if (Convert.ToDouble(ucAxis.tbScaleRangeMin.Text) >= Convert.ToDouble(ucAxis.tbScaleRangeMax.Text)
                     || String.IsNullOrEmpty(ucAxis.tbScaleRangeMin.Text) || String.IsNullOrEmpty(ucAxis.tbScaleRangeMax.Text)
@@ -1250,7 +1256,7 @@ namespace DataViewer
                     ucAxis.tbScaleRangeMin.Foreground = Brushes.Red;
                     ucAxis.tbScaleRangeMax.Foreground = Brushes.Red;
                     ucAxis.tbMajorUnit.Foreground = Brushes.Red;
-                    return;
+                    return false;
                 }
                 else
                 {
@@ -1278,6 +1284,7 @@ namespace DataViewer
                 chartViewSettings.axes[i].majorDiv = Convert.ToDouble(ucAxis.tbMajorUnit.Text);
                 chartViewSettings.axes[i].logarithmicScale = ucAxis.cbLogarithmicScale.IsChecked.Value;
             }
+            return true;
         }
 
         #endregion eventHandlers AxesY
@@ -1306,8 +1313,8 @@ namespace DataViewer
         }
 
         /// <summary>
-        /// Stops at the shorter of the series list and the rows shown. Convert.ToInt32 throws on a
-        /// thickness that is not a whole number.
+        /// Stops at the shorter of the series list and the rows shown. A thickness that is not a
+        /// whole number keeps the series' stored thickness.
         /// </summary>
         private void TabSeriesApply()
         {
@@ -1318,7 +1325,8 @@ namespace DataViewer
 
                 ucLineSettings ucLS = spLineSettingsTable.Children[i] as ucLineSettings;
                 allSettings.chartViewSettings.series[i].lineColor = ((SolidColorBrush)ucLS.rctLineColor.Fill).Color;
-                allSettings.chartViewSettings.series[i].lineThickness = Convert.ToInt32(ucLS.tbLineThickness.Text);
+                if (int.TryParse(ucLS.tbLineThickness.Text, out int lineThickness))
+                    allSettings.chartViewSettings.series[i].lineThickness = lineThickness;
             }
         }
 
@@ -1374,7 +1382,9 @@ namespace DataViewer
             {
                 TabLegendApply();
                 TabXAxisApply();
-                TabYAxesApply();
+                // An invalid Y axis row is marked red and the dialog stays open to correct it.
+                if (!TabYAxesApply())
+                    return;
                 TabSeriesApply();
                 TabAnnotationApply();
                 MainWindow.Instance.UpdateChart(allSettings, false);

@@ -38,7 +38,7 @@ namespace DataViewer
 
         private void btnThicknessMinus_Click(object sender, RoutedEventArgs e)
         {
-            int thicknessValue = Convert.ToInt32(tbLineThickness.Text);
+            int.TryParse(tbLineThickness.Text, out int thicknessValue);
             // The value drops by one only while above MyGlobals.LineThicknessMin, so the button
             // never goes below the minimum.
             if (thicknessValue > MyGlobals.LineThicknessMin)
@@ -50,7 +50,7 @@ namespace DataViewer
 
         private void btnThicknessPlus_Click(object sender, RoutedEventArgs e)
         {
-            int thicknessValue = Convert.ToInt32(tbLineThickness.Text);
+            int.TryParse(tbLineThickness.Text, out int thicknessValue);
             // The value rises by one only while below MyGlobals.LineThicknessMax.
             if (thicknessValue < MyGlobals.LineThicknessMax)
             {

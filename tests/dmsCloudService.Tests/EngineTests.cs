@@ -8,6 +8,7 @@ using AutoMapper;
 using dmsCloudService.ApiClient.Responses;
 using dmsCloudService.Caches;
 using dmsCloudService.Common.Providers;
+using dmsCloudService.DbLayer.Entities;
 using dmsCloudService.Mapping;
 using dmsCloudService.Services;
 using dmsCloudService.Services.Monitors;
@@ -26,14 +27,23 @@ namespace dmsCloudService.Tests
             ExportSettings = new ExportSettings { Units = { new ExportUnitSettings { Connection = "Events", None = true }, new ExportUnitSettings { Connection = "Job Properties", None = true } } }
         };
 
-        private async Task Export()
+        private readonly ChannelService channelService;
+        private readonly DataExportService service;
+
+        public EngineTests()
         {
             var mapper = new MapperConfiguration(c => c.AddProfile<MappingProfile>()).CreateMapper();
-            var channelService = new ChannelService(f, f, monitor, mapper);
-            var service = new DataExportService(NullLogger<DataExportService>.Instance, f, f, f, f, f, f, f, f, monitor,
+            channelService = new ChannelService(f, f, monitor, mapper);
+            service = new DataExportService(NullLogger<DataExportService>.Instance, f, f, f, f, f, f, f, f, monitor,
                 new UnitsCache(f, monitor), channelService, null, mapper);
-            var channels = await channelService.GetExportChannelsByJobIdentifiers(new[] { "J1" });
-            monitor.StartExport(Guid.NewGuid(), new[] { "J1" }, channels);
+        }
+
+        // Exports the jobs, J1 when none is named.
+        private async Task Export(params string[] jobs)
+        {
+            jobs = jobs.Length == 0 ? new[] { "J1" } : jobs;
+            var channels = await channelService.GetExportChannelsByJobIdentifiers(jobs);
+            monitor.StartExport(Guid.NewGuid(), jobs, channels);
             await service.ExportJobChannelData(channels, "L1", Guid.NewGuid());
         }
 
@@ -104,6 +114,51 @@ namespace dmsCloudService.Tests
             await Task.Delay(2500);
             Assert.Equal(calls, f.Log.Count);
             Assert.False(monitor.IsJobStarted("J1"));
+        }
+
+        [Fact]
+        public async Task Each_live_job_starts_a_new_channel_once_and_again_after_a_cloud_failure()
+        {
+            f.Job.StopDateTime = null;
+            f.Job2 = new Job { Identifier = "J2", Name = "Job 2", StartDateTime = Fakes.T0 };
+            f.FailingAddChannels = 1;
+            await Export("J1", "J2");
+            await Task.Delay(1000);
+            // D comes to both jobs after the watchers' first pass: each job's own watcher adds it,
+            // one of them again after a failed cloud call.
+            f.Units["U1"] = new[] { "A", "B", "D" };
+            await Until(() => f.Log.Count(e => e == "post D 1-3 200") >= 2, 35);
+            await Task.Delay(3000);
+            monitor.CancelAll();
+            Assert.Equal(2, f.Log.Count(e => e == "post D 1-3 200"));
+        }
+
+        [Fact]
+        public async Task Events_and_properties_start_on_an_empty_cloud_list_and_retry_a_failed_post()
+        {
+            foreach (var setting in monitor.ExportSettings.Units) { setting.None = false; setting.AllChannels.Selected = true; }
+            f.CloudEvents = new EventWithDateTimeFormatApiResponse { Events = new List<ModificationDateTimeApiResponse>() };
+            f.CloudProperties = new JobPropertiesWithDateTimeFormatApiResponse { JobProperties = new List<ModificationDateTimeApiResponse>() };
+            f.Events.Add(new Event { EventType = "Alarm", Text = "E1", ModificationDateTimeUTC = Fakes.T0 });
+            f.Properties.Add(new JobProperty { Name = "Well", ModificationDateTimeUTC = Fakes.T0 });
+            f.FailingEventPosts = 1;
+            await Export();
+            await Until(() => f.Log.Count(e => e == "events E1") == 2 && f.Log.Contains("properties Well"));
+        }
+
+        [Fact]
+        public async Task Drop_sends_each_job_only_its_own_channels()
+        {
+            // Both cloud jobs hold U1's A and B; J1 exports A and J2 exports B.
+            f.CloudJob = new CloudJobResponse { Id = 1, Units = { new CloudUnitResponse { Id = 10, Connection = "U1", Channels = {
+                new CloudChannelResponse { Id = 11, Name = "A" }, new CloudChannelResponse { Id = 12, Name = "B" } } } } };
+            var channels = (await channelService.GetExportChannelsByJobIdentifiers(new[] { "J1", "J2" }))
+                .Where(c => c.UnitConnection == "U1" && c.Channel.Name == (c.JobIdentifier == "J1" ? "A" : "B")).ToList();
+            monitor.StartExport(Guid.NewGuid(), new[] { "J1", "J2" }, channels);
+            monitor.GenerateToken("J1");
+            monitor.GenerateToken("J2");
+            await service.DropExportData();
+            Assert.Equal(new[] { "drop 11", "drop 12" }, f.Log.OrderBy(e => e));
         }
     }
 }

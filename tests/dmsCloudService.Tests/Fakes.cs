@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using dmsCloudService.ApiClient;
@@ -22,9 +23,16 @@ namespace dmsCloudService.Tests
     {
         public static readonly DateTime T0 = new DateTime(2026, 1, 1);
         public Job Job = new Job { Identifier = "J1", Name = "Job 1", StartDateTime = T0, StopDateTime = T0.AddDays(1) };
+        public Job Job2;
         public Dictionary<string, string[]> Units = new Dictionary<string, string[]> { ["U1"] = new[] { "A", "B" }, ["U2"] = new[] { "C" } };
         public Dictionary<string, int> RowCount = new Dictionary<string, int> { ["U1"] = 3, ["U2"] = 2 };
         public CloudJobResponse CloudJob;
+        public EventWithDateTimeFormatApiResponse CloudEvents;
+        public JobPropertiesWithDateTimeFormatApiResponse CloudProperties;
+        public List<Event> Events = new List<Event>();
+        public List<JobProperty> Properties = new List<JobProperty>();
+        public int FailingAddChannels, FailingEventPosts;
+        private readonly ConcurrentDictionary<string, CloudJobResponse> created = new ConcurrentDictionary<string, CloudJobResponse>();
         public string CloudCursor;
         public Func<int, HttpStatusCode> PostStatus = n => HttpStatusCode.OK;
         public ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
@@ -35,9 +43,9 @@ namespace dmsCloudService.Tests
 
         private static Task<T> R<T>(T value) => Task.FromResult(value);
 
-        Task<Job> IJobRepository.GetJobByIdentifier(string identifier) => R(identifier == Job.Identifier ? Job : null);
+        Task<Job> IJobRepository.GetJobByIdentifier(string identifier) => R(identifier == Job.Identifier ? Job : identifier == Job2?.Identifier ? Job2 : null);
         public Task<IEnumerable<Job>> GetNewerJobsByIdentifier(string identifier) => R(Enumerable.Empty<Job>());
-        public Task<IEnumerable<Job>> GetLiveJobs() => R<IEnumerable<Job>>(Job.StopDateTime == null ? new[] { Job } : new Job[0]);
+        public Task<IEnumerable<Job>> GetLiveJobs() => R(new[] { Job, Job2 }.Where(j => j != null && j.StopDateTime == null));
         public Task<IEnumerable<Job>> GetAllJobsDescendingOrder() => R<IEnumerable<Job>>(new[] { Job });
         public Task<IEnumerable<Job>> GetJobsByIdentifiersDescendingOrder(IEnumerable<string> identifiers) => GetAllJobsDescendingOrder();
 
@@ -56,18 +64,19 @@ namespace dmsCloudService.Tests
             return R<IEnumerable<dynamic>>(rows.ToList());
         }
 
-        public Task<IEnumerable<Event>> GetNewerEventsByJobIdentifierAndType(string jobIdentifier, EventType eventType, DateTime since) => R(Enumerable.Empty<Event>());
-        public Task<IEnumerable<JobProperty>> GetNewerByJobIdentifier(string jobIdentifier, DateTime since) => R(Enumerable.Empty<JobProperty>());
+        public Task<IEnumerable<Event>> GetNewerEventsByJobIdentifierAndType(string jobIdentifier, EventType eventType, DateTime since) =>
+            R<IEnumerable<Event>>(Events.Where(e => e.EventType == eventType.ToString() && e.ModificationDateTimeUTC > since).ToList());
+        public Task<IEnumerable<JobProperty>> GetNewerByJobIdentifier(string jobIdentifier, DateTime since) => R<IEnumerable<JobProperty>>(Properties.Where(p => p.ModificationDateTimeUTC > since).ToList());
 
         public string BaseUrl => "http://127.0.0.1:1/";
         public Task<bool> PingCloudApi() => R(false);
-        public Task<CloudJobResponse> GetJobByIdentifier(string identifier, string accessToken, IDictionary<string, string> headers) => R(CloudJob);
+        public Task<CloudJobResponse> GetJobByIdentifier(string identifier, string accessToken, IDictionary<string, string> headers) => R(CloudJob ?? (created.TryGetValue(identifier, out var job) ? job : null));
         public Task<CloudJobShortResponse> GetJobByIdentifierShort(string identifier, string accessToken, IDictionary<string, string> headers) => R<CloudJobShortResponse>(null);
 
         public Task<CloudJobResponse> CreateJob(Job job, IEnumerable<Unit> units, string licenseId, Guid companyId, string accessToken, IDictionary<string, string> headers)
         {
             Log.Enqueue($"create {job.Identifier} {string.Join(",", units.Select(u => u.Connection))}");
-            return R(new CloudJobResponse { Id = 1, Identifier = job.Identifier, Name = job.Name, StartTime = job.StartDateTime, StopTime = job.StopDateTime,
+            return R(created[job.Identifier] = new CloudJobResponse { Id = 1, Identifier = job.Identifier, Name = job.Name, StartTime = job.StartDateTime, StopTime = job.StopDateTime,
                 Units = units.Select((u, i) => new CloudUnitResponse { Id = 10 * (i + 1), Connection = u.Connection }).ToList() });
         }
 
@@ -79,7 +88,12 @@ namespace dmsCloudService.Tests
             return R<IList<CloudChannelResponse>>(channels.Select((c, i) => new CloudChannelResponse { Id = unitId + i + 1, Name = c.Name }).ToList());
         }
 
-        public Task<CloudChannelResponse> AddChannel(int unitId, Channel channel, string accessToken, IDictionary<string, string> headers) => R(new CloudChannelResponse { Id = unitId + 9, Name = channel.Name });
+        public Task<CloudChannelResponse> AddChannel(int unitId, Channel channel, string accessToken, IDictionary<string, string> headers)
+        {
+            if (Interlocked.Decrement(ref FailingAddChannels) >= 0) throw new HttpRequestException("cloud unreachable");
+            return R(new CloudChannelResponse { Id = unitId + 9, Name = channel.Name });
+        }
+
         public Task UpdateChannel(int channelId, Channel channel, string accessToken, IDictionary<string, string> headers) => Task.CompletedTask;
         public Task UpdateJobById(int jobId, DateTime? startTime, DateTime? stopTime, string name, string accessToken, IDictionary<string, string> headers, bool requiresSpecialPrivileges) => Task.CompletedTask;
 
@@ -100,12 +114,28 @@ namespace dmsCloudService.Tests
         }
 
         public Task DropChannelDataByChannelIds(IEnumerable<int> channelIds, string accessToken, IDictionary<string, string> headers) => Task.CompletedTask;
-        public Task DropDataByChannelIds(List<int> channelIds, string accessToken, IDictionary<string, string> headers) => Task.CompletedTask;
+        public Task DropDataByChannelIds(List<int> channelIds, string accessToken, IDictionary<string, string> headers)
+        {
+            Log.Enqueue($"drop {string.Join(",", channelIds)}");
+            return Task.CompletedTask;
+        }
+
         public Task NotifyRefreshItemsByJobIdentifier(string jobIdentifier, string accessToken, IDictionary<string, string> headers) => Task.CompletedTask;
-        public Task<EventWithDateTimeFormatApiResponse> GetEventsByJobIdAndType(int jobId, EventType eventType, string accessToken, IDictionary<string, string> headers) => R<EventWithDateTimeFormatApiResponse>(null);
-        public Task PostEvents(int jobId, Job job, IEnumerable<Event> events, bool requiresSpecialPrivileges, string accessToken, IDictionary<string, string> headers) => Task.CompletedTask;
-        public Task<JobPropertiesWithDateTimeFormatApiResponse> GetJobPropertiesByJobId(int jobId, string accessToken, IDictionary<string, string> headers) => R<JobPropertiesWithDateTimeFormatApiResponse>(null);
-        public Task PostJobProperties(int jobId, Job job, IEnumerable<JobProperty> jobProperties, bool requiresSpecialPrivileges, string accessToken, IDictionary<string, string> headers) => Task.CompletedTask;
+        public Task<EventWithDateTimeFormatApiResponse> GetEventsByJobIdAndType(int jobId, EventType eventType, string accessToken, IDictionary<string, string> headers) => R(CloudEvents);
+        public Task PostEvents(int jobId, Job job, IEnumerable<Event> events, bool requiresSpecialPrivileges, string accessToken, IDictionary<string, string> headers)
+        {
+            Log.Enqueue($"events {string.Join(",", events.Select(e => e.Text))}");
+            if (Interlocked.Decrement(ref FailingEventPosts) >= 0) throw new HttpRequestException("cloud unreachable");
+            return Task.CompletedTask;
+        }
+
+        public Task<JobPropertiesWithDateTimeFormatApiResponse> GetJobPropertiesByJobId(int jobId, string accessToken, IDictionary<string, string> headers) => R(CloudProperties);
+        public Task PostJobProperties(int jobId, Job job, IEnumerable<JobProperty> jobProperties, bool requiresSpecialPrivileges, string accessToken, IDictionary<string, string> headers)
+        {
+            Log.Enqueue($"properties {string.Join(",", jobProperties.Select(p => p.Name))}");
+            return Task.CompletedTask;
+        }
+
         public Task<DatabaseInfoResponse> GetDatabaseInfo(string accessToken, IDictionary<string, string> headers) =>
             R(new DatabaseInfoResponse { SizeMb = 512, SizeGb = 0.5, LimitGb = 10, LimitUsedPct = 5 });
 

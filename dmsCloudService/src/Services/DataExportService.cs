@@ -73,7 +73,7 @@ namespace dmsCloudService.Services
             this.jobNotificationsService = jobNotificationsService;
             this.mapper = mapper;
             // The job-data-cleared event asks the cloud to refresh that job's items. The handler
-            // is async void, so its exceptions are not observed here.
+            // is async void, so NotifyRefreshItemsByJobIdentifier logs its own failures.
             this.exportMonitor.JobDataCleared += async (s, jobIdentifier) => await NotifyRefreshItemsByJobIdentifier(s, jobIdentifier);
         }
 
@@ -185,9 +185,9 @@ namespace dmsCloudService.Services
                     var cloudJob = await dmsCloudApiClient.GetJobByIdentifier(jobIdentifier, exportMonitor.AccessToken, exportMonitor.Headers);
 
                     var cloudJobChannelIds = new List<int>();
-                    foreach (var progressChannel in exportMonitor.ExportChannels) {
-                        // The full ExportChannels list is matched against every job; only channels
-                        // present under this cloud job produce IDs.
+                    foreach (var progressChannel in exportMonitor.ExportChannels.Where(c => c.JobIdentifier == jobIdentifier)) {
+                        // Only this job's export channels are matched, and only channels present
+                        // under this cloud job produce IDs.
                         var cloudChannelId = cloudJob?.Units?.FirstOrDefault(c => c.Connection == progressChannel.UnitConnection)?.Channels?.FirstOrDefault(c => c.Name == progressChannel.Channel.Name)?.Id;
 
                         if (cloudChannelId != null) {
@@ -378,11 +378,11 @@ namespace dmsCloudService.Services
             });
 
             // Only jobs with no stop time can gain new units or channels, so only those are
-            // watched.
+            // watched, each by its own watcher.
             if (!request.StopTime.HasValue)
             {
                 Task.Factory.StartNew(async () => {
-                    await CheckAndAddNewItemsToExport(exportMonitor.ExportId, token);
+                    await CheckAndAddNewItemsToExport(exportMonitor.ExportId, request.Identifier, token);
                 });
             }
         }
@@ -699,13 +699,13 @@ namespace dmsCloudService.Services
         }
 
         /// <summary>
-        /// Snapshot of the job → unit → channel names already exporting. It grows as new items are
-        /// found, so each channel starts only once.
+        /// Snapshot of the watched job → unit → channel names already exporting. It grows as new
+        /// items are found, so each channel starts only once.
         /// </summary>
-        private async Task CheckAndAddNewItemsToExport(Guid exportId, CancellationToken token)
+        private async Task CheckAndAddNewItemsToExport(Guid exportId, string watchedJobIdentifier, CancellationToken token)
         {
             var jobUnitDictionary = new Dictionary<string, Dictionary<string, List<string>>>();
-            foreach (var jobIdentifier in exportMonitor.GetCurrentExportingJobIdentifiers()) {
+            foreach (var jobIdentifier in exportMonitor.GetCurrentExportingJobIdentifiers().Where(c => c == watchedJobIdentifier)) {
                 jobUnitDictionary.Add(jobIdentifier, new Dictionary<string, List<string>>());
                 foreach (var unitConnection in exportMonitor.GetCurrentExportingUnitConnectionsByJobIdentifier(jobIdentifier)) {
                     jobUnitDictionary[jobIdentifier].Add(unitConnection, exportMonitor.GetCurrentExportingChannelNamesByJobIdentifierndUnitConnection(jobIdentifier, unitConnection));
@@ -721,6 +721,7 @@ namespace dmsCloudService.Services
                 } else {
                     foreach (var jobIdentifier in jobUnitDictionary.Keys) {
                     exportChannels = new List<ExportChannel>();
+                    try {
                         foreach (var unit in jobUnitDictionary[jobIdentifier].Keys) {
                             var currentExportChannels = (await channelService.GetExportChannelsByJobIdentifiersAndUnitConnection(jobIdentifier, unit)).Where(_ => jobUnitDictionary[jobIdentifier][unit].FirstOrDefault(c => _.Channel.Name == c) == null);
 
@@ -762,6 +763,14 @@ namespace dmsCloudService.Services
                                 StartExportNewUnits(request, token);
                             }
                         }
+                    } catch (Exception ex) {
+                        // The channels found in this pass are forgotten again, so the next pass
+                        // finds and starts them.
+                        foreach (var exportChannel in exportChannels) {
+                            jobUnitDictionary[jobIdentifier][exportChannel.UnitConnection].Remove(exportChannel.Channel.Name);
+                        }
+                        log.LogWarning($"Error while checking new items to export for job {jobIdentifier}: {ex.Message}\n{ex.StackTrace}");
+                    }
                     }
 
                     await Task.Delay(10000);
@@ -771,7 +780,14 @@ namespace dmsCloudService.Services
 
         private async Task NotifyRefreshItemsByJobIdentifier(object sender, string jobIdentifier)
         {
-            await dmsCloudApiClient.NotifyRefreshItemsByJobIdentifier(jobIdentifier, exportMonitor.AccessToken, exportMonitor.Headers);
+            try
+            {
+                await dmsCloudApiClient.NotifyRefreshItemsByJobIdentifier(jobIdentifier, exportMonitor.AccessToken, exportMonitor.Headers);
+            }
+            catch (Exception ex)
+            {
+                log.LogWarning($"Error while sending NotifyRefreshItemsByJobIdentifier for job {jobIdentifier}: {ex.Message}\n{ex.StackTrace}");
+            }
         }
 
         private int GetBlockSizeByChannelsCount(int channelsCount)
@@ -822,11 +838,12 @@ namespace dmsCloudService.Services
             var eventWithDateTimeFormatApiResponse = await dmsCloudApiClient.GetEventsByJobIdAndType(jobId, eventType, exportMonitor.AccessToken, exportMonitor.Headers);
             // Resumes after the newest event already in the cloud. With none, it starts from
             // 1900-01-01 so every local event is sent.
-            DateTime lastModificationDateTime = eventWithDateTimeFormatApiResponse != null && eventWithDateTimeFormatApiResponse.Events != null ? eventWithDateTimeFormatApiResponse.Events.Max(c => c.ModificationDateTimeUtc).ToDateTimeOffset().DateTime : new DateTime(1900, 1, 1);
+            DateTime lastModificationDateTime = eventWithDateTimeFormatApiResponse != null && eventWithDateTimeFormatApiResponse.Events != null && eventWithDateTimeFormatApiResponse.Events.Any() ? eventWithDateTimeFormatApiResponse.Events.Max(c => c.ModificationDateTimeUtc).ToDateTimeOffset().DateTime : new DateTime(1900, 1, 1);
             while (!token.IsCancellationRequested) {
                 if (exportMonitor.IsPaused) {
                             await Task.Delay(10000);
                 } else {
+                    try {
                     var events = await eventRepository.GetNewerEventsByJobIdentifierAndType(jobIdentifier, eventType, lastModificationDateTime);
 
                     if (events.Any()) {
@@ -843,6 +860,11 @@ namespace dmsCloudService.Services
                     }
 
                     await Task.Delay(5000);
+                    } catch (Exception ex) {
+                        // A failed pass is retried after 10 s from the same modification time.
+                        log.LogWarning($"Error while exporting events of type {eventType} for job {jobIdentifier}: {ex.Message}\n{ex.StackTrace}");
+                        await Task.Delay(10000);
+                    }
                 }
             }
         }
@@ -859,12 +881,13 @@ namespace dmsCloudService.Services
             var jobPropertiesWithDateTimeFormatApiResponse = await dmsCloudApiClient.GetJobPropertiesByJobId(jobId, exportMonitor.AccessToken, exportMonitor.Headers);
             // The same resume rule as for events: the newest cloud modification time, or
             // 1900-01-01 when the cloud has none.
-            DateTime lastModificationDateTime = jobPropertiesWithDateTimeFormatApiResponse != null && jobPropertiesWithDateTimeFormatApiResponse.JobProperties != null ? jobPropertiesWithDateTimeFormatApiResponse.JobProperties.Max(c => c.ModificationDateTimeUtc).ToDateTimeOffset().DateTime : new DateTime(1900, 1, 1);
+            DateTime lastModificationDateTime = jobPropertiesWithDateTimeFormatApiResponse != null && jobPropertiesWithDateTimeFormatApiResponse.JobProperties != null && jobPropertiesWithDateTimeFormatApiResponse.JobProperties.Any() ? jobPropertiesWithDateTimeFormatApiResponse.JobProperties.Max(c => c.ModificationDateTimeUtc).ToDateTimeOffset().DateTime : new DateTime(1900, 1, 1);
             var dmsJob = await jobRepository.GetJobByIdentifier(jobIdentifier);
             while (!token.IsCancellationRequested) {
                 if (exportMonitor.IsPaused) {
                     await Task.Delay(10000);
                 } else {
+                    try {
                     var jobProperties = await jobPropertyRepository.GetNewerByJobIdentifier(jobIdentifier, lastModificationDateTime);
 
                     if (jobProperties.Any()) {
@@ -879,6 +902,11 @@ namespace dmsCloudService.Services
                     }
 
                     await Task.Delay(5000);
+                    } catch (Exception ex) {
+                        // A failed pass is retried after 10 s from the same modification time.
+                        log.LogWarning($"Error while exporting job properties for job {jobIdentifier}: {ex.Message}\n{ex.StackTrace}");
+                        await Task.Delay(10000);
+                    }
                 }
             }
         }
